@@ -1,0 +1,34 @@
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DisplayLayoutElementImage : DisplayLayoutElementBase
+{
+   [SerializeField] private Image image;
+   protected override void DataUpdated()
+   {
+
+   }
+
+   /// <summary>
+   /// Falls back to an Image on the same object and disables the object when none is found.
+   /// </summary>
+   protected override void Setup()
+   {
+      if (image == null)
+      {
+         image = GetComponent<Image>();
+         if (image == null)
+         {
+            Debug.LogError("DisplayLayoutElementImage- No image element found, disabling gameObject");
+            gameObject.SetActive(false);
+         }
+      }
+   }
+
+   public override void SetColor(Color color)
+   {
+      // Throws if Setup found no Image.
+      image.color = color;
+   }
+}
