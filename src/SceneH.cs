@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utils;
 
 /// <summary>
 /// Start and Update are empty, so this component has no effect.

@@ -1,0 +1,53 @@
+// Stand-in for Unity's UI event system (UnityEngine.EventSystems). With nothing drawn there is
+// nothing under the pointer, so raycasts find no UI.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : MonoBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        private void OnEnable()
+        {
+            current = this;
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left,
+            Right,
+            Middle
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public InputButton button { get; set; }
+        public bool dragging { get; set; }
+        public GameObject pointerDrag { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+}

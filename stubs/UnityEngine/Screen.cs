@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine: the screen, the mouse and physics of a player with no window,
+// no pointer device and no colliders. The host may set the screen size and the mouse.
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+    }
+
+    public static class Input
+    {
+        public static Vector3 mousePosition { get; set; }
+
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+    }
+
+    public struct RaycastHit
+    {
+        public Transform transform { get; internal set; }
+    }
+
+    public static class Physics
+    {
+        /// <summary>The stand-in has no colliders, so nothing is ever hit.</summary>
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo)
+        {
+            hitInfo = default;
+            return false;
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Player;
+using ServicesAndManagers;
+using UnityEngine;
+using Xunit;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class AppFrameTests : EngineFixture
+    {
+        private class LateSingleton : SingletonMonoBehaviour<LateSingleton>
+        {
+        }
+
+        [Fact]
+        public void SingletonRegistrySetsInstancesAndDestroysSecondOnes()
+        {
+            SingletonManager manager = Scene.Add<SingletonManager>("SingletonManager");
+            Assert.Same(manager, SingletonManager.Instance);
+
+            // Made after the manager's Awake: its check waits for the manager's LateUpdate.
+            LateSingleton first = Scene.Add<LateSingleton>("First");
+            Assert.True(LateSingleton.Instance == null);
+            RunFrames(1);
+            Assert.Same(first, LateSingleton.Instance);
+
+            LateSingleton second = Scene.Add<LateSingleton>("Second");
+            RunFrames(1);
+            Assert.True(second == null);
+            Assert.True(second.gameObject != null);
+            Assert.Same(first, LateSingleton.Instance);
+            Assert.Contains("is a singleton. You can only create one instance of it", Log.ToString());
+
+            // An object destroyed before its queued check runs is skipped, so it takes no Instance.
+            Object.Destroy(first);
+            LateSingleton destroyedEarly = Scene.Add<LateSingleton>("DestroyedEarly");
+            Object.Destroy(destroyedEarly);
+            RunFrames(1);
+            Assert.True(LateSingleton.Instance == null);
+        }
+
+        [Fact]
+        public void DebugManagerCachesTheEnvironmentFlagsInAwake()
+        {
+            DebugManager.IsPlaying = false;
+            DebugManager.IsEditor = true;
+            Debug.isDebugBuild = true;
+            Scene.Add<DebugManager>("DebugManager");
+            Debug.isDebugBuild = false;
+            Assert.True(DebugManager.IsDebugging);
+            Assert.True(DebugManager.IsPlaying);
+            Assert.False(DebugManager.IsEditor);
+        }
+
+        private static IEnumerator Steps(List<string> steps)
+        {
+            steps.Add("start");
+            yield return new WaitForSeconds(0.25f);
+            steps.Add("after seconds");
+            yield return new WaitForEndOfFrame();
+            steps.Add("end of frame");
+            yield return null;
+            steps.Add("next frame");
+        }
+
+        [Fact]
+        public void CoroutineHandlerRunsAndStopsCoroutinesOfPlainClasses()
+        {
+            var steps = new List<string>();
+            CoroutineHandler.StartCoroutineExternal(Steps(steps));
+            Assert.Equal(new[] { "start" }, steps);
+            GameObject host = GameObject.FindObjectOfType<CoroutineHandler>().gameObject;
+            RunFrames(2);
+            Assert.Equal(new[] { "start" }, steps);
+            RunFrames(1);
+            Assert.Equal(new[] { "start", "after seconds", "end of frame" }, steps);
+            RunFrames(1);
+            Assert.Equal("next frame", steps[3]);
+
+            var stopped = new List<string>();
+            Coroutine coroutine = CoroutineHandler.StartCoroutineExternal(Steps(stopped));
+            CoroutineHandler.StopCoroutineExternal(coroutine);
+            RunFrames(5);
+            Assert.Equal(new[] { "start" }, stopped);
+
+            // A destroyed handler is made again on the next use.
+            Object.Destroy(host);
+            CoroutineHandler.StartCoroutineExternal(Steps(new List<string>()));
+            Assert.NotSame(host, GameObject.FindObjectOfType<CoroutineHandler>().gameObject);
+        }
+
+        [Fact]
+        public void PlayerStartsLogsAndQuitsAtTheEndOfInput()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Player.exe");
+            var start = new ProcessStartInfo("mono", $"\"{exe}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            using (Process player = Process.Start(start))
+            {
+                player.StandardInput.Close();
+                string output = player.StandardOutput.ReadToEnd();
+                Assert.True(player.WaitForExit(30000));
+                Assert.True(player.ExitCode == 0, player.StandardError.ReadToEnd());
+                Assert.Contains("Player started", output);
+                Assert.Contains("Player stopped", output);
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Each test starts from an empty scene, with the engine log captured.
+    /// </summary>
+    public abstract class EngineFixture : IDisposable
+    {
+        private readonly TextWriter _console = Console.Out;
+        protected readonly StringWriter Log = new StringWriter();
+
+        protected EngineFixture()
+        {
+            PlayerLoop.Reset();
+            Console.SetOut(Log);
+        }
+
+        protected static void RunFrames(int count, float deltaTime = 0.1f)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                PlayerLoop.RunFrame(deltaTime);
+            }
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(_console);
+            PlayerLoop.Reset();
+        }
+    }
+}
