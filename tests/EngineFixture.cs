@@ -15,6 +15,14 @@ namespace Tests
         private readonly TextWriter _console = Console.Out;
         protected readonly StringWriter Log = new StringWriter();
 
+        static EngineFixture()
+        {
+            // Settings, the registry and the player's data go to a fresh folder for each run.
+            string home = Path.Combine(Path.GetTempPath(), "racehub-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+        }
+
         protected EngineFixture()
         {
             PlayerLoop.Reset();

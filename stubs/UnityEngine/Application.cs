@@ -21,6 +21,19 @@ namespace UnityEngine
 
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), companyName, productName).Replace('\\', '/');
 
+        /// <summary>Opens the address with the system's opener.</summary>
+        public static void OpenURL(string url)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning($"Could not open {url}: {e.Message}");
+            }
+        }
+
         /// <summary>Asks every wantsToQuit handler; the first that says false cancels the quit.</summary>
         public static void Quit()
         {

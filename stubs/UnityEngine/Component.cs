@@ -41,6 +41,10 @@ namespace UnityEngine
 
         internal void Activate()
         {
+            if (PlayerLoop.DeferActivation(this))
+            {
+                return;
+            }
             if (!Awoken)
             {
                 Awoken = true;

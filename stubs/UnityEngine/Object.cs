@@ -12,7 +12,24 @@ namespace UnityEngine
         private readonly int _instanceId = System.Threading.Interlocked.Increment(ref _nextInstanceId);
         internal bool Destroyed;
 
-        public string name { get; set; }
+        private string _name;
+
+        /// <summary>A component's name is its GameObject's.</summary>
+        public string name
+        {
+            get => this is Component component && !ReferenceEquals(component.gameObject, null) ? component.gameObject.name : _name;
+            set
+            {
+                if (this is Component component && !ReferenceEquals(component.gameObject, null))
+                {
+                    component.gameObject.name = value;
+                }
+                else
+                {
+                    _name = value;
+                }
+            }
+        }
 
         public int GetInstanceID()
         {

@@ -108,6 +108,44 @@ namespace UnityEngine
             HasQuit = true;
         }
 
+        private static List<Component> _sceneLoadPending;
+
+        /// <summary>
+        /// Loads a scene: objects made until the returned handle is disposed get their Awake and
+        /// OnEnable only then, in the order they were made, so every scene object exists first.
+        /// </summary>
+        public static IDisposable LoadScene()
+        {
+            _sceneLoadPending = new List<Component>();
+            return new SceneLoad();
+        }
+
+        private sealed class SceneLoad : IDisposable
+        {
+            public void Dispose()
+            {
+                List<Component> pending = _sceneLoadPending;
+                _sceneLoadPending = null;
+                foreach (Component component in pending.Where(c => !c.Destroyed && c.gameObject.activeInHierarchy))
+                {
+                    component.Activate();
+                }
+            }
+        }
+
+        internal static bool DeferActivation(Component component)
+        {
+            if (_sceneLoadPending == null)
+            {
+                return false;
+            }
+            if (!_sceneLoadPending.Contains(component))
+            {
+                _sceneLoadPending.Add(component);
+            }
+            return true;
+        }
+
         internal static void DestroyLater(Object target, float delay)
         {
             DelayedDestroys.Add((target, Time.time + delay));

@@ -1,0 +1,8 @@
+public enum RaceHubSettingsBool
+{
+    StartWithWindows,
+    StartMinimized,
+    DeviceLedIdleMode,
+    PhotosensitivityWarningAccepted,
+    WheelRevLightSmoothMode
+}
