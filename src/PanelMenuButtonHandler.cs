@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Handles flow control for the close / open button in the settings panel.
 /// </summary>
-public class PanelMenuButtonHandler : MonoBehaviour
+public class PanelMenuButtonHandler : MonoBehaviour, IPointerEnterHandler
 {
     public ColorStyleNames lineActiveColor;
     public ColorStyleNames lineHoverColor;

@@ -1,10 +1,8 @@
-using Race_Hub_Scripts.ScriptableObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utils;
 using ServicesAndManagers;
 
 /// <summary>

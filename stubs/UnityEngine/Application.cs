@@ -19,14 +19,18 @@ namespace UnityEngine
         /// <summary>The player's data folder: &lt;folder of the executable&gt;/&lt;productName&gt;_Data.</summary>
         public static string dataPath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, productName + "_Data").Replace('\\', '/');
 
+        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), companyName, productName).Replace('\\', '/');
 
-        /// <summary>Opens the address with the system's opener.</summary>
+        /// <summary>Opens the address with the system's opener (xdg-open off Windows, as Unity does).</summary>
         public static void OpenURL(string url)
         {
             try
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+                System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT
+                    ? new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true }
+                    : new System.Diagnostics.ProcessStartInfo("xdg-open", url) { UseShellExecute = false });
             }
             catch (Exception e)
             {

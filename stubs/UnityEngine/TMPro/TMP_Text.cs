@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public class TMP_Text : Behaviour
+    public class TMP_Text : UnityEngine.UI.Graphic
     {
         public string text { get; set; } = "";
         public float fontSize { get; set; } = 36;

@@ -1,0 +1,5 @@
+public enum ColorStyleThemeType
+{
+    Dark,
+    Light
+}
