@@ -1,4 +1,6 @@
 public enum RaceHubSettingsInt
 {
-    DeviceRenderingSyncCount
+    DeviceRenderingSyncCount,
+    SimDataReceivePort,
+    SimDataForwardPort
 }

@@ -20,6 +20,8 @@ public static class SettingsManager
         { RaceHubSettingsBool.PhotosensitivityWarningAccepted, false },
         { RaceHubSettingsBool.WheelRevLightSmoothMode, false },
         { RaceHubSettingsInt.DeviceRenderingSyncCount, 2 },
+        { RaceHubSettingsInt.SimDataReceivePort, 20778 },
+        { RaceHubSettingsInt.SimDataForwardPort, 20779 },
         { RaceHubSettingsFloat.OspAudioVolume, 0.5f },
         // No idle effect chosen yet: -1 lies outside the effect enum, so the LED mediators pick
         // their own default and store it.

@@ -21,6 +21,8 @@ namespace Tests
             string home = Path.Combine(Path.GetTempPath(), "racehub-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+            // Any free port, so the tests and a player they start do not share one.
+            SettingsManager.SetIntSetting(RaceHubSettingsInt.SimDataReceivePort, 0);
         }
 
         protected EngineFixture()

@@ -1,0 +1,30 @@
+using System;
+
+/// <summary>
+/// Maps raw values into 0..1 over a range.
+/// </summary>
+public static class NormalizationUtil
+{
+    private const double SigmoidSteepness = 10;
+
+    /// <summary>
+    /// (value - min) / (max - min), clamped to 0..1. Sigmoid scaling bends the result into an S
+    /// curve that still runs from 0 to 1, so the middle of the range changes fastest.
+    /// </summary>
+    public static float GetNormalizedValue(float value, float min, float max, bool useSigmoidScaling = false)
+    {
+        float normalized = Math.Max(0, Math.Min(1, (value - min) / (max - min)));
+        if (!useSigmoidScaling)
+        {
+            return normalized;
+        }
+
+        double low = Sigmoid(0), high = Sigmoid(1);
+        return (float)((Sigmoid(normalized) - low) / (high - low));
+    }
+
+    private static double Sigmoid(double x)
+    {
+        return 1 / (1 + Math.Exp(-SigmoidSteepness * (x - 0.5)));
+    }
+}
