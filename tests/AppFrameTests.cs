@@ -96,6 +96,27 @@ namespace Tests
         }
 
         [Fact]
+        public void PedalMapPresetsResetAndSliderHandleScales()
+        {
+            Scene.Build();
+            RunFrames(1);
+            resetColorMapPresets presets = Object.FindObjectOfType<resetColorMapPresets>();
+            presets.presetbtn2.image.color = new Color(1, 0, 0);
+            presets.resetColor();
+            Assert.Equal(new Color(1, 1, 1, 1), presets.presetbtn2.image.color);
+
+            PedalMapsSliderHandleHandler handle = Object.FindObjectOfType<PedalMapsSliderHandleHandler>();
+            handle.ScaleUp();
+            RunFrames(1);
+            Assert.InRange(handle.transformToScale.localScale.x, 1.01f, 1.49f);
+            RunFrames(100);
+            Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), handle.transformToScale.localScale);
+            handle.ScaleDown();
+            RunFrames(100);
+            Assert.Equal(1f, handle.transformToScale.localScale.x);
+        }
+
+        [Fact]
         public void PlayerStartsLogsAndQuitsAtTheEndOfInput()
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Player.exe");

@@ -34,6 +34,23 @@ namespace UnityEngine
 
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+        /// <summary>Turns a toward b by the angle between them and blends their lengths, by t in 0..1.</summary>
+        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
+        {
+            t = Mathf.Clamp(t, 0, 1);
+            float lengthA = a.magnitude, lengthB = b.magnitude;
+            float length = lengthA + (lengthB - lengthA) * t;
+            if (lengthA < 1e-5f || lengthB < 1e-5f)
+            {
+                return a + (b - a) * t;
+            }
+            Vector3 directionA = a / lengthA, directionB = b / lengthB;
+            float cos = Mathf.Clamp(Dot(directionA, directionB), -1, 1);
+            Vector3 across = (directionB - directionA * cos).normalized;
+            double angle = Math.Acos(cos) * t;
+            return (directionA * (float)Math.Cos(angle) + across * (float)Math.Sin(angle)) * length;
+        }
+
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);

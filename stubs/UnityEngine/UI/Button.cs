@@ -13,6 +13,7 @@ namespace UnityEngine.UI
         }
 
         public bool interactable { get; set; } = true;
+        public Image image { get; set; }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 }
