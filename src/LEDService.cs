@@ -3,7 +3,6 @@ using System.Drawing;
 using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 using QuavaVex.RenroTorDevices.Devices;
-using QuavaVex.RenroTorDevices.Devices.DigitalButtonBox;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
 using QuavaVex.Utils;
 using Mediators.LedRendering;

@@ -98,7 +98,7 @@ public partial class PedalGeneralFunctionsService
             {
                 // Bytes 2..11 hold the 10-character serial, matching the length SetProductSerial
                 // enforces.
-                var result = Encoding.ASCII.GetString(serialResult[2..12]);
+                var result = Encoding.ASCII.GetString(serialResult, 2, 10);
                 pedal.SetSerialNumber(result);
             }
         });
@@ -123,7 +123,7 @@ public partial class PedalGeneralFunctionsService
             {
                 // Bytes after the versioning struct up to index 30 are zero in the struct-based
                 // reply; any non-zero byte there marks the older date-string format.
-                var subArray = data[(sizeof(USB_FIRMWARE_VERSION_RESP) + 1)..30];
+                var subArray = data.SubArray(sizeof(USB_FIRMWARE_VERSION_RESP) + 1, 29 - sizeof(USB_FIRMWARE_VERSION_RESP));
                 if (subArray.Any(x => x != 0))
                 {
                     // if error, copy to calc version with old versioning scheme
@@ -320,7 +320,7 @@ public partial class PedalGeneralFunctionsService
         if (result != null && result[0] == 2)
         {
             // The profile GUID is the 16 bytes after the two header bytes.
-            var guidFromData = result[2..18];
+            var guidFromData = result.SubArray(2, 16);
 
             Guid resultGuid;
             try

@@ -9,9 +9,7 @@ using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.Services.USBHandler;
 using QuavaVex.RenroTorDevices;
 using QuavaVex.RenroTorDevices.Devices;
-using Assets.Race_Hub_Scripts.Utils;
 using Microsoft.Win32.SafeHandles;
-using Utils.ExceptionHandling;
 
 namespace QuavaVex.Services.DAO
 {
@@ -435,6 +433,11 @@ namespace QuavaVex.Services.DAO
                 return inBuffer;
             }
             return inBuffer;
+        }
+
+        /// <summary>Sends and waits for the reply that carries the packet's own report id (byte 0).</summary>
+        public byte[] SendDataWithReturn(byte[] outBytes, uint retries = 0, int timeout = 100) {
+            return SendDataWithReturn(outBytes, (RenroTorDeviceCollection)outBytes[0], retries, timeout);
         }
 
         protected virtual byte[] Send_with_timeOut(

@@ -78,7 +78,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             analogSettings = new AnalogSettings(NUMBER_OF_ANALOG_PINS, this);
 
-            safeFileHandleDAO = new SafeFileHandleDAOExtended(USBPath, writeHandle, readHandle, 1, this, bufferSize, logTimeout: true);
+            safeFileHandleDAO = new SafeFileHandleDAOExtended(USBPath, writeHandle, readHandle, 1, this, bufferSize);
             analogService = new PedalAnalogService(safeFileHandleDAO, AnalogSettings, this);
             LedService = new LEDService(safeFileHandleDAO, this);
             PedalGeneralFunctionsService = new PedalGeneralFunctionsService(safeFileHandleDAO, this);
@@ -229,7 +229,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
                     CheckFirmwareVersionState();
                     // Firmware that is outdated or too old still counts as connected, so it can be
                     // updated. The settings reads and the profile sync are skipped for it.
-                    if (FirmwareVersion?.UpdateState is UpdateState.UpdateAvailable or UpdateState.UnsupportedTooOld)
+                    if (FirmwareVersion?.UpdateState is UpdateState.OutDated or UpdateState.UnsupportedTooOld)
                     {
                         initializingCurrently = false;
                         Initialized = true;
@@ -258,8 +258,8 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
                     analogService.GetPeripheralConnectionState();
                     for (var i = 0; i < NUMBER_OF_ANALOG_PINS; i++)
                     {
-                        analogService.GetCalibrationsAndDeadzones(i);
-                        analogService.GetResponseCurve(i);
+                        analogService.GetCalibrationsAndDeadzones(i, true);
+                        analogService.GetResponseCurve(i, true);
                     }
                     LedService.GetRGB();
                     // RGB and the analog settings must be filled before the colour compare and the

@@ -1,0 +1,9 @@
+public enum DevicePropertyEventType
+{
+    AnalogInput,
+    ClutchConnection,
+    FirmwareVersion,
+    DeviceOverrides,
+    FlashReload,
+    DeviceSwitched
+}

@@ -1,0 +1,8 @@
+namespace QuavaVex.RenroTorDevices.Manager
+{
+    public enum DeviceChangedEventType
+    {
+        Added,
+        Removed
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuavaVex.RenroTorDevices
+{
+    public enum SimDeviceManufacturer
+    {
+        Calvelin,
+        Pagani
+    }
+}
