@@ -1,6 +1,6 @@
 // Stand-in for the hardware: which simulated devices are plugged in. At first use it plugs the
 // models named, comma-separated, in the environment variable RACEHUB_SIMULATED_DEVICES (for
-// example "Forte,InvictaS"); a caller may plug and unplug devices at any time.
+// example "Forte,ForteFormula"); a caller may plug and unplug devices at any time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +37,10 @@ namespace SimulatedHardware
             if (Enum.TryParse(model, true, out SimulatedPedal.Model pedalModel))
             {
                 return new SimulatedPedal(pedalModel);
+            }
+            if (string.Equals(model, "ForteFormula", StringComparison.OrdinalIgnoreCase))
+            {
+                return new SimulatedSteeringWheel();
             }
             throw new ArgumentException($"No simulated device is called {model}");
         }

@@ -15,7 +15,6 @@ using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
-using Race_Hub_Scripts.RenroTorDevices.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;
 using Race_Hub_Scripts.RenroTorDevices.XML.SteeringWheel;
 using Race_Hub_Scripts.Utils;
@@ -353,7 +352,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             clutchPaddles[0].SetBitePoint(profileXML.clutchBitepointLeft);
             
             clutchPaddles[1].SetMode(profileXML.clutchModeRight);
-            clutchPaddles[1].SetBitePoint(profileXML.clutchBitepointLeft);
+            clutchPaddles[1].SetBitePoint(profileXML.clutchBitepointRight);
             
             // Index 0 is the left paddle and index 1 the right. The settings go out only after
             // mode and bite point are stored locally.
@@ -500,31 +499,31 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             var analogX = rawHidData.analogX;
             var analogY = rawHidData.analogY;
 
-            var bools1 = bools[..6];
-            var bools2 = bools[8..14];
+            var bools1 = bools.SubArray(0, 6);
+            var bools2 = bools.SubArray(8, 6);
             // The non-short-circuit | makes sure both button ranges are written even when the
             // first one changed.
             var inputHolderChanged = _inputHolder.SetRangeOfButtons(bools1, 0) |
                                      _inputHolder.SetRangeOfButtons(bools2, 6);
 
             var inputHolderChanged1 =
-                _inputHolder.SetRockerSwitchInput(1, bools[6..8]);
+                _inputHolder.SetRockerSwitchInput(1, bools.SubArray(6, 2));
 
             var inputHolderChanged2 =
-               _inputHolder.SetRockerSwitchInput(0, bools[14..16]);
+               _inputHolder.SetRockerSwitchInput(0, bools.SubArray(14, 2));
             
             var inputHolderChanged3 = _inputHolder.SetClutchValue(0, analogX);
             var inputHolderChanged4 = _inputHolder.SetClutchValue(1, analogY);
            
-            var inputHolderChanged5 = _inputHolder.SetIncrementalEncoderValues(0, bools[16..18]);
-            var inputHolderChanged6 = _inputHolder.SetIncrementalEncoderValues(1, bools[18..20]);
-            var inputHolderChanged7 = _inputHolder.SetIncrementalEncoderValues(2, bools[20..22]);
-            var inputHolderChanged8 = _inputHolder.SetIncrementalEncoderValues(3, bools[22..24]);
-            var inputHolderChanged9 = _inputHolder.SetIncrementalEncoderValues(4, bools[24..26]);
-            var inputHolderChanged10 = _inputHolder.SetIncrementalEncoderValues(5, bools[26..28]);
+            var inputHolderChanged5 = _inputHolder.SetIncrementalEncoderValues(0, bools.SubArray(16, 2));
+            var inputHolderChanged6 = _inputHolder.SetIncrementalEncoderValues(1, bools.SubArray(18, 2));
+            var inputHolderChanged7 = _inputHolder.SetIncrementalEncoderValues(2, bools.SubArray(20, 2));
+            var inputHolderChanged8 = _inputHolder.SetIncrementalEncoderValues(3, bools.SubArray(22, 2));
+            var inputHolderChanged9 = _inputHolder.SetIncrementalEncoderValues(4, bools.SubArray(24, 2));
+            var inputHolderChanged10 = _inputHolder.SetIncrementalEncoderValues(5, bools.SubArray(26, 2));
 
-            var bools3 = bools[28..30]; //is called switches in the gamepad
-            var bools4 = bools[30..32];
+            var bools3 = bools.SubArray(28, 2); //is called switches in the gamepad
+            var bools4 = bools.SubArray(30, 2);
             
             var inputHolderChanged11 =
                 _inputHolder.SetRangeOfButtons(bools3, 12);
@@ -574,8 +573,8 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // flags. Bits 14-25 and 26-27 do the same for encoder 1. Bits 28 and 29 are the left
             // and right clutch paddle buttons.
             var source = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = source[..12];
-            var range2 = source[14..26];
+            var range1 = source.SubArray(0, 12);
+            var range2 = source.SubArray(14, 12);
 
             var bool12 = source[12];
             var bool13 = source[13];
@@ -625,9 +624,9 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // Bits 0-13 are absolute encoder 2 in the collection 2 layout. Bits 14-20 are kinky
             // switch 0 and 21-27 are kinky switch 1.
             var bools = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = bools[..12];
-            var range2 = bools[14..21];
-            var range3 = bools[21..28];
+            var range1 = bools.SubArray(0, 12);
+            var range2 = bools.SubArray(14, 7);
+            var range3 = bools.SubArray(21, 7);
 
             var bool12 = bools[12];
             var bool13 = bools[13];

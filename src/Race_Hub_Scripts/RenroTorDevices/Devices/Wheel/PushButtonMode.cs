@@ -1,0 +1,8 @@
+namespace Race_Hub_Scripts.RenroTorDevices.Devices.Wheel
+{
+    public enum PushButtonMode
+    {
+        Momentary,
+        Toggle
+    }
+}

@@ -1,0 +1,11 @@
+namespace Race_Hub_Scripts.RenroTorDevices.Devices.Wheel
+{
+    /// <summary>
+    /// How the wheel presents itself to games: one gamepad, or three.
+    /// </summary>
+    public enum SteeringWheelDescriptorType
+    {
+        OneGamepad = 0,
+        ThreeGamepads = 1
+    }
+}

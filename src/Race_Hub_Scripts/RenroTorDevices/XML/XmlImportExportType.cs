@@ -1,0 +1,7 @@
+namespace Race_Hub_Scripts.RenroTorDevices.XML
+{
+    public enum XmlImportExportType
+    {
+        Profile
+    }
+}
