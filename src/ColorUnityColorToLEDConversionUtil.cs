@@ -1,0 +1,21 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// LEDs light linearly while screens show colours gamma-encoded, so a colour picked on screen
+/// is gamma-decoded (2.2) for the LEDs, and its alpha dims it.
+/// </summary>
+public static class ColorUnityColorToLEDConversionUtil
+{
+    private const double Gamma = 2.2;
+
+    public static Color GetLEDColor(Color color)
+    {
+        return new Color(Decode(color.r) * color.a, Decode(color.g) * color.a, Decode(color.b) * color.a, 1);
+    }
+
+    private static float Decode(float channel)
+    {
+        return (float)Math.Pow(Mathf.Clamp(channel, 0, 1), Gamma);
+    }
+}
