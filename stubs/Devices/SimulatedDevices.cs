@@ -1,6 +1,6 @@
 // Stand-in for the hardware: which simulated devices are plugged in. At first use it plugs the
 // models named, comma-separated, in the environment variable RACEHUB_SIMULATED_DEVICES (for
-// example "Forte,ForteFormula"); a caller may plug and unplug devices at any time.
+// example "Forte,ForteFormula,ForteWheelbase"); a caller may plug and unplug devices at any time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,10 @@ namespace SimulatedHardware
             if (string.Equals(model, "ForteFormula", StringComparison.OrdinalIgnoreCase))
             {
                 return new SimulatedSteeringWheel();
+            }
+            if (string.Equals(model, "ForteWheelbase", StringComparison.OrdinalIgnoreCase))
+            {
+                return new SimulatedWheelbase();
             }
             throw new ArgumentException($"No simulated device is called {model}");
         }

@@ -1,5 +1,6 @@
 // Stand-in for the hardware: a simulated USB HID device with a command collection, which answers
 // the commands written to it, and gamepad collections, which report its inputs about every 4 ms.
+// A collection may be both: it then reports its inputs whenever no reply is waiting.
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
@@ -29,7 +30,7 @@ namespace SimulatedHardware
         public volatile bool Plugged;
 
         /// <summary>The HID paths of the collections, as Windows names them.</summary>
-        public string[] Paths => new[] { _commandCollection }.Concat(_gamepadCollections).Select(Path).ToArray();
+        public string[] Paths => new[] { _commandCollection }.Concat(_gamepadCollections).Distinct().Select(Path).ToArray();
 
         private string Path(int collection)
         {
@@ -61,11 +62,19 @@ namespace SimulatedHardware
         /// <summary>The next report of the collection, or null when none comes.</summary>
         public byte[] Read(int collection)
         {
-            if (collection == _commandCollection)
+            bool gamepad = _gamepadCollections.Contains(collection);
+            if (collection == _commandCollection && _replies.TryTake(out byte[] reply, gamepad ? GamepadReportIntervalMs : ReplyWaitMs))
             {
-                return _replies.TryTake(out byte[] reply, ReplyWaitMs) ? reply : null;
+                return reply;
             }
-            Thread.Sleep(GamepadReportIntervalMs);
+            if (!gamepad)
+            {
+                return null;
+            }
+            if (collection != _commandCollection)
+            {
+                Thread.Sleep(GamepadReportIntervalMs);
+            }
             return Plugged ? GamepadReport(collection) : null;
         }
 

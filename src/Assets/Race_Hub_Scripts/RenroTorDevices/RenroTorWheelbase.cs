@@ -574,6 +574,14 @@ namespace Assets.Race_Hub_Scripts.RenroTorDevices
 
 			ErrorInformer.AddErrorMessage(builder.ToString());
 		}
+		/// <summary>Takes the firmware version and serial number from the identity reply.</summary>
+		public void ParseCalvelinStatusReplyPacket(WheelbaseCalvelin_StatusReplyPacket packet) {
+			latestCalvelinPacket = (packet, DateTime.Now);
+			FirmwareVersion = new VersionBasedFirmwareVersion(new Version(packet.firmwareMajor, packet.firmwareMinor, packet.firmwarePatch));
+			SetSerialNumber(Encoding.ASCII.GetString(packet.serialNumber).TrimEnd('\0'));
+			CheckFirmwareVersionState();
+		}
+
 		public override void CheckFirmwareVersionState() {
 			// Online version checks apply only to version-based firmware. Other firmware version
 			// types are left unchanged.

@@ -139,6 +139,11 @@ namespace QuavaVex.RenroTorDevices.Manager
         {
             if (!InitializingRenroTorDevices.TryRemove(device.GetDeviceUSBPath(), out _))
             {
+                // A connected device may initialize again, as the wheelbase does after a reload from flash.
+                if (ConnectedRenroTorDevices.ContainsKey(device.GetDeviceUSBPath()))
+                {
+                    return;
+                }
                 throw new InvalidOperationException($"{device.GetDeviceName()} is not initializing");
             }
 

@@ -14,7 +14,6 @@ using Assets.Race_Hub_Scripts.RenroTorDevices.Devices.Wheelbase;
 using Mediators;
 using Mediators.LedRendering;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
-using UnityEngine.Assertions;
 
 namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 {
@@ -192,9 +191,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             for (int i = 0; i < retries; i++)
             {
                 byte[] buffer = DAO.SendDataWithReturn(StructUtil.Serialize(usbCommand, bufferSize), WheelbaseReportIDs.incoming, retries, timeout);
-                // Byte 0 is the incoming report ID and byte 2 the command. Deserializing from
-                // offset 1 skips the report ID.
-                if (buffer != null && buffer[0] == (byte)WheelbaseReportIDs.incoming)
+                // Byte 0 is the result code, byte 1 the incoming report ID and byte 2 the
+                // command. Deserializing from offset 1 starts at the report ID.
+                if (buffer != null && buffer[1] == (byte)WheelbaseReportIDs.incoming)
                 {
                     if (buffer[2] == (byte)WheelbaseUsbCommand.reply_status)
                     {
@@ -236,7 +235,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             for (int i = 0; i < retries; i++)
             {
                 byte[] buffer = DAO.SendDataWithReturn(StructUtil.Serialize(usbCommand, bufferSize), WheelbaseReportIDs.incoming, retries);
-                if (buffer != null && buffer[0] == (byte)WheelbaseReportIDs.incoming)
+                if (buffer != null && buffer[1] == (byte)WheelbaseReportIDs.incoming)
                 {
                     if (buffer[2] == (byte)WheelbaseUsbCommand.reply_calvelin_status)
                     {
@@ -301,7 +300,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             else
             {
                 byte[] buffer = DAO.ReadDataWithLoopAndRetries(WheelbaseReportIDs.joystick);
-                if (buffer[0] != (byte)WheelbaseReportIDs.joystick && buffer[1] != (byte)WheelbaseReportIDs.joystickBuiltIn)
+                if (buffer[1] != (byte)WheelbaseReportIDs.joystick && buffer[1] != (byte)WheelbaseReportIDs.joystickBuiltIn)
                 {
                     ErrorInformer.AddMessage("Gamepad data from wheelbase was invalid");
                     return;
@@ -611,12 +610,12 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             for (var i = 0; i < 5; i++)
             {
                 buffer = DAO.SendDataWithReturn(StructUtil.Serialize(verifyCommand, bufferSize), WheelbaseReportIDs.incoming);
-                if (buffer[0] == (byte)WheelbaseReportIDs.incoming && buffer[2] == (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+                if (buffer[1] == (byte)WheelbaseReportIDs.incoming && buffer[2] == (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
                 {
                     break;
                 }
             }
-            if (buffer[0] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+            if (buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
             {
                 ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Activate High Torque command failed during read of parameters" + $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer[2]}", null);
                 return;
@@ -876,7 +875,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             {
                 return 0;
             }
-            return (int)Math.Clamp((int)(remainingFrameTimeTarget / remainingTransmissions) - 1, 0, _safeTotalTransmissionTime);
+            return (int)Math.Min(Math.Max((int)(remainingFrameTimeTarget / remainingTransmissions) - 1, 0), _safeTotalTransmissionTime);
         }
 
         private bool BuildAndSendLedSequencePacket(IReadOnlyList<System.Drawing.Color> colors, int ledCountTotal, int i, WheelbaseLed firstWheelbaseLed, int deviceStripLength,
@@ -994,7 +993,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // The last transmission time goes into the rolling history only if it is not a large
             // outlier. This stops one slow frame from skewing the average that pacing uses.
             _previousTransmissionTimesAverage = _previousTransmissionTimes.Average();
-            _transmissionTimeDifference = Math.Clamp(_ledTransmissionTimeLast - _previousTransmissionTimesAverage, 0, double.MaxValue);
+            _transmissionTimeDifference = Math.Min(Math.Max(_ledTransmissionTimeLast - _previousTransmissionTimesAverage, 0), double.MaxValue);
             if (_previousTransmissionTimes[_previousTransmissionTimesIndex] == 0 || _transmissionTimeDifference < _previousTransmissionTimesAverage * 1.5)
             {
                 _previousTransmissionTimes[_previousTransmissionTimesIndex] = _ledTransmissionTimeLast;
@@ -1011,7 +1010,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             
             if (elapsedTimeLedLightSequence < _frameTimeTarget)
             {
-                long sleepTime = (long)Math.Clamp(_frameTimeTarget - elapsedTimeLedLightSequence, 0, _frameTimeTarget);
+                long sleepTime = (long)Math.Min(Math.Max(_frameTimeTarget - elapsedTimeLedLightSequence, 0), _frameTimeTarget);
 
                 if (sleepTime > 0)
                 {
@@ -1020,7 +1019,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             }
             else
             {
-                Math.Clamp(_frameTimeTarget - elapsedTimeLedLightSequence, 0, _frameTimeTarget);
+                Math.Min(Math.Max(_frameTimeTarget - elapsedTimeLedLightSequence, 0), _frameTimeTarget);
             }
 
             // Restarted before reading colours and sending, so the next call's elapsed time covers
@@ -1114,7 +1113,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 packet = StructUtil.Deserialize<WheelbaseSetSettingsDataPacket>(buffer, 1);
                 var registersCorrect = ValidateReturnedSmpRegisters(registersToReadList, packet.addrs);
 
-                if (buffer[0] == (byte)WheelbaseReportIDs.incoming &&
+                if (buffer[1] == (byte)WheelbaseReportIDs.incoming &&
                     buffer[2] == (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200 &&
                     registersCorrect)
                 {
@@ -1123,7 +1122,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             }
             // Only the report ID and command are rechecked here. A packet whose addresses never
             // matched can still be returned after the last attempt.
-            if (buffer[0] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+            if (buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
             {
                 ErrorInformer.AddErrorWithTrace($"WheelbaseCommunicationService.GetSMPRegisters - Get SMP Registers command failed during read of parameters" +
                                                 $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer[2]}", null);

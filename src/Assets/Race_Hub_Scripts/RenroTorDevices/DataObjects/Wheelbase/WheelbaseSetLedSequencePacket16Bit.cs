@@ -1,0 +1,14 @@
+using System.Runtime.InteropServices;
+
+namespace Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects.Wheelbase
+{
+    /// <summary>A frame's LED packet; value1 3 means RGB555 colours.</summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct WheelbaseSetLedSequencePacket16Bit
+    {
+        public byte reportID;
+        public byte command;
+        public byte value1;
+        public WheelbaseLedLightSequence16Bit ledLightSequence;
+    }
+}
