@@ -39,6 +39,16 @@ namespace Tests
             }
         }
 
+        protected static void WaitFor(Func<bool> condition, double seconds = 5)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed.TotalSeconds < seconds)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
         public void Dispose()
         {
             Console.SetOut(_console);

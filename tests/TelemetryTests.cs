@@ -17,16 +17,6 @@ namespace Tests
 {
     public class TelemetryTests : EngineFixture
     {
-        private static void WaitFor(Func<bool> condition, double seconds = 5)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed.TotalSeconds < seconds)
-            {
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
-
         private static IEnumerable<GameDataIdentifier> FlagIdentifiers()
         {
             return ((GameDataIdentifier[])Enum.GetValues(typeof(GameDataIdentifier))).Where(id => (int)id >= 300 && (int)id < 400);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QuavaVex.RenroTorDevices.Devices;
+using QuavaVex.Services.SoftwareUpdate;
 
 namespace ServicesAndManagers
 {
@@ -12,6 +13,19 @@ namespace ServicesAndManagers
         private static readonly HashSet<string> DevicesAwaitingUpdateData = new HashSet<string>();
 
         public static bool SoftwareUpdateServiceInitialized { get; set; }
+
+        /// <summary>Flashes the newest firmware; the device then waits for its settings when it comes back.</summary>
+        public static void UpdateDeviceFirmware(RenroTorDevice device)
+        {
+            lock (DevicesAwaitingUpdateData)
+            {
+                if (device.SerialNumber != null)
+                {
+                    DevicesAwaitingUpdateData.Add(device.SerialNumber);
+                }
+            }
+            SoftwareUpdateService.UpdateFirmwareForRenroTorDeviceWithoutBatFiles(device);
+        }
 
         /// <summary>Whether the device waits for its settings after a firmware update; with consume, it stops waiting.</summary>
         public static bool IsDeviceUpdateDataApplicationNeeded(RenroTorDevice device, bool consume = false)

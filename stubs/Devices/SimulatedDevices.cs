@@ -21,6 +21,41 @@ namespace SimulatedHardware
             }
         }
 
+        private static readonly List<SimulatedDfuDevice> DfuDevicesPresent = new List<SimulatedDfuDevice>();
+
+        /// <summary>The devices waiting in their DFU bootloader.</summary>
+        public static SimulatedDfuDevice[] DfuDevices
+        {
+            get
+            {
+                lock (DfuDevicesPresent)
+                {
+                    return DfuDevicesPresent.ToArray();
+                }
+            }
+        }
+
+        /// <summary>Unplugs the device, which comes back on USB as its DFU bootloader with these ids.</summary>
+        public static SimulatedDfuDevice EnterDfu(SimulatedHidDevice device, int vid, int pid, Action<ulong, byte[]> manifested)
+        {
+            Unplug(device);
+            var dfuDevice = new SimulatedDfuDevice(vid, pid, manifested);
+            lock (DfuDevicesPresent)
+            {
+                DfuDevicesPresent.Add(dfuDevice);
+            }
+            return dfuDevice;
+        }
+
+        public static void LeaveDfu(SimulatedDfuDevice dfuDevice)
+        {
+            dfuDevice.Present = false;
+            lock (DfuDevicesPresent)
+            {
+                DfuDevicesPresent.Remove(dfuDevice);
+            }
+        }
+
         public static SimulatedHidDevice[] Plugged
         {
             get

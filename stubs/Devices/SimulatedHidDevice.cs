@@ -92,6 +92,12 @@ namespace SimulatedHardware
             return report;
         }
 
+        /// <summary>The firmware version a flashed image carries in its first three bytes.</summary>
+        protected static System.Version ImageVersion(byte[] image)
+        {
+            return new System.Version(image[0], image[1], image[2]);
+        }
+
         protected static ushort BigEndian(byte[] data, int index)
         {
             return (ushort)(data[index] << 8 | data[index + 1]);

@@ -24,7 +24,7 @@ namespace SimulatedHardware
 
         public readonly Model PedalModel;
         public string Serial = "RT00000001";
-        public Version Firmware = new Version(1, 4, 2);
+        public Version Firmware = new Version(2, 1, 0);
         public Version Bootloader = new Version(1, 1, 0);
         public byte HardwareId;
         public readonly ushort[] CalibrationMax = Enumerable.Repeat((ushort)60000, Pins).ToArray();
@@ -43,6 +43,8 @@ namespace SimulatedHardware
         public int SaveCount;
         public int RebootCount;
         public bool InBootloader;
+        /// <summary>Without it the pedal's bootloader is the chip's own DFU, which first takes the second stage at 0x08008000.</summary>
+        public bool SecondStageBootloader = true;
         public Guid GameProfileId = Guid.Empty;
         public bool Abs;
         public byte OverriddenMask;
@@ -88,6 +90,19 @@ namespace SimulatedHardware
             return packet[1] == GroupPedal ? Report(Advanced, GameProfileId.ToByteArray()) : null;
         }
 
+        private void Flashed(ulong address, byte[] image)
+        {
+            if (address == 0x08008000)
+            {
+                SecondStageBootloader = true;
+                SimulatedDevices.EnterDfu(this, 0x2433, 0xDF12, Flashed);
+                return;
+            }
+            Firmware = ImageVersion(image);
+            InBootloader = false;
+            SimulatedDevices.Plug(this);
+        }
+
         private byte[] HandleGeneral(byte[] packet)
         {
             int pin = packet[2] % Pins;
@@ -96,7 +111,7 @@ namespace SimulatedHardware
             {
                 case 0x04:
                     InBootloader = true;
-                    SimulatedDevices.Unplug(this);
+                    SimulatedDevices.EnterDfu(this, SecondStageBootloader ? 0x2433 : 0x0483, SecondStageBootloader ? 0xDF12 : 0xDF11, Flashed);
                     return null;
                 case 0x10:
                     return Report(General, (byte)AnalogModes[pin]);

@@ -57,7 +57,12 @@ namespace SimulatedHardware
             {
                 case 0x04:
                     InBootloader = true;
-                    SimulatedDevices.Unplug(this);
+                    SimulatedDevices.EnterDfu(this, 0x2433, 0xB301, (address, image) =>
+                    {
+                        Firmware = ImageVersion(image);
+                        InBootloader = false;
+                        SimulatedDevices.Plug(this);
+                    });
                     return null;
                 case 0x10:
                     return Report(General, LedOverallState, ClutchConnection[0], ClutchConnection[1]);

@@ -34,7 +34,7 @@ namespace SimulatedHardware
         }
 
         public string Serial = "WB00000001";
-        public Version Firmware = new Version(1, 2, 0);
+        public Version Firmware = new Version(1, 15, 230);
         public byte SystemStatus = 1;
         public byte DefaultProfilesCount = 2;
         public State Current = new State(), Flash;
@@ -82,7 +82,11 @@ namespace SimulatedHardware
                 switch (packet[1])
                 {
                     case 1:
-                        SimulatedDevices.Unplug(this);
+                        SimulatedDevices.EnterDfu(this, 0x2433, 0xB300, (address, image) =>
+                        {
+                            Firmware = ImageVersion(image);
+                            SimulatedDevices.Plug(this);
+                        });
                         return null;
                     case 2:
                         Flash = Current.Copy();

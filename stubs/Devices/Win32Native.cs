@@ -1,7 +1,7 @@
 // Stand-in for Windows' HID access (setupapi, kernel32 and hid.dll) behind the app's wrapper
 // QuavaVex.Services.USBHandler.Win32Native: the HID paths of the plugged simulated devices,
-// handles on them, and the reports written to and read from them. Failures set the Win32 last
-// error as Windows does.
+// handles on them, the reports written to and read from them, and the memory installed. Failures
+// set the Win32 last error as Windows does.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -23,6 +23,14 @@ namespace QuavaVex.Services.USBHandler
         private static readonly ConcurrentDictionary<IntPtr, (SimulatedHidDevice Device, int Collection)> Handles =
             new ConcurrentDictionary<IntPtr, (SimulatedHidDevice, int)>();
         private static int _lastHandle = 0x1000;
+
+        /// <summary>The memory installed, in kilobytes, from the host's /proc/meminfo; false where it is not there.</summary>
+        public static bool GetPhysicallyInstalledSystemMemory(out long totalMemoryInKilobytes)
+        {
+            totalMemoryInKilobytes = 0;
+            string line = System.IO.File.Exists("/proc/meminfo") ? System.IO.File.ReadLines("/proc/meminfo").FirstOrDefault(l => l.StartsWith("MemTotal:")) : null;
+            return line != null && long.TryParse(new string(line.Where(char.IsDigit).ToArray()), out totalMemoryInKilobytes);
+        }
 
         /// <summary>The HID interface paths of every plugged device, one per collection.</summary>
         public static string[] GetHidDevicePaths()

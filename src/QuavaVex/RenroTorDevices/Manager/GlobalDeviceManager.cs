@@ -60,6 +60,7 @@ namespace QuavaVex.RenroTorDevices.Manager
                 try
                 {
                     Discover(Win32Native.GetHidDevicePaths());
+                    DiscoverBootloaderDevices();
                 }
                 catch (Exception e)
                 {
@@ -69,6 +70,8 @@ namespace QuavaVex.RenroTorDevices.Manager
                 Thread.Sleep(DiscoveryIntervalMs);
             }
         }
+
+        static partial void DiscoverBootloaderDevices();
 
         private static void Discover(string[] paths)
         {

@@ -12,15 +12,13 @@ namespace QuavaVex.Services.SoftwareUpdate
     using System.Threading;
     using System.Threading.Tasks;
 
-    using QuavaVex.MenuHandling.DialogBoxes;
-    using QuavaVex.Services.ServicesAndManagers;
+    using MenuHandling.DialogBoxes;
+    using ServicesAndManagers;
     using QuavaVex.RenroTorDevices;
     using QuavaVex.RenroTorDevices.Devices;
     using QuavaVex.RenroTorDevices.Manager;
     using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects.FirmwareVersions;
 
-    using DeepCopy.Utilities;
-    using DeviceProgramming.Dfu;
     using DeviceProgramming.Memory;
 
     using LibUsbDfu;
@@ -39,7 +37,7 @@ namespace QuavaVex.Services.SoftwareUpdate
 
     public static class SoftwareUpdateService
     {
-        public const string DOWNLOAD_URL_BASE = "https://download.racehub.example/";
+        public static readonly string DOWNLOAD_URL_BASE = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_URL_BASE") ?? "https://download.racehub.example/";
         public const string FIRMWARE_URL_BASE = "firmware/";
 
         public const string RACEHUB_URL_BASE = "racehub/";
@@ -583,7 +581,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 return false;
             }
 
-            string baseAddress = "https://download.racehub.example/firmware/";
+            string baseAddress = DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE;
 
             string filename = "";
 
@@ -702,7 +700,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                              return;
                          }
 
-                         bool enterBootloaderResult = device.EnterBootloaderMode();
+                         device.EnterBootloaderMode();
 
                          var bootloaderInfo = GlobalDeviceManager.GetBootloaderDeviceInfo(identifier.DeviceType);
 
@@ -858,6 +856,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 if (bootloaderPidVid == null)
                 {
+                    DisableFirmwareUpdateMode();
+
                     return false;
                 }
 
@@ -928,9 +928,9 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
                 
-                ErrorInformer.AddErrorMessage("Attempting to download file: https://download.racehub.example/firmware/stm32f103vbi_bl_2nd_stage_dfu.bin");
+                ErrorInformer.AddErrorMessage("Attempting to download file: " + DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "stm32f103vbi_bl_2nd_stage_dfu.bin");
                 
-                bootloaderBytes = client.DownloadData("https://download.racehub.example/firmware/stm32f103vbi_bl_2nd_stage_dfu.bin");
+                bootloaderBytes = client.DownloadData(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "stm32f103vbi_bl_2nd_stage_dfu.bin");
 
                 client.Dispose();
             }
@@ -962,13 +962,24 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             usbDevice.DownloadProgressChanged += OnDownloadFileProgress;
 
-            usbDevice.DownloadFirmware(flashBootloaderMemory);
+            try
+            {
+                usbDevice.DownloadFirmware(flashBootloaderMemory);
 
-            usbDevice.Manifest();
+                usbDevice.Manifest();
 
-            usbDevice.Close();
+                usbDevice.Close();
 
-            usbDevice.Dispose();
+                usbDevice.Dispose();
+            }
+            catch (Exception ex)
+            {
+                ErrorInformer.AddException(ex);
+
+                DisableFirmwareUpdateMode();
+
+                return false;
+            }
 
             InputLockerManager.SetMessageTextString("New bootloader has been downloaded. Waiting for update to be applied");
 
@@ -1233,7 +1244,7 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 using (FileStream fileStream = File.Create(filePath))
                 {
-                    fileStream.Write(data);
+                    fileStream.Write(data, 0, data.Length);
                 }
 
                 if (!File.Exists(filePath))
@@ -1328,6 +1339,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 client.DownloadFileCompleted += (s, e) =>
                                                 {
+                                                    client.Dispose();
+
                                                     if (e.Error != null)
                                                     {
                                                         ErrorInformer.AddException(e.Error);
@@ -1367,9 +1380,11 @@ namespace QuavaVex.Services.SoftwareUpdate
                 
                 return RunUpdate;
             }
-            finally
+            catch
             {
-                client?.Dispose();
+                client.Dispose();
+
+                throw;
             }
 
             void RunUpdate()

@@ -13,7 +13,7 @@ namespace QuavaVex.RenroTorDevices.Devices.BootloaderDevices
         public readonly USBDeviceInfo UsbDeviceInfo;
         public readonly PidVidHolder PidVidHolder;
         /// <summary>
-        /// Stays false unless a subclass sets it; UpdateFirmware passes it on as unsafeFlash.
+        /// Stays false unless a subclass sets it; UpdateFirmware passes it on as unsafeFlag.
         /// </summary>
         protected bool UnsafeFlag;
 
@@ -53,10 +53,10 @@ namespace QuavaVex.RenroTorDevices.Devices.BootloaderDevices
             // instance; each abstract override is read at call time.
             SoftwareUpdateService.UpdateDeviceTypeInBootloaderModeWithTask(
                 bootloaderIds: GetBootloaderIds(),
-                deviceIdentifier: GetDeviceIdentifier(),
+                identifier: GetDeviceIdentifier(),
                 addressFirmwareStart: GetAddressFirmwareStart(),
                 deviceName: GetDeviceName(),
-                unsafeFlash: GetUnsafeFlag());
+                unsafeFlag: GetUnsafeFlag());
         }
 
         /*
