@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Maps raw values into 0..1 over a range.
+/// Maps raw values into 0..1 over a range, and back.
 /// </summary>
 public static class NormalizationUtil
 {
@@ -21,6 +21,23 @@ public static class NormalizationUtil
 
         double low = Sigmoid(0), high = Sigmoid(1);
         return (float)((Sigmoid(normalized) - low) / (high - low));
+    }
+
+    /// <summary>
+    /// The inverse of GetNormalizedValue: maps a 0..1 value back into min..max, undoing the S curve
+    /// when sigmoid scaling is used.
+    /// </summary>
+    public static float GetRawValue(float normalizedValue, float min, float max, bool useSigmoidScaling = false)
+    {
+        double normalized = Math.Max(0, Math.Min(1, normalizedValue));
+        if (useSigmoidScaling)
+        {
+            double low = Sigmoid(0), high = Sigmoid(1);
+            double sigmoid = low + normalized * (high - low);
+            normalized = 0.5 - Math.Log(1 / sigmoid - 1) / SigmoidSteepness;
+        }
+
+        return (float)(min + normalized * (max - min));
     }
 
     private static double Sigmoid(double x)

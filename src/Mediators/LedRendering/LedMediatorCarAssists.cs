@@ -17,6 +17,7 @@ using Race_Hub_Scripts.Services.Profile;
 using Race_Hub_Scripts.Services.Profile.DataObjects;
 using Race_Hub_Scripts.Services.Settings;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.Services.Tools;
 using System;
 using System.Collections;

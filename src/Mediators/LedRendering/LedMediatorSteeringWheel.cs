@@ -12,6 +12,7 @@ using Display.Profile;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;

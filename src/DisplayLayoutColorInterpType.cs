@@ -1,0 +1,6 @@
+public enum DisplayLayoutColorInterpType
+{
+    DEFAULT,
+    NORMALIZEDLINEAR,
+    COLORSTRINGMATCH
+}

@@ -1,0 +1,6 @@
+public enum DisplayLayoutElementType
+{
+    LEDEFFECTCAR,
+    LEDEFFECTFLAG,
+    LEDFLAGLIGHTS
+}

@@ -1,0 +1,7 @@
+public enum GraphicsMode
+{
+    normal,
+    lowImpact,
+    offscreen,
+    lowestImpact
+}

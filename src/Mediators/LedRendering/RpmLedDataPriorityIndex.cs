@@ -1,0 +1,9 @@
+namespace Mediators.LedRendering
+{
+    public enum RpmLedDataPriorityIndex
+    {
+        RpmNormActive,
+        RpmNormBlink,
+        PitLimiter
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mediators.LedRendering
+{
+    /// <summary>Direct switches each rpm LED on at its limit; Smooth fades it in.</summary>
+    public enum RpmLedRenderMode
+    {
+        Direct,
+        Smooth
+    }
+}

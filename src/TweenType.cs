@@ -1,0 +1,8 @@
+public enum TweenType
+{
+    NONE,
+    LINEAR,
+    EXPONENTIAL,
+    SIGMOID,
+    BLINK
+}
