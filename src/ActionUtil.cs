@@ -23,6 +23,22 @@ public static class ActionUtil
         }
     }
 
+    public static void RunActionListWithArguments<T1, T2>(this List<Action<T1, T2>> actions, T1 first, T2 second)
+    {
+        foreach (Action<T1, T2> action in actions.ToArray())
+        {
+            action(first, second);
+        }
+    }
+
+    public static void RunActionListWithArguments<T1, T2, T3>(List<Action<T1, T2, T3>> actions, T1 first, T2 second, T3 third)
+    {
+        foreach (Action<T1, T2, T3> action in actions.ToArray())
+        {
+            action(first, second, third);
+        }
+    }
+
     /// <summary>A listener that throws is logged, and the others still run.</summary>
     public static void TryRunActionListWithT<T>(this List<Action<T>> actions, T argument)
     {

@@ -75,7 +75,7 @@ public class DeviceRenderingDirector : SingletonMonoBehaviour<DeviceRenderingDir
     /// </summary>
     private static int ValidateSettingsSyncCount(int countFromSettings)
     {
-        int countInRange = Math.Clamp(countFromSettings, 0, 10);
+        int countInRange = Math.Min(Math.Max(countFromSettings, 0), 10);
         if (countInRange != countFromSettings)
         {
             SettingsManager.SetIntSetting(RaceHubSettingsInt.DeviceRenderingSyncCount, countInRange);

@@ -1,4 +1,3 @@
-using Assets.Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using QuavaVex.RenroTorDevices;
 using MyBox;
 using Race_Hub_Scripts.RenroTorDevices.XML;

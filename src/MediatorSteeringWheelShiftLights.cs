@@ -10,6 +10,7 @@ using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
+using Mediators;
 
 [Serializable]
 public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
@@ -1018,7 +1019,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
             // The lower bound sits one step below the first threshold so every LED can go fully
             // dark. The upper bound is the blink limit, so the sweep never goes past the point
             // where blinking starts.
-            rpmVal = Math.Clamp(rpmVal, rpmActiveMinMax.start - rpmDeltaCalculated, blinkLimitNorm);
+            rpmVal = Math.Min(Math.Max(rpmVal, rpmActiveMinMax.start - rpmDeltaCalculated), blinkLimitNorm);
 
             // Without blinking, the sweep turns around at the top active threshold.
             if (!steeringWheel.LedDataHolder.IsRpmBlinkEnabled() && rpmVal >= rpmActiveMinMax.end)

@@ -8,6 +8,7 @@ using QuavaVex.RenroTorDevices.Manager;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using UnityEngine;
 using UnityEngine.UI;
+using Mediators;
 
 /// <summary>
 /// Handles data and rules for which product images and infographics should be shown.

@@ -22,6 +22,93 @@ namespace UnityEngine
         public static Color black => new Color(0, 0, 0, 1);
         public static Color clear => new Color(0, 0, 0, 0);
 
+        /// <summary>Hue, saturation and value in 0..1, by Unity's formula.</summary>
+        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
+        {
+            if (rgbColor.b > rgbColor.g && rgbColor.b > rgbColor.r)
+            {
+                RGBToHSVHelper(4f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
+            }
+            else if (rgbColor.g > rgbColor.r)
+            {
+                RGBToHSVHelper(2f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
+            }
+            else
+            {
+                RGBToHSVHelper(0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
+            }
+        }
+
+        private static void RGBToHSVHelper(float offset, float dominantColor, float colorOne, float colorTwo, out float H, out float S, out float V)
+        {
+            V = dominantColor;
+            if (V == 0)
+            {
+                S = 0;
+                H = 0;
+                return;
+            }
+            float small = colorOne > colorTwo ? colorTwo : colorOne;
+            float diff = V - small;
+            if (diff != 0)
+            {
+                S = diff / V;
+                H = offset + (colorOne - colorTwo) / diff;
+            }
+            else
+            {
+                S = 0;
+                H = offset + (colorOne - colorTwo);
+            }
+            H /= 6;
+            if (H < 0)
+            {
+                H += 1;
+            }
+        }
+
+        /// <summary>Opaque colour from hue, saturation and value, by Unity's formula (HDR: not clamped).</summary>
+        public static Color HSVToRGB(float H, float S, float V)
+        {
+            var result = new Color(1, 1, 1, 1);
+            if (S == 0)
+            {
+                result.r = V;
+                result.g = V;
+                result.b = V;
+                return result;
+            }
+            if (V == 0)
+            {
+                return new Color(0, 0, 0, 1);
+            }
+            float hToFloor = H * 6f;
+            int sector = (int)Math.Floor(hToFloor);
+            float t = hToFloor - sector;
+            float var1 = V * (1 - S);
+            float var2 = V * (1 - S * t);
+            float var3 = V * (1 - S * (1 - t));
+            switch (sector)
+            {
+                case 0:
+                case 6:
+                    return new Color(V, var3, var1);
+                case 1:
+                    return new Color(var2, V, var1);
+                case 2:
+                    return new Color(var1, V, var3);
+                case 3:
+                    return new Color(var1, var2, V);
+                case 4:
+                    return new Color(var3, var1, V);
+                case 5:
+                case -1:
+                    return new Color(V, var1, var2);
+                default:
+                    return new Color(0, 0, 0, 1);
+            }
+        }
+
         public static Color operator *(Color color, float factor) => new Color(color.r * factor, color.g * factor, color.b * factor, color.a * factor);
         public static bool operator ==(Color x, Color y) => x.Equals(y);
         public static bool operator !=(Color x, Color y) => !x.Equals(y);

@@ -1,5 +1,4 @@
 using System;
-using Display.MyProfile;
 using UnityEngine;
 
 namespace Mediators.LedRendering

@@ -13,8 +13,6 @@ using Display.Profile;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.Services.Language;
-using Race_Hub_Scripts.Services.Profile;
-using Race_Hub_Scripts.Services.Profile.DataObjects;
 using Race_Hub_Scripts.Services.Settings;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;

@@ -6,7 +6,6 @@ using QuavaVex.RenroTorDevices;
 using Assets.Race_Hub_Scripts.RenroTorDevices;
 using Assets.Race_Hub_Scripts.RenroTorDevices.Devices.Wheelbase;
 using Assets.Race_Hub_Scripts.RenroTorDevices.RenroTorWheelbaseCommunication.DeviceCommunicationService;
-using Display.MyProfile;
 using Mediators.DeviceLedDirector;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.RenroTorDevices.FPS_Optimization;

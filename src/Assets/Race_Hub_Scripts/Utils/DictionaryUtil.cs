@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects.StatusHolders;
+using Race_Hub_Scripts.RenroTorDevices.XML;
 
 namespace Assets.Race_Hub_Scripts.Utils
 {
     /// <summary>
-    /// Dictionaries keyed by an enum whose values are bit indexes: filling them, and moving bits
-    /// between them and bitfields.
+    /// Dictionaries from serialized pairs, and dictionaries keyed by an enum whose values are bit
+    /// indexes: filling them, and moving bits between them and bitfields.
     /// </summary>
     public static class DictionaryUtil
     {
@@ -17,6 +18,17 @@ namespace Assets.Race_Hub_Scripts.Utils
             foreach (TKey key in Enum.GetValues(typeof(TKey)))
             {
                 dictionary[key] = new TValue();
+            }
+            return dictionary;
+        }
+
+        /// <summary>A dictionary of the serialized pairs; a later pair with the same key wins.</summary>
+        public static Dictionary<TKey, TValue> FromSerializableKeyValueList<TKey, TValue>(List<SerializableKeyValuePair<TKey, TValue>> pairs)
+        {
+            var dictionary = new Dictionary<TKey, TValue>();
+            foreach (SerializableKeyValuePair<TKey, TValue> pair in pairs)
+            {
+                dictionary[pair.Key] = pair.Val;
             }
             return dictionary;
         }

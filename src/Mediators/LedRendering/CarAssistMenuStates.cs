@@ -1,0 +1,8 @@
+namespace Mediators.LedRendering
+{
+    /// <summary>The car-assist menu's switches kept as bool keys of the LED profile.</summary>
+    public enum CarAssistMenuStates
+    {
+        FLAGLEDMODEALL
+    }
+}
