@@ -97,7 +97,10 @@ public class DisplayLayoutElementBase : MonoBehaviour
             overrideElementTime = enableTime;
         }
 
-        OverrideStateStart(enableTime);
+        if (enable)
+            OverrideStateStart(enableTime);
+        else
+            OverrideStateEnd();
     }
 
     protected virtual void StopEffect()

@@ -1,5 +1,3 @@
-using Race_Hub_Scripts.Services.SimData.DTO;
-using Race_Hub_Scripts.Services.SimData.Translation;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using TMPro;
 using UnityEngine;

@@ -123,7 +123,7 @@ public class FPSTarget : SingletonMonoBehaviour<FPSTarget>
         bool wantsLowestMode = (desiredGraphicsMode == GraphicsMode.normal || desiredGraphicsMode == GraphicsMode.offscreen);
         // Drops to lowestImpact only when no sim runs and LEDs need no idle rendering; forced so
         // it bypasses queuing.
-        if (!lowestImpactModeActive && wantsLowestMode && (!GlobalData.IsASimRunning) && LedMediatorMaster.GetCurrentIdleEffect() == IdleEffect.off && !LedMediatorMaster.RenderIdleMode)
+        if (!lowestImpactModeActive && wantsLowestMode && (!GlobalData.IsASimRunning) && LedMediatorMaster.GetCurrentIdleEffect() == DeviceIdleModeEffect.Off && !LedMediatorMaster.RenderIdleMode)
         {
             UpdateDesiredGraphicsMode(GraphicsMode.lowestImpact, true);
         }

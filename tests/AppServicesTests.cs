@@ -199,8 +199,9 @@ namespace Tests
         }
 
         [Fact]
-        public void PhotosensitivityButtonOpensItsDialogAndOkClosesIt()
+        public void PhotosensitivityButtonOpensItsDialogAndOkAcceptsAndClosesIt()
         {
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, false);
             Scene.Build();
             RunFrames(1);
             Object.FindObjectsOfType<Button>().Single(b => b.name == "PhotosensitivityWarningButton").onClick.Invoke();
@@ -211,6 +212,7 @@ namespace Tests
             Assert.Equal("Ok", texts[3]);
             Click(dialog, "Ok");
             Assert.True(dialog == null);
+            Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted));
         }
     }
 }

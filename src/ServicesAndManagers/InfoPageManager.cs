@@ -52,6 +52,7 @@ namespace ServicesAndManagers
 
         private void CloseDialogFrame()
         {
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             Destroy(dialogFrame.gameObject);
         }
     }

@@ -300,6 +300,7 @@ namespace Mediators.LedRendering
 	            case LedMediatorState.Idle:
 		            SetColorsFromRenderTextures(false);
 		            break;
+	            case LedMediatorState.NotAvailable:
 	            case LedMediatorState.IdleNoEffects:
 	            case LedMediatorState.Quitting:
 		            SetColorsFromBaseLayer();

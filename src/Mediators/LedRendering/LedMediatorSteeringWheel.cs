@@ -708,6 +708,7 @@ namespace Mediators.LedRendering {
                 case LedMediatorState.Idle:
                     SetColorsFromRenderTextures(true);
                     break;
+                case LedMediatorState.NotAvailable:
                 case LedMediatorState.IdleNoEffects:
                     SetColorsFromBaseLayer();
                     SetColorsFromActiveInputLayer();
@@ -845,7 +846,7 @@ namespace Mediators.LedRendering {
                 if (!handler.IsActive) continue;
                 
                 Instance._ledColorDoubleBuffer.SetColorInfo(keyValuePair.Key,
-                    handler.GetColor(),
+                    handler.GetColor(Instance.tweenTimeCurrent),
                     handler.PriorityLevel);
             }
         }

@@ -425,6 +425,7 @@ namespace Mediators.LedRendering
 				case LedMediatorState.Idle:
 					SetColorsFromRenderTextures(false, stripSide);
 					break;
+				case LedMediatorState.NotAvailable:
 				case LedMediatorState.IdleNoEffects:
 					SetColorsFromBaseLayer();
 					break;

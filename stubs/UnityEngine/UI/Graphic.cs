@@ -8,5 +8,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
+        public Sprite sprite { get; set; }
     }
 }

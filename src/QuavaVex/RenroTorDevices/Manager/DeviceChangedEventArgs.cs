@@ -11,12 +11,14 @@ namespace QuavaVex.RenroTorDevices.Manager
         public readonly DeviceChangedEventType eventType;
         public readonly RenroTorDeviceIdentifier deviceIdentifier;
         public readonly int deviceHashId;
+        public readonly string serialNumber;
 
-        public DeviceChangedEventArgs(DeviceChangedEventType eventType, RenroTorDeviceIdentifier deviceIdentifier, int deviceHashId)
+        public DeviceChangedEventArgs(DeviceChangedEventType eventType, RenroTorDeviceIdentifier deviceIdentifier, int deviceHashId, string serialNumber = null)
         {
             this.eventType = eventType;
             this.deviceIdentifier = deviceIdentifier;
             this.deviceHashId = deviceHashId;
+            this.serialNumber = serialNumber;
         }
     }
 }

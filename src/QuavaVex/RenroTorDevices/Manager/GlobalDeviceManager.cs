@@ -152,7 +152,7 @@ namespace QuavaVex.RenroTorDevices.Manager
 
             ConnectedRenroTorDevices[device.GetDeviceUSBPath()] = device;
             ErrorInformer.AddMessage($"{device.GetDeviceName()} connected");
-            DeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(DeviceChangedEventType.Added, device.GetDeviceIdentifier(), device.GetDeviceHashId()));
+            DeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(DeviceChangedEventType.Added, device.GetDeviceIdentifier(), device.GetDeviceHashId(), device.SerialNumber));
         }
 
         /// <summary>Called by a device when it is disposed. One that never connected is not tried again until replugged.</summary>
@@ -169,14 +169,14 @@ namespace QuavaVex.RenroTorDevices.Manager
 
             if (ConnectedRenroTorDevices.TryRemove(path, out _))
             {
-                DeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(DeviceChangedEventType.Removed, device.GetDeviceIdentifier(), device.GetDeviceHashId()));
+                DeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(DeviceChangedEventType.Removed, device.GetDeviceIdentifier(), device.GetDeviceHashId(), device.SerialNumber));
             }
         }
 
         /// <summary>Tells the mediators' listeners that a mediator took a device on or let it go.</summary>
         public static void OnMediatorDeviceChangedEvent(RenroTorDevice device, DeviceChangedEventType eventType)
         {
-            MediatorDeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(eventType, device.GetDeviceIdentifier(), device.GetDeviceHashId()));
+            MediatorDeviceChangedEvent?.Invoke(device, new DeviceChangedEventArgs(eventType, device.GetDeviceIdentifier(), device.GetDeviceHashId(), device.SerialNumber));
         }
 
         public static List<T> GetAllDevicesOfType<T>() where T : RenroTorDevice
