@@ -9,7 +9,13 @@ namespace Mediators
     {
         public GameObject subPanel;
 
-        public abstract void OnSubPanelEnable();
-        public abstract void OnSubPanelDisable();
+        /// <summary>Does nothing unless the sub-panel's mediator has something to do when it opens.</summary>
+        public virtual void OnSubPanelEnable()
+        {
+        }
+
+        public virtual void OnSubPanelDisable()
+        {
+        }
     }
 }

@@ -26,6 +26,16 @@ namespace UnityEngine
             return Children[index];
         }
 
+        public void SetAsLastSibling()
+        {
+            if (_parent == null)
+            {
+                return;
+            }
+            _parent.Children.RemoveAll(c => ReferenceEquals(c, this));
+            _parent.Children.Add(this);
+        }
+
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
             Vector3 position = this.position;

@@ -4,7 +4,6 @@ using Mediators.LedRendering;
 using ServicesAndManagers;
 using Race_Hub_Scripts.RenroTorDevices;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace Mediators.LED

@@ -67,4 +67,9 @@ namespace UnityEngine.EventSystems
     {
         void OnPointerExit(PointerEventData eventData);
     }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
 }

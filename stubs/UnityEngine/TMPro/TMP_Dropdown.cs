@@ -44,6 +44,11 @@ namespace TMPro
             }
         }
 
+        public void SetValueWithoutNotify(int input)
+        {
+            _value = Mathf.Clamp(input, 0, Math.Max(0, options.Count - 1));
+        }
+
         public void ClearOptions()
         {
             options.Clear();

@@ -16,6 +16,7 @@ namespace UnityEngine.UI
 
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1;
+        public bool interactable { get; set; } = true;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value
@@ -31,6 +32,11 @@ namespace UnityEngine.UI
                 _value = clamped;
                 onValueChanged.Invoke(clamped);
             }
+        }
+
+        public void SetValueWithoutNotify(float input)
+        {
+            _value = Mathf.Clamp(input, minValue, maxValue);
         }
     }
 }
