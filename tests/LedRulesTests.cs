@@ -1,0 +1,35 @@
+using Xunit;
+
+namespace Tests
+{
+    public class LedRulesTests
+    {
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RawValueUndoesTheNormalization(bool sigmoid)
+        {
+            float normalized = NormalizationUtil.GetNormalizedValue(30, 10, 110, sigmoid);
+            Assert.Equal(30, NormalizationUtil.GetRawValue(normalized, 10, 110, sigmoid), 3);
+            Assert.Equal(110, NormalizationUtil.GetRawValue(2, 10, 110));
+        }
+
+        [Fact]
+        public void TweensShapeTheirClockWithinTheNormalizationRange()
+        {
+            var linear = (TweenBase)System.Activator.CreateInstance(TweenBase.GetTweenObjectType(TweenType.LINEAR));
+            linear.normalizeTweenTime = true;
+            linear.normalizationRangeMin = 0.5f;
+            linear.normalizationRangeMax = 0.6f;
+            Assert.Equal(0, linear.TweenValue(0));
+            Assert.Equal(0.5f, linear.TweenValue(0.55f), 3);
+            Assert.Equal(1, linear.TweenValue(1));
+            linear.invertTween = true;
+            Assert.Equal(0, linear.TweenValue(1));
+
+            var blink = new TweenBlink { timeScale = 2 };
+            Assert.Equal(new float[] { 1, 0, 1, 0 }, new[] { blink.TweenValue(0.1f), blink.TweenValue(0.3f), blink.TweenValue(0.6f), blink.TweenValue(0.8f) });
+            Assert.Null(TweenBase.GetTweenObjectType(TweenType.NONE));
+        }
+    }
+}
