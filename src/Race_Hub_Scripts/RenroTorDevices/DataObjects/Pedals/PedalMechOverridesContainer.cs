@@ -12,6 +12,7 @@ namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.Pedals
 
         public RenroTorPedalHardwareId HwIdActual { get; set; }
         public PedalLedLayoutType LedLayout => IsOverridden(MechOverridePropertyType.LedLayout) ? _overrides.LedLayout : PedalLedLayoutType.LedLayoutNone;
+        public RenroTorPedalHardwareId HwIdOverride => IsOverridden(MechOverridePropertyType.HardwareId) ? _overrides.HardwareId : HwIdActual;
 
         public void SetValuesFromOverrides(PedalMechOverrides overrides)
         {
