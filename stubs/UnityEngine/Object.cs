@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         private static int _nextInstanceId;
         private readonly int _instanceId = System.Threading.Interlocked.Increment(ref _nextInstanceId);

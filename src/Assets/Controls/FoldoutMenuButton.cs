@@ -20,7 +20,7 @@ namespace Assets.Controls
             _button.onClick.AddListener(OnClick);
         }
 
-        /// <summary>True while the items are shown.</summary>
+        /// <summary>True while the items are folded away (hidden).</summary>
         public bool GetFoldOutState()
         {
             return _foldOutState;
@@ -39,7 +39,7 @@ namespace Assets.Controls
                 Transform child = _foldoutParent.GetChild(i);
                 if (child != transform)
                 {
-                    child.gameObject.SetActive(_foldOutState);
+                    child.gameObject.SetActive(!_foldOutState);
                 }
             }
         }

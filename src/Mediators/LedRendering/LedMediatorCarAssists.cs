@@ -1,4 +1,3 @@
-using Calvelin_Race_Hub_OSPlugin_Common.Mediator;
 using QuavaVex.RenroTorDevices;
 using QuavaVex.RenroTorDevices.Devices;
 using QuavaVex.RenroTorDevices.Devices.Pedals;
@@ -12,11 +11,8 @@ using Assets.Race_Hub_Scripts.RenroTorDevices;
 using Display.Profile;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.RenroTorDevices.XML;
-using Race_Hub_Scripts.Services.Language;
-using Race_Hub_Scripts.Services.Settings;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
-using Race_Hub_Scripts.Services.Tools;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -16,6 +16,8 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
+        public bool interactable { get; set; } = true;
+
         public bool isOn
         {
             get => _isOn;

@@ -31,6 +31,9 @@ namespace Race_Hub_Scripts.RenroTorDevices.XML
                     case SimDeviceType.SteeringWheel:
                         SteeringWheelProfileManager.AddProfile(Read<RenroTorSteeringWheelProfileXML>(paths[0]));
                         break;
+                    case SimDeviceType.Pedal:
+                        ServicesAndManagers.ProfileManagers.PedalProfileManager.AddProfile(Read<Pedals.RenroTorPedalProfileXML>(paths[0]));
+                        break;
                     default:
                         ErrorInformer.AddErrorMessage($"{deviceType} profiles can't be imported");
                         break;
