@@ -14,6 +14,16 @@ public static class ColorUnityColorToLEDConversionUtil
         return new Color(Decode(color.r) * color.a, Decode(color.g) * color.a, Decode(color.b) * color.a, 1);
     }
 
+    /// <summary>
+    /// The colour's hue and saturation at full value, opaque: how a colour swatch shows it. Black
+    /// has no hue to brighten and stays black.
+    /// </summary>
+    public static Color GetOpaqueColorWithFullValue(Color color)
+    {
+        Color.RGBToHSV(color, out float hue, out float saturation, out float value);
+        return value == 0 ? Color.black : Color.HSVToRGB(hue, saturation, 1);
+    }
+
     private static float Decode(float channel)
     {
         return (float)Math.Pow(Mathf.Clamp(channel, 0, 1), Gamma);

@@ -2,13 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using QuavaVex.Services;
 using QuavaVex.RenroTorDevices;
-using QuavaVex.RenroTorDevices.Devices.Base;
 using QuavaVex.RenroTorDevices.Devices.Pedals;
 using QuavaVex.RenroTorDevices.Manager;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using DeviceProgramming;
 using MyBox;
-using Race_Hub_Scripts.Core.Common;
 using Race_Hub_Scripts.RenroTorDevices;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.RenroTorDevices.XML.Pedals;
@@ -146,7 +144,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
     /// </summary>
     private void UpdateShowroomState()
     {
-        if (CurrentPedal.GetPedalIdentifier().DeviceClass == SimDeviceClass.PedalClassicMech && CurrentPedal.GetPedalIdentifier().DeviceManufacturer == DeviceManufacturer.Calvelin && !CurrentPedal.GetPedalIdentifier().IsSingles)
+        if (CurrentPedal.GetPedalIdentifier().DeviceClass == SimDeviceClass.PedalClassicMech && CurrentPedal.GetPedalIdentifier().DeviceManufacturer == SimDeviceManufacturer.Calvelin && !CurrentPedal.GetPedalIdentifier().IsSingles)
             _contentPanelHandler.SetStartIndex(ContentPanelType.DEVICEPEDAL, (int)PedalPanels.SHOWROOM);
         else
             _contentPanelHandler.SetStartIndex(ContentPanelType.DEVICEPEDAL, (int)PedalPanels.CALIBRATION);
@@ -236,7 +234,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         {
             // In debug builds the update button is always enabled, even when the firmware is
             // current.
-            var updateEnabled = CurrentPedal.FirmwareVersion.UpdateState == SoftwareUpdate.UpdateState.OutDated ||
+            var updateEnabled = CurrentPedal.FirmwareVersion.UpdateState == QuavaVex.Services.SoftwareUpdate.UpdateState.OutDated ||
                                 UnityEngine.Debug.isDebugBuild;
             if (updateEnabled)
                 infoMenuFirmwareVersionTitleText.text = updateWithArgs.GetLocalizedString(localizedStringPedals.GetLocalizedString());

@@ -771,7 +771,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
     {
         float temp = ValidateBlinkLimitIsNotLowerThanMax(blinkValue, maxActiveValue);
         bool limitChangedTooMuchToSkip = false;
-        float temp2 = MathF.Round(temp, 2);
+        float temp2 = (float)Math.Round(temp, 2);
         if (Math.Abs(temp2 - blinkLimitValidatedLast) > 0.001f)
         {
             limitChangedTooMuchToSkip = true;

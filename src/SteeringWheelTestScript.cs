@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using TMPro;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.RenroTorDevices.XML.SteeringWheel;
-using QuavaVex.RenroTorDevices.SimHub;
 using Assets.Race_Hub_Scripts.Services.SimData;
 
 /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Transform and RectTransform, the object tree with local and
-// world position, rotation and scale.
+// world position, rotation and scale; a RectTransform also holds its size and anchors.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -118,5 +118,7 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
     }
 }

@@ -10,7 +10,6 @@ using QuavaVex.RenroTorDevices.Devices.Pedals;
 using QuavaVex.RenroTorDevices.Enums;
 using QuavaVex.RenroTorDevices.Handlers;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects;
-using Assets.Race_Hub_Scripts.RenroTorDevices.Devices.Pedals;
 using Assets.Race_Hub_Scripts.Util;
 using TMPro;
 using UnityEngine.Events;

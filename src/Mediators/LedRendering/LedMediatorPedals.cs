@@ -9,6 +9,7 @@ using QuavaVex.RenroTorDevices.Devices;
 using QuavaVex.RenroTorDevices.Devices.Pedals;
 using Display.Profile;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
+using Race_Hub_Scripts.RenroTorDevices.DataObjects.Pedals;
 using ServicesAndManagers;
 using Unity.Collections;
 using UnityEngine;

@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.RenroTorDevices.Devices.Wheel
+namespace QuavaVex.RenroTorDevices.Devices.Wheel
 {
     /// <summary>
     /// The hardware id a wheel reports in its factory defaults.

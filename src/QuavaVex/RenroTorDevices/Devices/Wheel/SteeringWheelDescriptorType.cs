@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.RenroTorDevices.Devices.Wheel
+namespace QuavaVex.RenroTorDevices.Devices.Wheel
 {
     /// <summary>
     /// How the wheel presents itself to games: one gamepad, or three.
