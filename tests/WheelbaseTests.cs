@@ -1,0 +1,68 @@
+using System.Linq;
+using Assets.Race_Hub_Scripts.RenroTorDevices;
+using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects.Wheelbase;
+using Assets.Race_Hub_Scripts.RenroTorDevices.Devices.Wheelbase;
+using Player;
+using QuavaVex.RenroTorDevices.Manager;
+using QuavaVex.Services.DAO;
+using ServicesAndManagers;
+using SimulatedHardware;
+using Xunit;
+
+namespace Tests
+{
+    public class WheelbaseTests : EngineFixture
+    {
+        private static void Drain(RenroTorWheelbase wheelbase)
+        {
+            ((SafeFileHandleDAOExtended)wheelbase.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
+        }
+
+        private static string ProfileNames(SimulatedWheelbase simulated)
+        {
+            return string.Join(",", simulated.Current.Profiles.Select(p => System.Text.Encoding.ASCII.GetString(p, 1, 16).TrimEnd('\0')));
+        }
+
+        [Fact]
+        public void WheelbaseIsReadAtConnectAndItsProfilesSettingsAndHighTorqueReachTheDevice()
+        {
+            Scene.Build();
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
+            try
+            {
+                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10);
+                RenroTorWheelbase wheelbase = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+                Assert.Equal("WB00000001", wheelbase.SerialNumber);
+                Assert.Equal(new[] { "Default", "Comfort", "Race" }, wheelbase.Profiles.Select(p => p.Name));
+                Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.systemStatus);
+
+                wheelbase.SetProfileSetting(2, WheelbaseProfileSettings.addr_max_angle, 540);
+                wheelbase.ProfileRename(1, "Renamed");
+                wheelbase.communicationService.AddProfileWithAction(new WheelbaseProfile { Name = "New" });
+                wheelbase.communicationService.DeleteProfileWithAction(2);
+                Drain(wheelbase);
+                Assert.Equal("Default,Comfort,New", ProfileNames(simulated));
+                Assert.Equal(2, wheelbase.CurrentProfile);
+
+                wheelbase.HandsOffDetectionLevel = 2;
+                wheelbase.TorqueSaturationSoundEnabled = true;
+                wheelbase.SaveSettings();
+                Drain(wheelbase);
+                Assert.Equal(6, simulated.Flash.HardwareSettings[(ushort)WheelbaseHardwareSettings.addr_simucube_options]);
+                WaitFor(() => !wheelbase[WheelbaseSimucubeStatusBits.UNSAVED_SETTINGS_BIT].Status && !wheelbase.SaveInProgress);
+
+                wheelbase.communicationService.ActivateHighTorqueWithAction();
+                Drain(wheelbase);
+                Assert.True(wheelbase.HighTorqueModeOn);
+                wheelbase.communicationService.DisableHighTorqueModeWithAction();
+                Drain(wheelbase);
+                Assert.False(wheelbase.HighTorqueModeOn);
+            }
+            finally
+            {
+                SimulatedDevices.Unplug(simulated);
+            }
+        }
+    }
+}
