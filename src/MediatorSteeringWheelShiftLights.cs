@@ -150,7 +150,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
 
     private void OnSettingsChanged(object sender, RaceHubSettingChangedEventArgs eventArgs)
     {
-        if (!eventArgs.Setting.Equals(RaceHubSettingsFloat.OspAudioVolume))
+        if (!eventArgs.Setting.Equals(RaceHubSettingsFloat.OspAudioVolume) || steeringWheel == null)
         {
             return;
         }
@@ -930,6 +930,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         {
             if (steeringWheel == null)
             {
+                autoRpmRunning = false;
                 yield break;
             }
 

@@ -287,6 +287,7 @@ namespace Mediators
             {
                 UnsubscribeFromDevice();
                 renroTorSteeringWheel = null;
+                ActionUtil.RunActionList(newSteeringWheelActions);
                 return;
             }
 
@@ -309,6 +310,7 @@ namespace Mediators
                  renroTorSteeringWheel.FirmwareVersion.UpdateState == UpdateState.UnsupportedTooOld))
             {
                 renroTorSteeringWheel = null;
+                ActionUtil.RunActionList(newSteeringWheelActions);
                 return;
             }
 
@@ -550,7 +552,7 @@ namespace Mediators
                 yield return new WaitForEndOfFrame();
             }
 
-            SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
+            SteeringWheelProfileManager.SetSettingsToProfileAndSave(profileGuid, renroTorSteeringWheel);
             saveRoutineRunning = false;
         }
 

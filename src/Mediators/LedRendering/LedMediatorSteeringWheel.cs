@@ -998,8 +998,8 @@ namespace Mediators.LedRendering {
                     
                     // A pixel darker than clearColor on all three channels counts as off. This
                     // removes dim residue from the render texture.
-                    if (temporaryColor.r < Instance.clearColor.r && temporaryColor.g < Instance.clearColor.g &&
-                        temporaryColor.b < Instance.clearColor.b) {
+                    if (temporaryColor.r < Instance.clearColor.r * 255 && temporaryColor.g < Instance.clearColor.g * 255 &&
+                        temporaryColor.b < Instance.clearColor.b * 255) {
                         temporaryColor = Color.black;
                     }
 
