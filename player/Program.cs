@@ -38,6 +38,8 @@ namespace Player
                 }
             });
             Debug.Log("Player stopped");
+            // As the Unity player's process does, this one ends here, whatever threads the app left running.
+            Environment.Exit(0);
             return 0;
         }
     }

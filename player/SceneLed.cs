@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Controls;
+using Assets.Race_Hub_Scripts.MediatorDevice;
+using Assets.Race_Hub_Scripts.Services.Display.Profile;
+using Mediators.LED;
+using Mediators.LedRendering;
+using QuavaVex.RenroTorDevices;
+using Race_Hub_Scripts.RenroTorDevices.XML;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>
+    /// The LED system of the scene: the LED profiles, the offscreen LED cameras and their render
+    /// textures, the render pacing, the master LED mediator with its sub-panel mediators and idle
+    /// effects, and the pedal, wheelbase and steering-wheel LED mediators with their colour pickers.
+    /// </summary>
+    public static partial class Scene
+    {
+        /// <summary>The LED cameras: each renders its device's LEDs into a texture of this size, one texel per LED position.</summary>
+        private static readonly (CameraRendererCameraIdentifier Identifier, int Width, int Height)[] LedCameras =
+        {
+            (CameraRendererCameraIdentifier.RTTPedals, 64, 1),
+            (CameraRendererCameraIdentifier.RTTWheel, 64, 32),
+            (CameraRendererCameraIdentifier.RTTWheelbaseTop, 16, 4),
+            (CameraRendererCameraIdentifier.RTTWheelbaseLeft, 16, 4),
+            (CameraRendererCameraIdentifier.RTTWheelbaseRight, 16, 4)
+        };
+
+        /// <summary>The idle effects in the idle dropdown's order; Random picks one of the entries between the first and the last.</summary>
+        private static readonly (DeviceIdleModeEffect Effect, string Name)[] IdleEffects =
+        {
+            (DeviceIdleModeEffect.Off, "Off"),
+            (DeviceIdleModeEffect.Random, "Random")
+        };
+
+        private static void BuildLedSystem(Transform canvas)
+        {
+            Transform ledPanel = new GameObject("LedPanel").transform;
+            ledPanel.SetParent(canvas);
+
+            // The LED profiles' folder under the base profiles, beside "Pedals" and "Steering Wheel".
+            Add<ProfileManagerHandler>("ProfileManagerHandler", handler => Set(ProfileManagerHandlerLed(handler), "_profileSubFolderName", "LED"));
+
+            Add<PanelProductGraphicsHandler>("PanelProductGraphicsHandler", graphics =>
+            {
+                graphics.pedalImageTargets = ImageTargets("Pedal", ledPanel);
+                graphics.wheelbaseImageTargets = ImageTargets("Wheelbase", ledPanel);
+                graphics.steeringWheelImageTargets = ImageTargets("SteeringWheel", ledPanel);
+                graphics.pedalProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
+                {
+                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Pedal, deviceClass = SimDeviceClass.Forte },
+                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Pedal, deviceClass = SimDeviceClass.Invicta }
+                };
+                graphics.wheelbaseProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
+                {
+                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Wheelbase, deviceClass = SimDeviceClass.Forte }
+                };
+                graphics.SteeringWheelProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
+                {
+                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.SteeringWheel, deviceClass = SimDeviceClass.Forte, deviceWheelType = SimDeviceWheelType.ForteFormula }
+                };
+            });
+
+            Add<CameraRenderer>("CameraRenderer", renderer => Set(renderer, "cameras", LedCameras.Select(led =>
+            {
+                var camera = new CameraRendererCamera
+                {
+                    renderTexture = new RenderTexture(led.Width, led.Height, 0),
+                    identifier = led.Identifier,
+                    renderMode = RenderMethod.SYNC
+                };
+                Set(camera, "camera", Add<Camera>(led.Identifier.ToString(), parent: renderer.transform));
+                return camera;
+            }).ToList()));
+            // The player's frame is the display sync.
+            Add<DeviceRenderingDirector>("DeviceRenderingDirector", director => Set(director, "ignoreSync", true));
+            Add<FPSTarget>("FPSTarget", fps =>
+            {
+                GameObject debugMenu = new GameObject("DebugMenu");
+                debugMenu.transform.SetParent(canvas);
+                Set(fps, "debugMenu", debugMenu);
+            });
+
+            Add<LedMediatorMaster>("LedMediatorMaster", master =>
+            {
+                Set(master, "_contentPanelHandler", UnityEngine.Object.FindObjectOfType<ContentPanelHandler>());
+                Set(master, "ledMediatorCarAssists", CarAssists(ledPanel));
+                var ledBase = new LedMediatorBase { subPanel = SubPanel(canvas, "LEDCONFIGDENSITY", "LedDevicePanel") };
+                Set(master, "ledMediatorBase", ledBase);
+                Set(ledBase, "_toggleGroupHandler", Add<ToggleGroupHandler>("PedalWheelbaseToggleGroup", group =>
+                {
+                    Set(group, "_toggleTrue", Add<Toggle>("PedalsToggle", toggle => toggle.isOn = true, group.transform));
+                    Set(group, "_toggleFalse", Add<Toggle>("WheelbaseToggle", parent: group.transform));
+                }, ledBase.subPanel.transform));
+                Set(ledBase, "pedalsObjects", Panel("PedalLedObjects", ledBase.subPanel.transform));
+                Set(ledBase, "wheelbaseObjects", Panel("WheelbaseLedObjects", ledBase.subPanel.transform));
+                Set(master, "ledMediatorBrightness", new LedMediatorBrightness { subPanel = SubPanel(canvas, "LEDCONFIGDEFAULT", "LedBrightnessPanel") });
+                Set(master, "ledMediatorIdleMode", new LedMediatorIdleMode { subPanel = SubPanel(canvas, "LEDCONFIGDEFAULT", "LedIdleModePanel") });
+                Set(master, "idleModeBrightnessSlider", SliderHandler("IdleModeBrightnessSlider", ledPanel));
+                Set(master, "idleEffects", IdleEffects.Select(effect =>
+                {
+                    GameObject effectObject = new GameObject("IdleEffect" + effect.Name);
+                    effectObject.transform.SetParent(master.transform);
+                    return new SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>(effect.Effect,
+                        new GameObjectAndName { gameObject = effectObject, displayName = effect.Name });
+                }).ToList());
+                Set(master, "deviceClassesLedAllowed", new List<SimDeviceClass> { SimDeviceClass.Forte, SimDeviceClass.Invicta, SimDeviceClass.LaPrima });
+                Set(master, "ledRenderCameras", LedCameras.Select(led => led.Identifier).ToList());
+                Set(master, "useLEDRenderingInBuild", true);
+            });
+
+            Add<LedMediatorPedals>("LedMediatorPedals", pedals =>
+            {
+                Set(pedals, "materialrenderVizualization", new Material());
+                Set(pedals, "materialrenderVizualizationClutch", new Material());
+                DeviceLedControls(pedals, "Pedal", ledPanel);
+            });
+            Add<LedMediatorWheelbase>("LedMediatorWheelbase", wheelbase =>
+            {
+                Set(wheelbase, "materialrenderVizualizationLeft", new Material());
+                Set(wheelbase, "materialrenderVizualizationTop", new Material());
+                Set(wheelbase, "materialrenderVizualizationRight", new Material());
+                DeviceLedControls(wheelbase, "Wheelbase", ledPanel);
+            });
+            Add<LedMediatorSteeringWheel>("LedMediatorSteeringWheel", wheel =>
+            {
+                Set(wheel, "materialrenderVizualization", new Material());
+                Set(wheel, "clearColor", new Color(7f / 255, 7f / 255, 7f / 255, 1f));
+            });
+            Add<WheelbaseDataMediator>("WheelbaseDataMediator");
+        }
+
+        private static object ProfileManagerHandlerLed(ProfileManagerHandler handler)
+        {
+            return typeof(ProfileManagerHandler).GetField("_LED", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(handler);
+        }
+
+        /// <summary>The car-assist and flag LED menus, the idle-effect dropdown and the flag-mode radio buttons.</summary>
+        private static LedMediatorCarAssists CarAssists(Transform ledPanel)
+        {
+            var carAssists = new LedMediatorCarAssists { subPanel = Panel("LedCarAssistsPanel", ledPanel) };
+            Transform panel = carAssists.subPanel.transform;
+            Transform carAssistParent = Panel("CarAssistLedMenuItems", panel).transform;
+            Transform flagsParent = Panel("FlagLedMenuItems", panel).transform;
+            Set(carAssists, "carAssistParentLedMenuItem", carAssistParent);
+            Set(carAssists, "flagsParentLedMenuItem", flagsParent);
+            Set(carAssists, "ledFlagsRadioButtonGroup", Add<RadioButtonGroup>("FlagLedModeRadioButtons", radio => Set(radio, "_radioButtons", new List<Toggle>
+            {
+                Add<Toggle>("SteeringWheelOnly", toggle => toggle.isOn = true, radio.transform),
+                Add<Toggle>("AllDevices", parent: radio.transform)
+            }), panel));
+
+            var prefabs = new LedPrefabDataHandler();
+            Set(prefabs, "ledMenuItemPrefab", LedMenuItem("LedMenuItem", null));
+            prefabs.LedMenuItemHandlerMaster = new[] { DisplayLayoutElementType.LEDEFFECTCAR, DisplayLayoutElementType.LEDEFFECTFLAG }
+                .Select(type => new SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler>(type, LedMenuItem(type + "MasterRow", panel)))
+                .ToList();
+            Set(carAssists, "ledPrefabDataHandler", prefabs);
+
+            Set(carAssists, "IdlePanelSettingsExplainer", Add<SettingExplainerHandler>("IdleEffectSetting", explainer =>
+                explainer.dropdownObject = Add<DropDownMenuHandler>("IdleEffectDropdown", dropdown =>
+                    Set(dropdown, "_dropdown", dropdown.gameObject.AddComponent<TMP_Dropdown>()), explainer.transform).gameObject, panel));
+            Set(carAssists, "flagPageFoldoutMenuButton", Add<FoldoutMenuButton>("FlagFoldoutButton", foldout =>
+                Set(foldout, "_button", foldout.gameObject.AddComponent<Button>()), flagsParent));
+            Set(carAssists, "editNonConnectedToggle", ToggleButton("EditNonConnectedDevices", panel));
+            return carAssists;
+        }
+
+        /// <summary>
+        /// A row of the LED effect menus: title, tooltip, demo button and a toggle per device. With no
+        /// parent it is the row prefab, kept inactive out of the scene's way.
+        /// </summary>
+        private static LedMenuItemHandler LedMenuItem(string name, Transform parent)
+        {
+            LedMenuItemHandler row = Add<LedMenuItemHandler>(name, item =>
+            {
+                Set(item, "title", Add<TextMeshProUGUI>("Title", parent: item.transform));
+                Set(item, "toolTipText", Add<TextMeshProUGUI>("ToolTip", parent: item.transform));
+                Set(item, "demoButton", Add<Button>("DemoButton", parent: item.transform));
+                Set(item, "deviceToggles", new[] { SimDeviceType.Pedal, SimDeviceType.SteeringWheel, SimDeviceType.Wheelbase }
+                    .Select(device => new SerializableKeyValuePair<SimDeviceType, Toggle>(device, Add<Toggle>(device + "Toggle", parent: item.transform)))
+                    .ToList());
+            }, parent);
+            if (parent == null)
+            {
+                row.gameObject.SetActive(false);
+            }
+            return row;
+        }
+
+        /// <summary>The LED controls of the pedal or wheelbase panel: colour picker, on/off button, default-colour button.</summary>
+        private static void DeviceLedControls(Component mediator, string device, Transform ledPanel)
+        {
+            Transform panel = Panel(device + "LedControls", ledPanel).transform;
+            Set(mediator, "_LEDCanvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
+            Set(mediator, "_colorPickerHSV", Add<LEDColorPickerHSV>(device + "ColorPicker", picker =>
+            {
+                Set(picker, "_hueSlider", SliderHandler("Hue", picker.transform));
+                Set(picker, "_saturationSlider", SliderHandler("Saturation", picker.transform));
+                Set(picker, "_brightnessSlider", SliderHandler("Brightness", picker.transform, 1f));
+            }, panel));
+            Set(mediator, "_toggleButtonHandler", ToggleButton(device + "LedToggle", panel));
+            Set(mediator, "_defaultColorButton", Add<Button>(device + "DefaultColorButton", parent: panel));
+        }
+
+        private static SliderHandler SliderHandler(string name, Transform parent, float value = 0f)
+        {
+            return Add<SliderHandler>(name, handler =>
+            {
+                Set(handler, "_slider", Add<Slider>("Slider", slider => slider.SetValueWithoutNotify(value), handler.transform));
+                Set(handler, "_valueText", Add<TextMeshProUGUI>("Value", parent: handler.transform));
+            }, parent);
+        }
+
+        private static ToggleButtonHandler ToggleButton(string name, Transform parent)
+        {
+            return Add<ToggleButtonHandler>(name, handler => Set(handler, "_toggle", Add<Toggle>("Toggle", parent: handler.transform)), parent);
+        }
+
+        private static ProductGraphicsImageTargets ImageTargets(string device, Transform parent)
+        {
+            return new ProductGraphicsImageTargets
+            {
+                productImages = new List<Image> { Add<Image>(device + "ProductImage", parent: parent) },
+                ProductLEDImages = new List<Image> { Add<Image>(device + "ProductLedImage", parent: parent) }
+            };
+        }
+
+        private static GameObject Panel(string name, Transform parent)
+        {
+            var panel = new GameObject(name);
+            panel.transform.SetParent(parent);
+            return panel;
+        }
+
+        /// <summary>A sub-panel inside the named LED configuration panel (made by BuildNavigation).</summary>
+        private static GameObject SubPanel(Transform canvas, string panelName, string name)
+        {
+            return Panel(name, FindChild(canvas, panelName) ?? canvas);
+        }
+
+        private static Transform FindChild(Transform parent, string name)
+        {
+            for (int i = 0; i < parent.childCount; i++)
+            {
+                Transform child = parent.GetChild(i);
+                if (child.gameObject.name == name)
+                {
+                    return child;
+                }
+                Transform found = FindChild(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+}
