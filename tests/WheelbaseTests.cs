@@ -64,5 +64,28 @@ namespace Tests
                 SimulatedDevices.Unplug(simulated);
             }
         }
+
+        [Fact]
+        public void RenderedFramesReachTheWheelbaseLedsInSequences()
+        {
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+            Scene.Build();
+            var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
+            try
+            {
+                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 15);
+                int framesBefore = simulated.LedFramesShown;
+                for (int i = 0; i < 100 && simulated.LedFramesShown <= framesBefore + 2; i++)
+                {
+                    RunFrames(1, 0.02f);
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.True(simulated.LedFramesShown > framesBefore + 2);
+            }
+            finally
+            {
+                SimulatedDevices.Unplug(simulated);
+            }
+        }
     }
 }
