@@ -28,6 +28,7 @@ namespace Tests
         {
             Scene.Build();
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
             var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
             try
             {
@@ -70,6 +71,7 @@ namespace Tests
         {
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             Scene.Build();
+            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
             var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
             try
             {
