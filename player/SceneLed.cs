@@ -131,8 +131,52 @@ namespace Player
             {
                 Set(wheel, "materialrenderVizualization", new Material());
                 Set(wheel, "clearColor", new Color(7f / 255, 7f / 255, 7f / 255, 1f));
+                Set(wheel, "WheelLedMaps", new[] { ForteFormulaLedMap() });
             });
             Add<WheelbaseDataMediator>("WheelbaseDataMediator");
+        }
+
+        /// <summary>
+        /// The Forte Formula wheel's 37 LEDs in the wheel's order, one texel each along the first
+        /// row of the RTTWheel texture: 10 rev LEDs, 6 flag LEDs, 12 push buttons, the left and
+        /// right switches (3 LEDs each) and the 3 rotary switches (1 LED each). The push buttons
+        /// and switches light up from their input layer while pressed.
+        /// </summary>
+        private static SteeringWheelLayoutAndLedMap ForteFormulaLedMap()
+        {
+            const int rpm = 0, flags = 10, buttons = 16, switches = 28, encoders = 34, ledCount = 37;
+            List<int> Range(int start, int count) => Enumerable.Range(start, count).ToList();
+            SerializableKeyValuePair<int, LedColorPriorityHandler> Input(int led, ServicesAndManagers.DeviceInputType input, int index) =>
+                new SerializableKeyValuePair<int, LedColorPriorityHandler>(led, new LedColorPriorityHandler
+                {
+                    overrideColorStyle = true,
+                    color = new Color(1f, 1f, 1f),
+                    _tweenDataHandler = new PrioritizedTweenDataHandler
+                    {
+                        dataPriorityType = DataPriorityType.DeviceInput,
+                        identifierDeviceInput = input,
+                        buttonIndex = index,
+                        priorityLevel = 100,
+                        tweenType = TweenType.NONE
+                    }
+                });
+            return new SteeringWheelLayoutAndLedMap
+            {
+                wheelLayoutType = SimDeviceWheelType.ForteFormula,
+                wheelLedMap = Enumerable.Range(0, ledCount).Select(led => new Vector2Int(led, 0)).ToArray(),
+                rpmLedIndexes = Range(rpm, flags - rpm),
+                flagLedIndexes = Range(flags, buttons - flags),
+                rockerSwitchLedIndexes = Enumerable.Range(0, 2)
+                    .Select(i => new SerializableKeyValuePair<int, List<int>>(i, Range(switches + 3 * i, 3))).ToList(),
+                absoluteEncoderLedIndexes = Enumerable.Range(0, 3)
+                    .Select(i => new SerializableKeyValuePair<int, List<int>>(i, Range(encoders + i, 1))).ToList(),
+                // Push buttons first: a button LED is looked up by its index alone.
+                buttonInputLayer = Enumerable.Range(0, switches - buttons)
+                    .Select(i => Input(buttons + i, ServicesAndManagers.DeviceInputType.SteeringWheelButton, i))
+                    .Concat(Enumerable.Range(0, encoders - switches)
+                        .Select(i => Input(switches + i, ServicesAndManagers.DeviceInputType.SteeringWheelRockerSwitch, i / 3)))
+                    .ToList()
+            };
         }
 
         private static object ProfileManagerHandlerLed(ProfileManagerHandler handler)

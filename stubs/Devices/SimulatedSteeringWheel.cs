@@ -19,7 +19,7 @@ namespace SimulatedHardware
         public byte HardwareId = 1;
         /// <summary>0: one gamepad, 1: three gamepads.</summary>
         public byte HidDescriptorType = 1;
-        public byte LedOverallState = 1;
+        public byte LedOverallState = 3;
         public readonly byte[] ClutchConnection = { 1, 1 };
         public readonly byte[][] ClutchSettings = { new byte[3], new byte[3] };
         public readonly byte[] RotaryModes = new byte[3];
