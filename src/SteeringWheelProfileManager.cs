@@ -1,11 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using QuavaVex.RenroTorDevices.Devices.Wheel;
-using QuavaVex.Services;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.RenroTorDevices.XML.SteeringWheel;
 using ServicesAndManagers;
@@ -18,8 +13,8 @@ using UnityEngine;
 /// </summary>
 public class SteeringWheelProfileManager : SingletonMonoBehaviour<SteeringWheelProfileManager>
 {
-    private static readonly Dictionary<Guid, RenroTorSteeringWheelProfileXML> Profiles = new Dictionary<Guid, RenroTorSteeringWheelProfileXML>();
-    private static bool _profilesLoaded;
+    private static readonly XmlProfileStore<RenroTorSteeringWheelProfileXML> Profiles =
+        new XmlProfileStore<RenroTorSteeringWheelProfileXML>("steering wheel profile", () => ProfileFolder, profile => profile.guid);
 
     [SerializeField] public bool AutoImport;
     public bool AutoImportComplete { get; private set; }
@@ -43,10 +38,7 @@ public class SteeringWheelProfileManager : SingletonMonoBehaviour<SteeringWheelP
 
     public static Guid GetGuidForDefaultProfile(RenroTorSteeringWheel wheel)
     {
-        using (MD5 md5 = MD5.Create())
-        {
-            return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes($"SteeringWheel|{wheel.GetDeviceIdentifier().DeviceClass}|{wheel.SerialNumber}")));
-        }
+        return XmlProfileStore<RenroTorSteeringWheelProfileXML>.GuidFor("SteeringWheel", wheel.GetDeviceIdentifier().DeviceClass, wheel.SerialNumber);
     }
 
     /// <summary>The wheel's default profile, or null before one was saved.</summary>
@@ -57,59 +49,19 @@ public class SteeringWheelProfileManager : SingletonMonoBehaviour<SteeringWheelP
 
     public static RenroTorSteeringWheelProfileXML GetProfile(Guid guid)
     {
-        lock (Profiles)
-        {
-            LoadProfiles();
-            return Profiles.TryGetValue(guid, out RenroTorSteeringWheelProfileXML profile) ? profile : null;
-        }
+        return Profiles.Get(guid);
     }
 
     /// <summary>Stores the wheel's current settings under the GUID and writes the file.</summary>
     public static void SetSettingsToProfileAndSave(Guid guid, RenroTorSteeringWheel wheel)
     {
-        Save(new RenroTorSteeringWheelProfileXML(wheel) { guid = guid });
+        Profiles.Save(new RenroTorSteeringWheelProfileXML(wheel) { guid = guid });
     }
 
     /// <summary>Stores an imported profile and tells the listeners, which apply it.</summary>
     public static void AddProfile(RenroTorSteeringWheelProfileXML profile)
     {
-        Save(profile);
+        Profiles.Save(profile);
         profileAddedEvent?.Invoke(null, profile);
-    }
-
-    private static void Save(RenroTorSteeringWheelProfileXML profile)
-    {
-        lock (Profiles)
-        {
-            LoadProfiles();
-            Profiles[profile.guid] = profile;
-            XMLImportExportService.Write(profile, Path.Combine(ProfileFolder, profile.guid + ".xml"));
-        }
-    }
-
-    private static void LoadProfiles()
-    {
-        if (_profilesLoaded)
-        {
-            return;
-        }
-        _profilesLoaded = true;
-        if (!Directory.Exists(ProfileFolder))
-        {
-            return;
-        }
-        foreach (string path in Directory.GetFiles(ProfileFolder, "*.xml"))
-        {
-            try
-            {
-                RenroTorSteeringWheelProfileXML profile = XMLImportExportService.Read<RenroTorSteeringWheelProfileXML>(path);
-                Profiles[profile.guid] = profile;
-            }
-            catch (Exception e)
-            {
-                ErrorInformer.AddErrorMessage($"The steering wheel profile {path} can't be read");
-                ErrorInformer.AddException(e);
-            }
-        }
     }
 }

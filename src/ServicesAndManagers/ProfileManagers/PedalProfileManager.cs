@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using QuavaVex.RenroTorDevices.Devices.Pedals;
-using QuavaVex.Services;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.RenroTorDevices.XML.Pedals;
@@ -20,8 +17,8 @@ namespace ServicesAndManagers.ProfileManagers
     /// </summary>
     public class PedalProfileManager : SingletonMonoBehaviour<PedalProfileManager>
     {
-        private static readonly Dictionary<Guid, RenroTorPedalProfileXML> Profiles = new Dictionary<Guid, RenroTorPedalProfileXML>();
-        private static bool _profilesLoaded;
+        private static readonly XmlProfileStore<RenroTorPedalProfileXML> Profiles =
+            new XmlProfileStore<RenroTorPedalProfileXML>("pedal profile", () => ProfileFolder, profile => profile.guid);
 
         [SerializeField] private List<PedalDefaultProfileXmlContainer> defaultProfiles = new List<PedalDefaultProfileXmlContainer>();
 
@@ -31,10 +28,7 @@ namespace ServicesAndManagers.ProfileManagers
 
         public static Guid GetGuidForDefaultProfile(RenroTorPedal pedal)
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes($"Pedal|{pedal.GetDeviceIdentifier().DeviceClass}|{pedal.SerialNumber}")));
-            }
+            return XmlProfileStore<RenroTorPedalProfileXML>.GuidFor("Pedal", pedal.GetDeviceIdentifier().DeviceClass, pedal.SerialNumber);
         }
 
         /// <summary>
@@ -44,7 +38,7 @@ namespace ServicesAndManagers.ProfileManagers
         public static RenroTorPedalProfileXML GetDefaultProfileForPedal(RenroTorPedal pedal)
         {
             Guid guid = GetGuidForDefaultProfile(pedal);
-            lock (Profiles)
+            lock (Profiles.SyncRoot)
             {
                 RenroTorPedalProfileXML profile = GetProfile(guid);
                 if (profile != null)
@@ -62,24 +56,20 @@ namespace ServicesAndManagers.ProfileManagers
 
                 profile = DeepCopy.DeepCopier.Copy(container.ProfileXML);
                 profile.guid = guid;
-                Profiles[guid] = profile;
+                Profiles.Keep(profile);
                 return profile;
             }
         }
 
         public static RenroTorPedalProfileXML GetProfile(Guid guid)
         {
-            lock (Profiles)
-            {
-                LoadProfiles();
-                return Profiles.TryGetValue(guid, out RenroTorPedalProfileXML profile) ? profile : null;
-            }
+            return Profiles.Get(guid);
         }
 
         /// <summary>Stores the pedal's current settings under the GUID and writes the file.</summary>
         public static void SetSettingsToProfileAndSave(Guid guid, RenroTorPedal pedal)
         {
-            lock (Profiles)
+            lock (Profiles.SyncRoot)
             {
                 RenroTorPedalProfileXML profile = GetProfile(guid);
                 if (profile == null)
@@ -90,51 +80,15 @@ namespace ServicesAndManagers.ProfileManagers
                 {
                     profile.SetSettingsFromPedal(pedal);
                 }
-                Save(profile);
+                Profiles.Save(profile);
             }
         }
 
         /// <summary>Stores an imported profile and tells the listeners, which apply it.</summary>
         public static void AddProfile(RenroTorPedalProfileXML profile)
         {
-            Save(profile);
+            Profiles.Save(profile);
             profileAddedEvent?.Invoke(null, profile);
-        }
-
-        private static void Save(RenroTorPedalProfileXML profile)
-        {
-            lock (Profiles)
-            {
-                LoadProfiles();
-                Profiles[profile.guid] = profile;
-                XMLImportExportService.Write(profile, Path.Combine(ProfileFolder, profile.guid + ".xml"));
-            }
-        }
-
-        private static void LoadProfiles()
-        {
-            if (_profilesLoaded)
-            {
-                return;
-            }
-            _profilesLoaded = true;
-            if (!Directory.Exists(ProfileFolder))
-            {
-                return;
-            }
-            foreach (string path in Directory.GetFiles(ProfileFolder, "*.xml"))
-            {
-                try
-                {
-                    RenroTorPedalProfileXML profile = XMLImportExportService.Read<RenroTorPedalProfileXML>(path);
-                    Profiles[profile.guid] = profile;
-                }
-                catch (Exception e)
-                {
-                    ErrorInformer.AddErrorMessage($"The pedal profile {path} can't be read");
-                    ErrorInformer.AddException(e);
-                }
-            }
         }
     }
 }
