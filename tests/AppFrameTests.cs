@@ -130,11 +130,18 @@ namespace Tests
             using (Process player = Process.Start(start))
             {
                 player.StandardInput.Close();
-                string output = player.StandardOutput.ReadToEnd();
-                Assert.True(player.WaitForExit(30000));
-                Assert.True(player.ExitCode == 0, player.StandardError.ReadToEnd());
-                Assert.Contains("Player started", output);
-                Assert.Contains("Player stopped", output);
+                // Both streams are read while waiting, so the 30 s bound holds and a full pipe can't stall the player.
+                var output = player.StandardOutput.ReadToEndAsync();
+                var errors = player.StandardError.ReadToEndAsync();
+                bool exited = player.WaitForExit(30000);
+                if (!exited)
+                {
+                    player.Kill();
+                }
+                Assert.True(exited, output.Result);
+                Assert.True(player.ExitCode == 0, errors.Result);
+                Assert.Contains("Player started", output.Result);
+                Assert.Contains("Player stopped", output.Result);
             }
         }
     }
