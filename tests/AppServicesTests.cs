@@ -161,6 +161,7 @@ namespace Tests
             Task.Run(() =>
             {
                 InputLockerManager.EnableInputLocker();
+                InputLockerManager.SetSpinnerEnable(false);
                 InputLockerManager.SetLoadingBarEnable(true);
                 InputLockerManager.SetLoadingBarValueNormalized(0.5f);
                 InputLockerManager.SetMessageTextEnable(true);

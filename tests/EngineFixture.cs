@@ -28,6 +28,8 @@ namespace Tests
         protected EngineFixture()
         {
             PlayerLoop.Reset();
+            // A quit in an earlier test leaves the app's quitting flag set.
+            ApplicationQuitManager.IsQuitting = false;
             Console.SetOut(Log);
         }
 

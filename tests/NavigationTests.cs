@@ -164,7 +164,11 @@ namespace Tests
             Assert.Equal(new[] { "https://support.racehub.example", "https://store.racehub.example" }, File.ReadAllLines(opened).OrderByDescending(l => l.Contains("support")));
 
             items["Exit RaceHub"].PerformClick();
-            Assert.True(PlayerLoop.HasQuit);
+            WaitFor(() =>
+            {
+                RunFrames(1, 0.02f);
+                return PlayerLoop.HasQuit;
+            }, 10);
         }
 
         [Fact]

@@ -1,0 +1,55 @@
+using System.IO;
+using System.Linq;
+using Player;
+using QuavaVex.RenroTorDevices.Devices.Pedals;
+using QuavaVex.RenroTorDevices.Manager;
+using QuavaVex.Services.SoftwareUpdate;
+using ServicesAndManagers;
+using SimulatedHardware;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ApplicationQuitTests : EngineFixture
+    {
+        [Fact]
+        public void QuitRunsTheSequenceAndIsRefusedDuringAFirmwareUpdate()
+        {
+            Scene.Build();
+            RunFrames(2);
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+            var simulated = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
+            try
+            {
+                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Any(), 10);
+                RenroTorPedal pedal = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Single();
+                RunFrames(5);
+
+                SoftwareUpdateService.IsUpdatingFirmware = true;
+                Application.Quit();
+                RunFrames(10);
+                Assert.False(PlayerLoop.HasQuit || ApplicationQuitManager.IsQuitting);
+                SoftwareUpdateService.IsUpdatingFirmware = false;
+
+                Application.Quit();
+                Assert.False(PlayerLoop.HasQuit);
+                RunFrames(1);
+                Assert.True(InputLockerManager.IsInputLockerActive());
+                WaitFor(() =>
+                {
+                    RunFrames(1, 0.02f);
+                    return PlayerLoop.HasQuit;
+                }, 10);
+                Assert.True(pedal.disposed);
+                Assert.Contains("--- Running Quit Actions ---", File.ReadAllText(LogFileManager.Instance.LogFilePath));
+            }
+            finally
+            {
+                SoftwareUpdateService.IsUpdatingFirmware = false;
+                SimulatedDevices.Unplug(simulated);
+            }
+        }
+    }
+}
