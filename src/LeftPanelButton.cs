@@ -95,8 +95,8 @@ public class LeftPanelButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
         activated = true;
         button.interactable = true;
-        // Applies default colors directly without changing buttonState, so a later UpdateGraphics
-        // uses whatever state was stored before.
+        // Applies default colors directly; the state follows, so a theme change repaints it as active.
+        CheckState();
         ButtonActiveDefault();
     }
 

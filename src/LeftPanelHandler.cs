@@ -22,11 +22,24 @@ public class LeftPanelHandler : MonoBehaviour
         // end up enabled.
         DeviceDeactivateAll();
         ActivateAlwaysActiveButtons();
+        GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChangedEvent;
 
         // Test activation runs only in debug builds or the editor, never in release players.
         if (Debug.isDebugBuild || Application.isEditor)
         {
             DeviceTest();
+        }
+    }
+
+    private void OnDeviceChangedEvent(object sender, DeviceChangedEventArgs e)
+    {
+        if (e.eventType == DeviceChangedEventType.Added)
+        {
+            DeviceActivate(e.deviceIdentifier.DeviceType);
+        }
+        else if (e.eventType == DeviceChangedEventType.Removed)
+        {
+            DeviceDeactivate(e.deviceIdentifier.DeviceType);
         }
     }
 

@@ -1,0 +1,67 @@
+using System.Linq;
+using Player;
+using QuavaVex.RenroTorDevices.Manager;
+using ServicesAndManagers;
+using SimulatedHardware;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class AppJoinTests : EngineFixture
+    {
+        private static bool Enabled(string sideButton)
+        {
+            return Object.FindObjectsOfType<LeftPanelButton>().Single(b => b.name == sideButton).button.interactable;
+        }
+
+        [Fact]
+        public void ConnectedDevicesAreListedGiveNormalizedInputsAndEnableTheirSideMenuButtons()
+        {
+            Scene.Build();
+            RunFrames(2);
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() =>
+            {
+                RunFrames(1);
+                return !GlobalDeviceManager.ConnectedRenroTorDevices.Any();
+            });
+            RunFrames(2);
+            Assert.False(Enabled("DEVICEPEDAL") || Enabled("DEVICESTEERINGWHEEL") || Enabled("DEVICEWHEELBASE"));
+            Assert.True(Enabled("SETTINGS"));
+            var pedal = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
+            var wheel = SimulatedDevices.Plug(new SimulatedSteeringWheel());
+            var wheelbase = SimulatedDevices.Plug(new SimulatedWheelbase());
+            try
+            {
+                pedal.RawInputs[(int)PedalPin.Brake] = 60000;
+                wheel.Buttons1 = 1u << 3;
+                wheelbase.Angle = 225;
+                WaitFor(() =>
+                {
+                    RunFrames(1);
+                    return GlobalDeviceManager.ConnectedRenroTorDevices.Count == 3 && Enabled("DEVICEPEDAL") && Enabled("DEVICESTEERINGWHEEL") && Enabled("DEVICEWHEELBASE")
+                        && DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) > 0.9f
+                        && DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3) == 1
+                        && DeviceInputService.GetDeviceInput(DeviceInputType.WheelbaseAngle) == 0.75f;
+                }, 15);
+                Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 2));
+                Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 999));
+
+                SimulatedDevices.Unplug(wheel);
+                WaitFor(() =>
+                {
+                    RunFrames(1);
+                    return !Enabled("DEVICESTEERINGWHEEL");
+                }, 10);
+                Assert.True(Enabled("DEVICEPEDAL") && Enabled("SETTINGS"));
+            }
+            finally
+            {
+                SimulatedDevices.Unplug(pedal);
+                SimulatedDevices.Unplug(wheel);
+                SimulatedDevices.Unplug(wheelbase);
+            }
+        }
+    }
+}
