@@ -3,6 +3,7 @@ using System.Linq;
 using Player;
 using QuavaVex.RenroTorDevices.Devices.Pedals;
 using QuavaVex.RenroTorDevices.Manager;
+using QuavaVex.Services.DAO;
 using QuavaVex.Services.SoftwareUpdate;
 using ServicesAndManagers;
 using SimulatedHardware;
@@ -25,13 +26,20 @@ namespace Tests
             {
                 WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Any(), 10);
                 RenroTorPedal pedal = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Single();
-                RunFrames(5);
+                WaitFor(() =>
+                {
+                    RunFrames(1);
+                    return MediatorPedalsMaster.CurrentPedal == pedal;
+                });
+                MediatorPedalsMaster.SaveSettingsToCurrentPedal();
 
                 SoftwareUpdateService.IsUpdatingFirmware = true;
                 Application.Quit();
                 RunFrames(10);
                 Assert.False(PlayerLoop.HasQuit || ApplicationQuitManager.IsQuitting);
                 SoftwareUpdateService.IsUpdatingFirmware = false;
+                ((SafeFileHandleDAOExtended)pedal.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
+                int saves = simulated.SaveCount;
 
                 Application.Quit();
                 Assert.False(PlayerLoop.HasQuit);
@@ -43,6 +51,7 @@ namespace Tests
                     return PlayerLoop.HasQuit;
                 }, 10);
                 Assert.True(pedal.disposed);
+                Assert.True(simulated.SaveCount > saves);
                 Assert.Contains("--- Running Quit Actions ---", File.ReadAllText(LogFileManager.Instance.LogFilePath));
             }
             finally
