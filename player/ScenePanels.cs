@@ -5,9 +5,12 @@ using Assets.Race_Hub_Scripts.Util;
 using Handlers.Pedals;
 using Mediators;
 using Mediators.Pedals;
+using QuavaVex.RenroTorDevices;
 using QuavaVex.RenroTorDevices.Handlers;
 using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;
+using Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using Race_Hub_Scripts.RenroTorDevices.XML;
+using Race_Hub_Scripts.RenroTorDevices.XML.Pedals;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -270,6 +273,27 @@ namespace Player
             });
         }
 
+        /// <summary>
+        /// The base profile of each pedal kind (no deadzones, linear maps, maps off, the factory
+        /// brake calibration), which a pedal without a saved profile starts from and takes as its
+        /// profile id.
+        /// </summary>
+        private static List<PedalDefaultProfileXmlContainer> PedalDefaultProfiles()
+        {
+            var kinds = new[]
+            {
+                (SimDeviceClass.Forte, false, RenroTorPedalHardwareId.Forte), (SimDeviceClass.Forte, true, RenroTorPedalHardwareId.ForteS),
+                (SimDeviceClass.Invicta, false, RenroTorPedalHardwareId.Invicta), (SimDeviceClass.Invicta, true, RenroTorPedalHardwareId.InvictaS)
+            };
+            return kinds.Select((kind, i) =>
+            {
+                var container = new PedalDefaultProfileXmlContainer { guidStr = "5e1f0000-0000-4000-8000-00000000000" + i };
+                Set(container, "identifier", new RenroTorPedalIdentifier(SimDeviceType.Pedal, kind.Item1, SimDeviceManufacturer.Calvelin, kind.Item2, kind.Item3));
+                Set(container, "profileXML", new RenroTorPedalProfileXML { brakeCalibrationMax = 60000 });
+                return container;
+            }).ToList();
+        }
+
         /// <summary>One pedal's map: the graph editor with its point sliders, the graph and the input marker.</summary>
         private static PedalMapDataHandler PedalMap(PedalPin pin, Transform parent)
         {
@@ -281,7 +305,7 @@ namespace Player
                     {
                         RectTransform area = Add<RectTransform>("GraphArea", parent: editor.transform);
                         Set(editor, "graphArea", area);
-                        Button template = Add<Button>("PointButtonTemplate", parent: editor.transform);
+                        Button template = Add<RectTransform>("PointButtonTemplate", parent: editor.transform).gameObject.AddComponent<Button>();
                         template.gameObject.SetActive(false);
                         Set(editor, "pointButtonTemplate", template);
                         Set(editor, "sliderPosition", SliderHandler("PointPositionSlider", editor.transform));

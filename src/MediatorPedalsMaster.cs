@@ -209,11 +209,10 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         // so both match.
         CurrentPedal.ApplyProfile(profileXML);
 
-        PedalProfileManager.GetDefaultProfileForPedal(CurrentPedal).SetSettingsFromPedal(CurrentPedal);
-
-        // The half-second wait gives the device time to take the new values before the view
-        // renders and panels refresh.
+        // The half-second wait gives the device time to take the new values before they are
+        // copied, the view renders and panels refresh.
         yield return new WaitForSeconds(.5f);
+        PedalProfileManager.GetDefaultProfileForPedal(CurrentPedal).SetSettingsFromPedal(CurrentPedal);
         RTT3DCameraUtil.instance.HandleRender1Frame();
         OnPanelEnable();
         // A zero delay resets the countdown to its minimum so the imported profile is written
@@ -551,12 +550,24 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         Instance.saveDelay = delay >= 0 ? delay : Instance.saveDelayDefaultSeconds;
         
         //save to profile
-        PedalProfileManager.SetSettingsToProfileAndSave(PedalProfileManager.GetGuidForDefaultProfile(CurrentPedal), CurrentPedal);
+        Instance.StartCoroutine(Instance.CO_SaveToProfile(CurrentPedal));
 
         // The profile is written on every call, but the device write only happens once per pending
         // coroutine; IsSaving stays true until that write runs.
         if (!Instance.IsSaving)
             Instance.saveCoroutine = Instance.StartCoroutine(Instance.CO_SaveWithDelay());
+    }
+
+    /// <summary>
+    /// The changes were only queued to the device; the pedal holds the new values once its queue
+    /// has run, so the profile takes them only then.
+    /// </summary>
+    private IEnumerator CO_SaveToProfile(RenroTorPedal pedal)
+    {
+        while (!pedal.SafeFileHandleDAO.IsQueueEmptyAndTasksDone())
+            yield return null;
+
+        PedalProfileManager.SetSettingsToProfileAndSave(PedalProfileManager.GetGuidForDefaultProfile(pedal), pedal);
     }
 
     public static void Move3DModelToFixedTransform()
