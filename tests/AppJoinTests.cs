@@ -1,4 +1,5 @@
 using System.Linq;
+using Mediators.LedRendering;
 using Player;
 using QuavaVex.RenroTorDevices.Manager;
 using ServicesAndManagers;
@@ -47,6 +48,16 @@ namespace Tests
                 }, 15);
                 Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 2));
                 Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 999));
+
+                // Opening a content panel tells its master mediator, and the one it leaves.
+                Object.FindObjectsOfType<LeftPanelButton>().Single(b => b.name == "DEVICEPEDAL").button.onClick.Invoke();
+                RunFrames(1);
+                Assert.True(MediatorPedalsMaster.PedalUiActive);
+                Assert.Equal(LedMediatorState.Idle, LedMediatorMaster.Instance.mediatorStateCurrent);
+                Object.FindObjectsOfType<LeftPanelButton>().Single(b => b.name == "LEDCONFIG").button.onClick.Invoke();
+                RunFrames(1);
+                Assert.False(MediatorPedalsMaster.PedalUiActive);
+                Assert.Equal(LedMediatorState.IdleNoEffects, LedMediatorMaster.Instance.mediatorStateCurrent);
 
                 SimulatedDevices.Unplug(wheel);
                 WaitFor(() =>

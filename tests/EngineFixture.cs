@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -53,6 +54,13 @@ namespace Tests
 
         public void Dispose()
         {
+            // The next test starts with no device left over from this one.
+            SimulatedHardware.SimulatedDevices.UnplugAll();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while ((QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.ConnectedRenroTorDevices.Any() || QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.InitializingRenroTorDevices.Any()) && clock.Elapsed.TotalSeconds < 10)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
             Console.SetOut(_console);
             PlayerLoop.Reset();
         }
