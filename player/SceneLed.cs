@@ -8,9 +8,11 @@ using Mediators.LED;
 using Mediators.LedRendering;
 using QuavaVex.RenroTorDevices;
 using Race_Hub_Scripts.RenroTorDevices.XML;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Video;
 
 namespace Player
 {
@@ -53,20 +55,20 @@ namespace Player
                 graphics.steeringWheelImageTargets = ImageTargets("SteeringWheel", ledPanel);
                 graphics.pedalProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
                 {
-                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Pedal, deviceClass = SimDeviceClass.Forte },
-                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Pedal, deviceClass = SimDeviceClass.Invicta }
+                    ProductGraphics(SimDeviceType.Pedal, SimDeviceClass.Forte, "FortePedals"),
+                    ProductGraphics(SimDeviceType.Pedal, SimDeviceClass.Invicta, "InvictaPedals")
                 };
                 graphics.wheelbaseProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
                 {
-                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.Wheelbase, deviceClass = SimDeviceClass.Forte }
+                    ProductGraphics(SimDeviceType.Wheelbase, SimDeviceClass.Forte, "ForteWheelbase")
                 };
                 graphics.SteeringWheelProductGraphicsDataHandlers = new List<ProductGraphicsDataHandler>
                 {
-                    new ProductGraphicsDataHandler { deviceType = SimDeviceType.SteeringWheel, deviceClass = SimDeviceClass.Forte, deviceWheelType = SimDeviceWheelType.ForteFormula }
+                    ProductGraphics(SimDeviceType.SteeringWheel, SimDeviceClass.Forte, "ForteFormula", SimDeviceWheelType.ForteFormula)
                 };
             });
 
-            Add<CameraRenderer>("CameraRenderer", renderer => Set(renderer, "cameras", LedCameras.Select(led =>
+            CameraRenderer cameraRenderer = Add<CameraRenderer>("CameraRenderer", renderer => Set(renderer, "cameras", LedCameras.Select(led =>
             {
                 var camera = new CameraRendererCamera
                 {
@@ -77,13 +79,22 @@ namespace Player
                 Set(camera, "camera", Add<Camera>(led.Identifier.ToString(), parent: renderer.transform));
                 return camera;
             }).ToList()));
+            BuildDisplayElements(cameraRenderer.transform);
             // The player's frame is the display sync.
             Add<DeviceRenderingDirector>("DeviceRenderingDirector", director => Set(director, "ignoreSync", true));
-            Add<FPSTarget>("FPSTarget", fps =>
+            FPSTarget fpsTarget = Add<FPSTarget>("FPSTarget", fps =>
             {
                 GameObject debugMenu = new GameObject("DebugMenu");
                 debugMenu.transform.SetParent(canvas);
                 Set(fps, "debugMenu", debugMenu);
+            });
+            // Window focus picks the graphics mode; the background video has no clip (missing art).
+            Add<VideoPlayerUtil>("BackgroundVideo", video => Set(video, "videoPlayer", video.gameObject.AddComponent<VideoPlayer>()));
+            Add<GraphicsOptimization>("GraphicsOptimization", optimization =>
+            {
+                Set(optimization, "uiTransform", canvas.GetComponent<Canvas>());
+                optimization.fpsTargetScript = fpsTarget;
+                optimization.inactiveFade = Panel("InactiveFade", canvas);
             });
 
             Add<LedMediatorMaster>("LedMediatorMaster", master =>
@@ -179,6 +190,81 @@ namespace Player
             };
         }
 
+        /// <summary>
+        /// The display elements in the LED cameras' view. Each shows a telemetry channel on one
+        /// device's LEDs and registers with LEDEffectService as an effect of the car-assist or flag
+        /// menus: the wheelbase's top LEDs blend from green to red with the revs, the pedal LEDs
+        /// turn yellow under a yellow flag while the wheelbase flashes it, and the wheel's view shows
+        /// the gear.
+        /// </summary>
+        private static void BuildDisplayElements(Transform cameras)
+        {
+            T Element<T>(string name, CameraRendererCameraIdentifier view, DisplayLayoutElementType type, SimDeviceType device,
+                GameDataIdentifier data, Action<T> serializedFields) where T : DisplayLayoutElementBase
+            {
+                return Add<T>(name, element =>
+                {
+                    Set(element, "DisplayLayoutElementType", type);
+                    Set(element, "simDeviceType", device);
+                    Set(element, "data", new List<GameDataIdentifier> { data });
+                    serializedFields(element);
+                }, FindChild(cameras, view.ToString()));
+            }
+            // A coloured area of the view that its colour element tints; it is no effect of its own.
+            List<DisplayLayoutElementBase> Area(Component colorElement) => new List<DisplayLayoutElementBase>
+            {
+                Add<DisplayLayoutElementImage>(colorElement.name + "Area", image =>
+                {
+                    Set(image, "image", image.gameObject.AddComponent<Image>());
+                    Set(image, "registerSelfAuto", false);
+                }, colorElement.transform)
+            };
+
+            Element<DisplayLayoutElementColor>("RpmColor", CameraRendererCameraIdentifier.RTTWheelbaseTop, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.Wheelbase, GameDataIdentifier.RpmNormalized, color =>
+                {
+                    Set(color, "layoutElements", Area(color));
+                    Set(color, "dataType", DisplayLayoutColorDataType.Float);
+                    Set(color, "mode", DisplayLayoutColorInterpType.NORMALIZEDLINEAR);
+                    Set(color, "color1", ColorStyleNamesDisplay.GREEN);
+                    Set(color, "color2", ColorStyleNamesDisplay.RED);
+                    Set(color, "normalizationFactorMax", 1f);
+                });
+            Element<DisplayLayoutElementColor>("YellowFlagColor", CameraRendererCameraIdentifier.RTTPedals, DisplayLayoutElementType.LEDEFFECTFLAG,
+                SimDeviceType.Pedal, GameDataIdentifier.FlagYellow, color =>
+                {
+                    Set(color, "layoutElements", Area(color));
+                    Set(color, "dataType", DisplayLayoutColorDataType.Bool);
+                    Set(color, "color1", ColorStyleNamesDisplay.OFF);
+                    Set(color, "color2", ColorStyleNamesDisplay.YELLOW);
+                });
+            Element<DisplayLayoutElementParticle>("YellowFlagFlash", CameraRendererCameraIdentifier.RTTWheelbaseLeft, DisplayLayoutElementType.LEDEFFECTFLAG,
+                SimDeviceType.Wheelbase, GameDataIdentifier.FlagYellow, particle =>
+                {
+                    ParticleSystem system = particle.gameObject.AddComponent<ParticleSystem>();
+                    ParticleSystem.MainModule main = system.main;
+                    main.startColor = new ParticleSystem.MinMaxGradient(new Color(1, 1, 0));
+                    Set(particle, "particleSystem", system);
+                    Set(particle, "clearOnStop", true);
+                });
+            Element<DisplayLayoutElementText>("GearText", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.SteeringWheel, GameDataIdentifier.Gear, text => Set(text, "text", text.gameObject.AddComponent<TextMeshProUGUI>()));
+        }
+
+        /// <summary>A device model's product and LED pictures (blank placeholders for the missing art).</summary>
+        private static ProductGraphicsDataHandler ProductGraphics(SimDeviceType type, SimDeviceClass deviceClass, string model,
+            SimDeviceWheelType wheelType = default)
+        {
+            return new ProductGraphicsDataHandler
+            {
+                deviceType = type,
+                deviceClass = deviceClass,
+                deviceWheelType = wheelType,
+                productSprite = new Sprite { name = model },
+                productLEDSprite = new Sprite { name = model + "Leds" }
+            };
+        }
+
         private static object ProfileManagerHandlerLed(ProfileManagerHandler handler)
         {
             return typeof(ProfileManagerHandler).GetField("_LED", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(handler);
@@ -205,6 +291,7 @@ namespace Player
                 .Select(type => new SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler>(type, LedMenuItem(type + "MasterRow", panel)))
                 .ToList();
             Set(carAssists, "ledPrefabDataHandler", prefabs);
+            Set(carAssists, "ledMenuItemTooltips", new List<SerializableKeyValuePair<GameDataIdentifier, UnityEngine.Localization.LocalizedString>>());
 
             Set(carAssists, "IdlePanelSettingsExplainer", Add<SettingExplainerHandler>("IdleEffectSetting", explainer =>
                 explainer.dropdownObject = Add<DropDownMenuHandler>("IdleEffectDropdown", dropdown =>

@@ -92,6 +92,8 @@ namespace Race_Hub_Scripts.RenroTorDevices.XML
                 boolKeys = new List<SerializableKeyValuePair<string, bool>>()
             };
             profile.ReplaceSerializables(LiveEffects().Select(effect => effect.Identifier.Serializables).ToList());
+            // A new profile starts with flags on the steering wheel only; an updated one keeps its own keys.
+            profile.AddOrUpdateBoolKey(CarAssistMenuStates.FLAGLEDMODEALL, false);
 
             var defaults = new DefaultLEDSerializables
             {
