@@ -74,12 +74,22 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Objects of the copied tree become their copies; lists are new lists with their items remapped.</summary>
+        /// <summary>
+        /// Objects of the copied tree become their copies; lists are new lists with their items
+        /// remapped, and the app's [Serializable] classes are copied with their fields remapped.
+        /// </summary>
         private static object Remap(object value, Dictionary<Object, Object> copies)
         {
             if (value is Object unityObject)
             {
                 return copies.TryGetValue(unityObject, out Object mapped) ? mapped : value;
+            }
+            if (value != null && value.GetType().IsClass && value.GetType().IsSerializable && !(value is IEnumerable)
+                && !value.GetType().FullName.StartsWith("System."))
+            {
+                object copy = System.Activator.CreateInstance(value.GetType(), true);
+                CopyFields(value, copy, copies);
+                return copy;
             }
             if (value is IList list && value.GetType().IsGenericType && !(value is System.Array))
             {
