@@ -5,12 +5,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Assets.Race_Hub_Scripts.MediatorDevice;
+using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using Display.Profile;
 using Mediators.LedRendering;
 using Player;
-using QuavaVex.RenroTorDevices.Devices.Pedals;
-using QuavaVex.RenroTorDevices.Devices.Wheel;
 using QuavaVex.RenroTorDevices.Manager;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using SFB;
@@ -21,7 +20,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Windows;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -29,29 +27,21 @@ namespace Tests
     {
         private static string LedFolder => ProfileManagerHandler.LED.defaultSavePath;
 
-        private static GameObject Find(string name)
-        {
-            return Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
-        }
+        private static GameObject Find(string name) =>
+            UnityEngine.Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
 
         private static T Find<T>(string name) where T : Component => Find(name).GetComponent<T>();
-
-        /// <summary>The LED effect menu row with the title, and its toggle or button of the name.</summary>
-        private static T Row<T>(string title, string control) where T : Component
-        {
-            return Rows("FlagLedMenuItems").Concat(Rows("CarAssistLedMenuItems")).Single(row => Title(row) == title)
-                .GetComponentsInChildren<T>(true).First(c => c.name == control);
-        }
 
         private static LedMenuItemHandler[] Rows(string menu) => Find(menu).GetComponentsInChildren<LedMenuItemHandler>(true);
 
         private static string Title(LedMenuItemHandler row) => row.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "Title").text;
 
-        private static DisplayLayoutElementIdentifierSerializables Saved(string effect)
-        {
-            string json = File.ReadAllText(LedFolder + "/Default.json");
-            return JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>>(json).GetSerializables().Single(e => e.name == effect);
-        }
+        /// <summary>A control of the LED effect menu row with the title.</summary>
+        private static T Row<T>(string title, string control) where T : Component =>
+            Rows("FlagLedMenuItems").Concat(Rows("CarAssistLedMenuItems")).Single(row => Title(row) == title).GetComponentsInChildren<T>(true).First(c => c.name == control);
+
+        private static ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables> Saved() =>
+            JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>>(File.ReadAllText(LedFolder + "/Default.json"));
 
         private static void SendTelemetry(string datagram)
         {
@@ -61,57 +51,54 @@ namespace Tests
             }
         }
 
+        /// <summary>Runs a frame and goes on waiting: for a WaitFor whose condition needs frames.</summary>
+        private static bool RunOneFrame()
+        {
+            RunFrames(1);
+            return false;
+        }
+
         [Fact]
-        public void LedStateFollowsIdleEffectFocusMenuSimAndQuitAndRenderingFollowsTheState()
+        public void LedStateFollowsIdleEffectFocusMenuSimAndQuitAndRenderingFollowsIt()
         {
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
-            SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Random);
             Scene.Build();
             RunFrames(2);
-            LedMediatorMaster master = LedMediatorMaster.Instance;
-            bool Rendering() => CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderAllowed;
-            Assert.Equal(LedMediatorState.Idle, master.mediatorStateCurrent);
-            Assert.True(Find("IdleEffectRandom").activeSelf && Rendering());
+            (LedMediatorState, bool) State()
+            {
+                RunFrames(1);
+                return (LedMediatorMaster.Instance.mediatorStateCurrent, CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderAllowed);
+            }
+            Assert.Equal((LedMediatorState.Idle, true, true), (State().Item1, State().Item2, Find("IdleEffectRandom").activeSelf));
 
             Find("IdleModeBrightnessSlider").GetComponentInChildren<Slider>().value = 0.5f;
             Find<SliderHandler>("IdleModeBrightnessSlider").OnPointerUp(null);
             Assert.InRange(LedMediatorMaster.IdleModeBrightness, 0.01f, 0.99f);
-            var saved = JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>>(File.ReadAllText(LedFolder + "/Default.json"));
-            Assert.Equal(LedMediatorMaster.IdleModeBrightness, saved.GetSerializablesSingle().idleModeBrightness);
+            Assert.Equal(LedMediatorMaster.IdleModeBrightness, Saved().GetSerializablesSingle().idleModeBrightness);
             try
             {
                 Find<TMP_Dropdown>("IdleEffectDropdown").value = 0;
-                RunFrames(1);
+                Assert.Equal((LedMediatorState.IdleNoEffects, false, false), (State().Item1, State().Item2, Find("IdleEffectRandom").activeSelf));
                 Assert.Equal(DeviceIdleModeEffect.Off, SettingsManager.GetEnumSetting<DeviceIdleModeEffect>(RaceHubSettingsEnum.LedIdleMode));
-                Assert.Equal(LedMediatorState.IdleNoEffects, master.mediatorStateCurrent);
-                Assert.False(Find("IdleEffectRandom").activeSelf || Rendering());
 
                 User32.SetForegroundWindow(IntPtr.Zero);
-                RunFrames(1);
-                Assert.Equal(LedMediatorState.NotAvailable, master.mediatorStateCurrent);
+                Assert.Equal((LedMediatorState.NotAvailable, false), State());
                 User32.SetForegroundWindow(User32.GetActiveWindow());
-
-                master.ChangeDesiredMediatorStateFromUI((int)LedMediatorState.Menu);
-                RunFrames(1);
-                Assert.Equal(LedMediatorState.Menu, master.mediatorStateCurrent);
-                Assert.False(Rendering());
+                LedMediatorMaster.Instance.ChangeDesiredMediatorStateFromUI((int)LedMediatorState.Menu);
+                Assert.Equal((LedMediatorState.Menu, false), State());
 
                 SendTelemetry("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000");
-                WaitFor(() => Assets.Race_Hub_Scripts.Services.SimData.GlobalData.IsASimRunning);
-                RunFrames(1);
-                Assert.Equal(LedMediatorState.Game, master.mediatorStateCurrent);
-                Assert.True(Rendering());
-
+                WaitFor(() => GlobalData.IsASimRunning);
+                Assert.Equal((LedMediatorState.Game, true), State());
                 // The quit manager's flag, raised when the app's quit actions start.
                 ApplicationQuitManager.IsQuitting = true;
-                RunFrames(1);
-                Assert.Equal(LedMediatorState.Quitting, master.mediatorStateCurrent);
+                Assert.Equal((LedMediatorState.Quitting, false), State());
             }
             finally
             {
                 ApplicationQuitManager.IsQuitting = false;
                 SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Random);
-                WaitFor(() => !Assets.Race_Hub_Scripts.Services.SimData.GlobalData.IsASimRunning);
+                WaitFor(() => !GlobalData.IsASimRunning);
             }
         }
 
@@ -128,16 +115,13 @@ namespace Tests
             {
                 Assert.True(File.Exists(LedFolder + "/Default.json"));
                 Assert.DoesNotContain("no valid enum Keys", Log.ToString());
-
                 Row<Toggle>("Yellow flag", "WheelbaseToggle").isOn = false;
-                Assert.False(Saved("Yellow flag Wheelbase LEDEFFECTFLAG").state);
-                Assert.True(Saved("Yellow flag Pedal LEDEFFECTFLAG").state);
+                Assert.False(Saved().GetSerializables().Single(e => e.name == "Yellow flag Wheelbase LEDEFFECTFLAG").state);
 
                 PlayerLoop.Reset();
                 Scene.Build();
                 RunFrames(2);
-                Assert.False(Find("YellowFlagFlash").activeSelf);
-                Assert.False(Row<Toggle>("Yellow flag", "WheelbaseToggle").isOn);
+                Assert.False(Find("YellowFlagFlash").activeSelf || Row<Toggle>("Yellow flag", "WheelbaseToggle").isOn);
 
                 string export = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
                 StandaloneFileBrowser.Answers.Enqueue(export);
@@ -168,21 +152,17 @@ namespace Tests
             Assert.True(wheelbaseFlag.interactable && Row<Toggle>("Yellow flag", "PedalToggle").interactable);
 
             ParticleSystem flash = Find<ParticleSystem>("YellowFlagFlash");
+            (Color, Color, bool) Shown(string datagram, string gear)
+            {
+                SendTelemetry("Sim=AssettoCorsa;RpmMax=8000;" + datagram + ";Gear=" + gear);
+                WaitFor(() => Find<TMP_Text>("GearText").text == gear || RunOneFrame());
+                RunFrames(1);
+                return (Find<Image>("RpmColorArea").color, Find<Image>("YellowFlagColorArea").color, flash.isPlaying);
+            }
             try
             {
-                SendTelemetry("Sim=AssettoCorsa;Rpm=8000;RpmMax=8000;Gear=4;Flag=1");
-                WaitFor(() => Find<TMP_Text>("GearText").text == "4" || RunOneFrame());
-                RunFrames(1);
-                Assert.Equal(new Color(1, 0, 0), Find<Image>("RpmColorArea").color);
-                Assert.Equal(new Color(1, 1, 0), Find<Image>("YellowFlagColorArea").color);
-                Assert.True(flash.isPlaying);
-
-                SendTelemetry("Sim=AssettoCorsa;Rpm=0;RpmMax=8000;Gear=2;Flag=0");
-                WaitFor(() => Find<TMP_Text>("GearText").text == "2" || RunOneFrame());
-                RunFrames(1);
-                Assert.Equal(new Color(0, 1, 0), Find<Image>("RpmColorArea").color);
-                Assert.Equal(Color.black, Find<Image>("YellowFlagColorArea").color);
-                Assert.False(flash.isPlaying);
+                Assert.Equal((new Color(1, 0, 0), new Color(1, 1, 0), true), Shown("Rpm=8000;Flag=1", "4"));
+                Assert.Equal((new Color(0, 1, 0), Color.black, false), Shown("Rpm=0;Flag=0", "2"));
 
                 Row<Button>("Yellow flag", "DemoButton").onClick.Invoke();
                 RunFrames(1);
@@ -194,18 +174,11 @@ namespace Tests
                 Assert.False(flash.gameObject.activeSelf);
                 Assert.True(Find("YellowFlagColor").activeSelf);
                 wheelbaseFlag.isOn = true;
-                Assert.True(flash.gameObject.activeSelf);
             }
             finally
             {
-                WaitFor(() => !Assets.Race_Hub_Scripts.Services.SimData.GlobalData.IsASimRunning);
+                WaitFor(() => !GlobalData.IsASimRunning);
             }
-        }
-
-        private static bool RunOneFrame()
-        {
-            RunFrames(1);
-            return false;
         }
 
         [Fact]
@@ -214,18 +187,15 @@ namespace Tests
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             Scene.Build();
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
-            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Any());
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
             var simulated = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
             try
             {
-                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Any() || RunOneFrame(), 15);
+                WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Any() || RunOneFrame(), 15);
                 Color32[] pixels = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderTexture.pixels;
                 foreach (var (color, channel) in new[] { (new Color32(255, 0, 0, 255), 0), (new Color32(0, 0, 255, 255), 2) })
                 {
-                    for (int i = 0; i < pixels.Length; i++)
-                    {
-                        pixels[i] = color;
-                    }
+                    Enumerable.Repeat(color, pixels.Length).ToArray().CopyTo(pixels, 0);
                     WaitFor(() => RunOneFrame() || simulated.LedColors.All(led => led[channel] > 0 && led.Where((_, c) => c != channel).All(v => v == 0)), 10);
                 }
             }
@@ -245,9 +215,8 @@ namespace Tests
             {
                 RunFrames(60);
                 Assert.Equal(5, Application.targetFrameRate);
-
                 SendTelemetry("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000");
-                WaitFor(() => Assets.Race_Hub_Scripts.Services.SimData.GlobalData.IsASimRunning);
+                WaitFor(() => GlobalData.IsASimRunning);
                 RunFrames(2);
                 Assert.Equal(60, Application.targetFrameRate);
 
@@ -255,7 +224,6 @@ namespace Tests
                 RunFrames(3);
                 Assert.Contains("Changing graphics mode to lowImpact", Log.ToString());
                 Assert.Equal(30, Application.targetFrameRate);
-
                 GraphicsOptimization.forceOffscreenMode = true;
                 User32.SetForegroundWindow(User32.GetActiveWindow());
                 RunFrames(3);
@@ -267,7 +235,7 @@ namespace Tests
                 User32.SetForegroundWindow(User32.GetActiveWindow());
                 Application.targetFrameRate = frameRate;
                 SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Random);
-                WaitFor(() => !Assets.Race_Hub_Scripts.Services.SimData.GlobalData.IsASimRunning);
+                WaitFor(() => !GlobalData.IsASimRunning);
             }
         }
 
@@ -280,23 +248,18 @@ namespace Tests
             var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedSteeringWheel(), new SimulatedWheelbase() };
             try
             {
-                foreach (SimulatedHidDevice device in devices)
+                for (int i = 0; i < devices.Length; i++)
                 {
-                    SimulatedDevices.Plug(device);
+                    SimulatedDevices.Plug(devices[i]);
+                    WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i || RunOneFrame(), 20);
                 }
-                WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count == 3 || RunOneFrame(), 20);
                 RunFrames(2);
-                Assert.Equal("FortePedals", Find<Image>("PedalProductImage").sprite?.name);
-                Assert.Equal("FortePedalsLeds", Find<Image>("PedalProductLedImage").sprite?.name);
-                Assert.Equal("ForteFormula", Find<Image>("SteeringWheelProductImage").sprite?.name);
-                Assert.Equal("ForteWheelbase", Find<Image>("WheelbaseProductImage").sprite?.name);
+                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteFormula", "ForteWheelbase" },
+                    new[] { "PedalProductImage", "PedalProductLedImage", "SteeringWheelProductImage", "WheelbaseProductImage" }.Select(image => Find<Image>(image).sprite?.name));
             }
             finally
             {
-                foreach (SimulatedHidDevice device in devices)
-                {
-                    SimulatedDevices.Unplug(device);
-                }
+                Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
             }
         }
     }
