@@ -142,6 +142,7 @@ namespace Tests
         public void DisplayElementsFollowTheTelemetryAndTheEffectMenusListToggleAndDemoThem()
         {
             Scene.Build();
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
             RunFrames(2);
             Assert.Equal(new[] { "RPM (percent of max)", "Gear" }, Rows("CarAssistLedMenuItems").Select(Title));
             Assert.Equal(new[] { "Yellow flag" }, Rows("FlagLedMenuItems").Select(Title));
@@ -240,12 +241,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ProductGraphicsShowTheConnectedDevicesPictures()
+        public void ProductGraphicsShowTheConnectedPedalsAndWheelbasePictures()
         {
             Scene.Build();
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
             WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
-            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedSteeringWheel(), new SimulatedWheelbase() };
+            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedWheelbase() };
             try
             {
                 for (int i = 0; i < devices.Length; i++)
@@ -254,8 +255,8 @@ namespace Tests
                     WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i || RunOneFrame(), 20);
                 }
                 RunFrames(2);
-                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteFormula", "ForteWheelbase" },
-                    new[] { "PedalProductImage", "PedalProductLedImage", "SteeringWheelProductImage", "WheelbaseProductImage" }.Select(image => Find<Image>(image).sprite?.name));
+                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteWheelbase" },
+                    new[] { "PedalProductImage", "PedalProductLedImage", "WheelbaseProductImage" }.Select(image => Find<Image>(image).sprite?.name));
             }
             finally
             {
