@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Assets.Race_Hub_Scripts.MediatorDevice;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.UDP;
+using Display.Profile;
+using Mediators.LedRendering;
+using Player;
+using QuavaVex.RenroTorDevices.Manager;
+using Race_Hub_Scripts.RenroTorDevices.XML;
+using SFB;
+using ServicesAndManagers;
+using SimulatedHardware;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Windows;
+using Xunit;
+
+namespace Tests
+{
+    public class LedSystemTests : EngineFixture
+    {
+        private static string LedFolder => ProfileManagerHandler.LED.defaultSavePath;
+
+        private static GameObject Find(string name) =>
+            UnityEngine.Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
+
+        private static T Find<T>(string name) where T : Component => Find(name).GetComponent<T>();
+
+        private static LedMenuItemHandler[] Rows(string menu) => Find(menu).GetComponentsInChildren<LedMenuItemHandler>(true);
+
+        private static string Title(LedMenuItemHandler row) => row.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "Title").text;
+
+        /// <summary>A control of the LED effect menu row with the title.</summary>
+        private static T Row<T>(string title, string control) where T : Component =>
+            Rows("FlagLedMenuItems").Concat(Rows("CarAssistLedMenuItems")).Single(row => Title(row) == title).GetComponentsInChildren<T>(true).First(c => c.name == control);
+
+        private static ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables> Saved() =>
+            JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>>(File.ReadAllText(LedFolder + "/Default.json"));
+
+        private static void SendTelemetry(string datagram)
+        {
+            using (var sender = new UdpClient())
+            {
+                sender.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), new IPEndPoint(IPAddress.Loopback, Receive.Port));
+            }
+        }
+
+        /// <summary>Runs a frame and goes on waiting: for a WaitFor whose condition needs frames.</summary>
+        private static bool RunOneFrame()
+        {
+            RunFrames(1);
+            return false;
+        }
+
+        [Fact]
+        public void LedStateFollowsIdleEffectFocusMenuSimAndQuitAndRenderingFollowsIt()
+        {
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+            Scene.Build();
+            RunFrames(2);
+            (LedMediatorState, bool) State()
+            {
+                RunFrames(1);
+                return (LedMediatorMaster.Instance.mediatorStateCurrent, CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderAllowed);
+            }
+            Assert.Equal((LedMediatorState.Idle, true, true), (State().Item1, State().Item2, Find("IdleEffectRandom").activeSelf));
+
+            Find("IdleModeBrightnessSlider").GetComponentInChildren<Slider>().value = 0.5f;
+            Find<SliderHandler>("IdleModeBrightnessSlider").OnPointerUp(null);
+            Assert.InRange(LedMediatorMaster.IdleModeBrightness, 0.01f, 0.99f);
+            Assert.Equal(LedMediatorMaster.IdleModeBrightness, Saved().GetSerializablesSingle().idleModeBrightness);
+            try
+            {
+                Find<TMP_Dropdown>("IdleEffectDropdown").value = 0;
+                Assert.Equal((LedMediatorState.IdleNoEffects, false, false), (State().Item1, State().Item2, Find("IdleEffectRandom").activeSelf));
+                Assert.Equal(DeviceIdleModeEffect.Off, SettingsManager.GetEnumSetting<DeviceIdleModeEffect>(RaceHubSettingsEnum.LedIdleMode));
+
+                User32.SetForegroundWindow(IntPtr.Zero);
+                Assert.Equal((LedMediatorState.NotAvailable, false), State());
+                User32.SetForegroundWindow(User32.GetActiveWindow());
+                LedMediatorMaster.Instance.ChangeDesiredMediatorStateFromUI((int)LedMediatorState.Menu);
+                Assert.Equal((LedMediatorState.Menu, false), State());
+
+                SendTelemetry("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000");
+                WaitFor(() => GlobalData.IsASimRunning);
+                Assert.Equal((LedMediatorState.Game, true), State());
+                // The quit manager's flag, raised when the app's quit actions start.
+                ApplicationQuitManager.IsQuitting = true;
+                Assert.Equal((LedMediatorState.Quitting, false), State());
+            }
+            finally
+            {
+                ApplicationQuitManager.IsQuitting = false;
+                SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Random);
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+        }
+
+        [Fact]
+        public void FirstRunWritesTheDefaultLedProfileChangesSaveItARestartLoadsItAndItIsExportedAndImported()
+        {
+            Scene.Build();
+            if (Directory.Exists(LedFolder))
+            {
+                Directory.Delete(LedFolder, true);
+            }
+            RunFrames(2);
+            try
+            {
+                Assert.True(File.Exists(LedFolder + "/Default.json"));
+                Assert.DoesNotContain("no valid enum Keys", Log.ToString());
+                Row<Toggle>("Yellow flag", "WheelbaseToggle").isOn = false;
+                Assert.False(Saved().GetSerializables().Single(e => e.name == "Yellow flag Wheelbase LEDEFFECTFLAG").state);
+
+                PlayerLoop.Reset();
+                Scene.Build();
+                RunFrames(2);
+                Assert.False(Find("YellowFlagFlash").activeSelf || Row<Toggle>("Yellow flag", "WheelbaseToggle").isOn);
+
+                string export = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+                StandaloneFileBrowser.Answers.Enqueue(export);
+                ProfileManagerHandler.LED.ExportProfile(ProfileManagerHandler.LED.GetCurrentProfile());
+                Assert.Contains("Yellow flag Wheelbase LEDEFFECTFLAG", File.ReadAllText(export));
+                File.WriteAllText(export, File.ReadAllText(export).Replace("\"Default\"", "\"Imported\""));
+                ProfileManagerHandler.LED.ImportProfile(export);
+                Assert.True(File.Exists(LedFolder + "/Imported.json"));
+            }
+            finally
+            {
+                // The next scene starts from a first run again.
+                Directory.Delete(LedFolder, true);
+            }
+        }
+
+        [Fact]
+        public void DisplayElementsFollowTheTelemetryAndTheEffectMenusListToggleAndDemoThem()
+        {
+            Scene.Build();
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
+            RunFrames(2);
+            Assert.Equal(new[] { "RPM (percent of max)", "Gear" }, Rows("CarAssistLedMenuItems").Select(Title));
+            Assert.Equal(new[] { "Yellow flag" }, Rows("FlagLedMenuItems").Select(Title));
+            Assert.False(Row<Toggle>("Yellow flag", "SteeringWheelToggle").gameObject.activeSelf);
+            Toggle wheelbaseFlag = Row<Toggle>("Yellow flag", "WheelbaseToggle");
+            Assert.False(wheelbaseFlag.interactable);
+            Find("EditNonConnectedDevices").GetComponentInChildren<Toggle>().isOn = true;
+            Assert.True(wheelbaseFlag.interactable && Row<Toggle>("Yellow flag", "PedalToggle").interactable);
+
+            ParticleSystem flash = Find<ParticleSystem>("YellowFlagFlash");
+            (Color, Color, bool) Shown(string datagram, string gear)
+            {
+                SendTelemetry("Sim=AssettoCorsa;RpmMax=8000;" + datagram + ";Gear=" + gear);
+                WaitFor(() => Find<TMP_Text>("GearText").text == gear || RunOneFrame());
+                RunFrames(1);
+                return (Find<Image>("RpmColorArea").color, Find<Image>("YellowFlagColorArea").color, flash.isPlaying);
+            }
+            try
+            {
+                Assert.Equal((new Color(1, 0, 0), new Color(1, 1, 0), true), Shown("Rpm=8000;Flag=1", "4"));
+                Assert.Equal((new Color(0, 1, 0), Color.black, false), Shown("Rpm=0;Flag=0", "2"));
+
+                Row<Button>("Yellow flag", "DemoButton").onClick.Invoke();
+                RunFrames(1);
+                Assert.True(flash.isPlaying);
+                RunFrames(25);
+                Assert.False(flash.isPlaying);
+
+                wheelbaseFlag.isOn = false;
+                Assert.False(flash.gameObject.activeSelf);
+                Assert.True(Find("YellowFlagColor").activeSelf);
+                wheelbaseFlag.isOn = true;
+            }
+            finally
+            {
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+        }
+
+        [Fact]
+        public void RenderedPedalCameraPixelsReachThePedalLedsEachFrame()
+        {
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+            Scene.Build();
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
+            var simulated = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
+            try
+            {
+                WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Any() || RunOneFrame(), 15);
+                Color32[] pixels = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderTexture.pixels;
+                foreach (var (color, channel) in new[] { (new Color32(255, 0, 0, 255), 0), (new Color32(0, 0, 255, 255), 2) })
+                {
+                    Enumerable.Repeat(color, pixels.Length).ToArray().CopyTo(pixels, 0);
+                    WaitFor(() => RunOneFrame() || simulated.LedColors.All(led => led[channel] > 0 && led.Where((_, c) => c != channel).All(v => v == 0)), 10);
+                }
+            }
+            finally
+            {
+                SimulatedDevices.Unplug(simulated);
+            }
+        }
+
+        [Fact]
+        public void FocusAndSimStateSwitchTheGraphicsMode()
+        {
+            SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Off);
+            Scene.Build();
+            int frameRate = Application.targetFrameRate;
+            try
+            {
+                RunFrames(60);
+                Assert.Equal(5, Application.targetFrameRate);
+                SendTelemetry("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000");
+                WaitFor(() => GlobalData.IsASimRunning);
+                RunFrames(2);
+                Assert.Equal(60, Application.targetFrameRate);
+
+                User32.SetForegroundWindow(IntPtr.Zero);
+                RunFrames(3);
+                Assert.Contains("Changing graphics mode to lowImpact", Log.ToString());
+                Assert.Equal(30, Application.targetFrameRate);
+                GraphicsOptimization.forceOffscreenMode = true;
+                User32.SetForegroundWindow(User32.GetActiveWindow());
+                RunFrames(3);
+                Assert.Contains("Changing graphics mode to offscreen", Log.ToString());
+            }
+            finally
+            {
+                GraphicsOptimization.forceOffscreenMode = false;
+                User32.SetForegroundWindow(User32.GetActiveWindow());
+                Application.targetFrameRate = frameRate;
+                SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Random);
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+        }
+
+        [Fact]
+        public void ProductGraphicsShowTheConnectedPedalsAndWheelbasePictures()
+        {
+            Scene.Build();
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
+            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedWheelbase() };
+            try
+            {
+                for (int i = 0; i < devices.Length; i++)
+                {
+                    SimulatedDevices.Plug(devices[i]);
+                    WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i || RunOneFrame(), 20);
+                }
+                RunFrames(2);
+                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteWheelbase" },
+                    new[] { "PedalProductImage", "PedalProductLedImage", "WheelbaseProductImage" }.Select(image => Find<Image>(image).sprite?.name));
+            }
+            finally
+            {
+                Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
+            }
+        }
+    }
+}
