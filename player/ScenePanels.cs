@@ -64,6 +64,8 @@ namespace Player
                 LocalizedString.AddTableEntry("UI", entry, text);
             }
 
+            // The device LED layers read the pressed buttons through it.
+            Add<ServicesAndManagers.DeviceInputService>("DeviceInputService");
             BuildSteeringWheelPanel(canvas);
             BuildPedalsPanel(canvas);
         }
@@ -110,6 +112,17 @@ namespace Player
                 // The engine calls this after deserializing; the patterns were set after AddComponent's call.
                 master.OnAfterDeserialize();
             });
+
+            // The wheel's bench panel: bootloader, profile files, test sim, hardware id, HID mode, serial, reboot.
+            Add<SteeringWheelTestScript>("SteeringWheelTestPanel", bench =>
+            {
+                bench.dropdownHwId = Add<TMP_Dropdown>("HardwareIdDropdown", parent: bench.transform);
+                bench.dropdownHidDescType = Add<TMP_Dropdown>("HidModeDropdown", parent: bench.transform);
+                bench.textHidDescType = Add<TextMeshProUGUI>("HidMode", parent: bench.transform);
+                bench.textSerialNumber = Add<TextMeshProUGUI>("SerialNumber", parent: bench.transform);
+                bench.textFirmwareVersion = Add<TextMeshProUGUI>("FirmwareVersion", parent: bench.transform);
+                bench.toggleRebootWheelOnSetHwId = Add<Toggle>("RebootOnSetHardwareId", parent: bench.transform);
+            }, settingsPanel.transform);
         }
 
         private static MediatorSteeringWheelShiftLights ShiftLights(MediatorSteeringWheelMaster master, GameObject subPanel)

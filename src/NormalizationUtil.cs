@@ -24,20 +24,13 @@ public static class NormalizationUtil
     }
 
     /// <summary>
-    /// The inverse of GetNormalizedValue: maps a 0..1 value back into min..max, undoing the S curve
-    /// when sigmoid scaling is used.
+    /// The inverse of GetNormalizedValue without sigmoid scaling: maps a 0..1 value back into
+    /// min..max, rounded to a whole number if asked (the shift lights' 0..100 % limits).
     /// </summary>
-    public static float GetRawValue(float normalizedValue, float min, float max, bool useSigmoidScaling = false)
+    public static float GetRawValue(float normalizedValue, float min, float max, bool roundToWholeNumber = false)
     {
-        double normalized = Math.Max(0, Math.Min(1, normalizedValue));
-        if (useSigmoidScaling)
-        {
-            double low = Sigmoid(0), high = Sigmoid(1);
-            double sigmoid = low + normalized * (high - low);
-            normalized = 0.5 - Math.Log(1 / sigmoid - 1) / SigmoidSteepness;
-        }
-
-        return (float)(min + normalized * (max - min));
+        double raw = min + Math.Max(0, Math.Min(1, normalizedValue)) * (max - min);
+        return (float)(roundToWholeNumber ? Math.Round(raw) : raw);
     }
 
     private static double Sigmoid(double x)

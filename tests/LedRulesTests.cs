@@ -4,14 +4,13 @@ namespace Tests
 {
     public class LedRulesTests
     {
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void RawValueUndoesTheNormalization(bool sigmoid)
+        [Fact]
+        public void RawValueUndoesTheNormalization()
         {
-            float normalized = NormalizationUtil.GetNormalizedValue(30, 10, 110, sigmoid);
-            Assert.Equal(30, NormalizationUtil.GetRawValue(normalized, 10, 110, sigmoid), 3);
+            float normalized = NormalizationUtil.GetNormalizedValue(30, 10, 110);
+            Assert.Equal(30, NormalizationUtil.GetRawValue(normalized, 10, 110), 3);
             Assert.Equal(110, NormalizationUtil.GetRawValue(2, 10, 110));
+            Assert.Equal(38, NormalizationUtil.GetRawValue(0.376f, 0, 100, true));
         }
 
         [Fact]

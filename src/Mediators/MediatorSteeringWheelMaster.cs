@@ -596,6 +596,8 @@ namespace Mediators
             // refuse to start, so no save can run while the profile is still being written.
             saveRoutineRunning = true;
             renroTorSteeringWheel.ApplyProfile(profileXML, true);
+            // As in SaveRoutine, the apply task gets time to queue its writes before the queue is checked.
+            yield return new WaitForSeconds(.5f);
             while (!renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone())
             {
                 yield return new WaitForEndOfFrame();

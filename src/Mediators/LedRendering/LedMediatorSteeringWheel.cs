@@ -51,7 +51,7 @@ namespace Mediators.LedRendering {
         public static                    float                RpmLedDemoVal;
         public static                    bool                 RpmLedDemoPitLimiter;
         public static                    FlagLightSetupItemHandler FlagLedDemoItemHandler;
-        public static                    FIA_Flags                 FlagLedDemoIdentifier;
+        public static                    FIA_Flags                 FlagLedDemoIdentifier = FIA_Flags.Max;
         private Dictionary<int, List<LedColorPriorityHandler>> _dictGameDataPriorities;
         private LedColorDoubleBuffer _ledColorDoubleBuffer;
         private LedColorBuffer       _ledColorBuffer;
