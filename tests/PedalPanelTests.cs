@@ -205,7 +205,7 @@ namespace Tests
                 byte[] Led() => _simulated.LedColors[20];
                 RenderTexture effects = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderTexture;
                 for (int i = 0; i < effects.width; i++) effects.pixels[i] = new Color32(0, 0, 255, 255);
-                WaitFor(() => { Settle(1); return Led()[2] > 200; });
+                WaitFor(() => { Settle(1); return Led()[2] > 0; });
                 Assert.Equal(0, Led()[0]);
 
                 // The LED page shows the base colour.

@@ -36,6 +36,8 @@ namespace Tests
         private static readonly Color Red = new Color(1, 0, 0), Green = new Color(0, 1, 0), Blue = new Color(0, 0, 1), White = new Color(1, 1, 1);
 
         /// <summary>The simulated wheel, counting the status requests it answers.</summary>
+        private static int _wheels;
+
         private class Wheel : SimulatedSteeringWheel
         {
             public volatile int StatusRequests;
@@ -111,7 +113,8 @@ namespace Tests
             RunFrames(2);
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
             WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Any());
-            _simulated = SimulatedDevices.Plug(new Wheel());
+            // Each test's wheel has its own serial, so its own default profile.
+            _simulated = SimulatedDevices.Plug(new Wheel { Serial = $"RWP{++_wheels:D7}" });
             try
             {
                 WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Any(), 10);
@@ -286,7 +289,7 @@ namespace Tests
             bench.gameObject.SetActive(false);
             bench.gameObject.SetActive(true);
             Frames(1);
-            Assert.Equal(new[] { "FW Version: 2.3.0 \nBL Version: 1.0.4", "ThreeGamepads", "RW00000001" },
+            Assert.Equal(new[] { "FW Version: 2.3.0 \nBL Version: 1.0.4", "ThreeGamepads", _simulated.Serial },
                 new[] { bench.textFirmwareVersion.text, bench.textHidDescType.text, bench.textSerialNumber.text });
 
             bench.OnSetSerialNumber("RW123");
