@@ -245,6 +245,10 @@ namespace Player
             PedalPin[] pins = { PedalPin.Throttle, PedalPin.Brake, PedalPin.Clutch };
 
             ModelHandlerPedals model = PedalsModel();
+            // The debug page hides the pedal model when it opens; it starts hidden until its page is chosen.
+            GameObject debugPanel = PanelObject(canvas, "PEDALDEBUG");
+            debugPanel.SetActive(false);
+            Add<PanelPedalDebugHandler>("PedalDebugHandler", debug => Set(debug, "pedalModelHandler", model), debugPanel.transform);
 
             Add<MediatorPedalsMaster>("MediatorPedalsMaster", master =>
             {

@@ -241,12 +241,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ProductGraphicsShowTheConnectedPedalsAndWheelbasePictures()
+        public void ProductGraphicsShowTheConnectedDevicesPictures()
         {
             Scene.Build();
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
             WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
-            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedWheelbase() };
+            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte), new SimulatedWheelbase(), new SimulatedSteeringWheel() };
             try
             {
                 for (int i = 0; i < devices.Length; i++)
@@ -255,8 +255,8 @@ namespace Tests
                     WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i || RunOneFrame(), 20);
                 }
                 RunFrames(2);
-                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteWheelbase" },
-                    new[] { "PedalProductImage", "PedalProductLedImage", "WheelbaseProductImage" }.Select(image => Find<Image>(image).sprite?.name));
+                Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteWheelbase", "ForteFormula" },
+                    new[] { "PedalProductImage", "PedalProductLedImage", "WheelbaseProductImage", "SteeringWheelProductImage" }.Select(image => Find<Image>(image).sprite?.name));
             }
             finally
             {

@@ -252,6 +252,8 @@ namespace Tests
                 MediatorPedalsMaster.Instance.OnSubPanelEnable(Find<Transform>("PEDALSHOWROOM").gameObject);
                 Assert.Equal(0f, model.pedalModelTransform.position.y);
                 Assert.True(model.sceneLightBase.activeSelf);
+                SceneHandlerHelper.ChangePanel(PanelTypes.PEDALDEBUG);
+                Assert.False(model.PedalModelHolderTransform.gameObject.activeSelf);
             });
         }
     }
