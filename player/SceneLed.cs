@@ -194,8 +194,8 @@ namespace Player
         /// The display elements in the LED cameras' view. Each shows a telemetry channel on one
         /// device's LEDs and registers with LEDEffectService as an effect of the car-assist or flag
         /// menus: the wheelbase's top LEDs blend from green to red with the revs, the pedal LEDs
-        /// turn yellow under a yellow flag while the wheelbase flashes it, and the wheel's view shows
-        /// the gear.
+        /// turn yellow under a yellow flag while the wheelbase flashes it, the wheel's view shows
+        /// the gear, and the wheel's flag LEDs show the green, yellow and blue flags in their colours.
         /// </summary>
         private static void BuildDisplayElements(Transform cameras)
         {
@@ -249,6 +249,13 @@ namespace Player
                 });
             Element<DisplayLayoutElementText>("GearText", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDEFFECTCAR,
                 SimDeviceType.SteeringWheel, GameDataIdentifier.Gear, text => Set(text, "text", text.gameObject.AddComponent<TextMeshProUGUI>()));
+            // The wheel's flag lights: the car-assist menu puts each flag's colours on the wheel's flag LEDs.
+            Element<DisplayLayoutElementColorPattern>("GreenFlagLights", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDFLAGLIGHTS,
+                SimDeviceType.SteeringWheel, GameDataIdentifier.FlagGreen, lights => Set(lights, "colorPattern", new List<Color> { new Color(0, 1, 0) }));
+            Element<DisplayLayoutElementColorPattern>("YellowFlagLights", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDFLAGLIGHTS,
+                SimDeviceType.SteeringWheel, GameDataIdentifier.FlagYellow, lights => Set(lights, "colorPattern", new List<Color> { new Color(1, 1, 0) }));
+            Element<DisplayLayoutElementColorPattern>("BlueFlagLights", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDFLAGLIGHTS,
+                SimDeviceType.SteeringWheel, GameDataIdentifier.FlagBlue, lights => Set(lights, "colorPattern", new List<Color> { new Color(0, 0, 1) }));
         }
 
         /// <summary>A device model's product and LED pictures (blank placeholders for the missing art).</summary>

@@ -145,8 +145,8 @@ namespace Tests
             WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
             RunFrames(2);
             Assert.Equal(new[] { "RPM (percent of max)", "Gear" }, Rows("CarAssistLedMenuItems").Select(Title));
-            Assert.Equal(new[] { "Yellow flag" }, Rows("FlagLedMenuItems").Select(Title));
-            Assert.False(Row<Toggle>("Yellow flag", "SteeringWheelToggle").gameObject.activeSelf);
+            Assert.Equal(new[] { "Yellow flag", "Green flag", "Blue flag" }, Rows("FlagLedMenuItems").Select(Title));
+            Assert.False(Row<Toggle>("Green flag", "PedalToggle").gameObject.activeSelf);
             Toggle wheelbaseFlag = Row<Toggle>("Yellow flag", "WheelbaseToggle");
             Assert.False(wheelbaseFlag.interactable);
             Find("EditNonConnectedDevices").GetComponentInChildren<Toggle>().isOn = true;

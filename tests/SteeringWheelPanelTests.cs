@@ -224,8 +224,9 @@ namespace Tests
             profile.pushButtonLeds[2] = new LedColorPairXML { activeColor = new LedColor(White), inactiveColor = new LedColor(Green) };
             profile.rotaryLeds0[0].activeColor = new LedColor(Blue);
             _wheel.ApplyProfile(profile, false);
-            LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.Green, Enumerable.Repeat(Green, 6).ToList(), 0);
-            LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.Blue, Enumerable.Repeat(Blue, 6).ToList(), 2);
+
+            // The flag-mode demo at the scene's start (of a wheel flag in the earlier scene's menu) ends first.
+            FramesUntil(() => LedMediatorSteeringWheel.FlagLedDemoIdentifier == FIA_Flags.Max, 250);
 
             // Menu state: base layer, button and encoder colours, rev lights at the demo value, no flag.
             _master.OnPanelEnable();
@@ -238,7 +239,7 @@ namespace Tests
             {
                 string datagram = "Sim=AssettoCorsa;Rpm=7000;RpmMax=8000;Gear=3;GearMax=6;OrigRevPercent=30;Flag=" + (int)FIA_Flags.Blue;
                 sender.Send(Encoding.UTF8.GetBytes(datagram), datagram.Length, new IPEndPoint(IPAddress.Loopback, Receive.Port));
-                // Game state: the flag of the telemetry on the flag LEDs, the pressed button stays lit.
+                // Game state: the scene's flag lights show the flag of the telemetry on the flag LEDs, the pressed button stays lit.
                 FramesUntil(() => Led(10) == "0000ff" && Led(15) == "0000ff" && Led(18) == "ffffff");
             }
         });
