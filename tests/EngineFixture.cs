@@ -14,7 +14,31 @@ namespace Tests
     public abstract class EngineFixture : IDisposable
     {
         private readonly TextWriter _console = Console.Out;
-        protected readonly StringWriter Log = new StringWriter();
+        protected readonly LogWriter Log = new LogWriter();
+
+        /// <summary>The captured log, written from any thread while the test reads it.</summary>
+        protected sealed class LogWriter : StringWriter
+        {
+            public override void Write(char value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                lock (this) base.Write(buffer, index, count);
+            }
+
+            public override string ToString()
+            {
+                lock (this) return base.ToString();
+            }
+        }
 
         static EngineFixture()
         {
