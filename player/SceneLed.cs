@@ -249,6 +249,27 @@ namespace Player
                 });
             Element<DisplayLayoutElementText>("GearText", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDEFFECTCAR,
                 SimDeviceType.SteeringWheel, GameDataIdentifier.Gear, text => Set(text, "text", text.gameObject.AddComponent<TextMeshProUGUI>()));
+            // An RPM needle and bar, a gear marker moving to its gear's spot in 0.5 s, the gears' up/down progression.
+            Element<DisplayLayoutElementRotate>("RpmNeedle", CameraRendererCameraIdentifier.RTTPedals, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.Pedal, GameDataIdentifier.RpmNormalized, rotate => { Set(rotate, "rotZ", true); Set(rotate, "maxRotZ", 270f); });
+            Element<DisplayLayoutElementScale>("RpmBar", CameraRendererCameraIdentifier.RTTWheel, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.SteeringWheel, GameDataIdentifier.RpmNormalized, scale => Set(scale, "scaleX", true));
+            Element<DisplayLayoutElementPosition>("GearMarker", CameraRendererCameraIdentifier.RTTPedals, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.Pedal, GameDataIdentifier.Gear, position =>
+                {
+                    Set(position, "stringToTransform", Enumerable.Range(1, 6).Select(gear =>
+                    {
+                        Transform spot = new GameObject("GearSpot" + gear).transform;
+                        spot.SetParent(position.transform.parent);
+                        spot.position = new Vector3(gear, 1, 0);
+                        return new SerializableKeyValuePair<string, Transform>(gear.ToString(), spot);
+                    }).ToList());
+                    Set(position, "moveTime", 0.5f);
+                    Set(position, "positionChangeMethod", TweenType.LINEAR);
+                });
+            Element<DisplayLayoutElementStringProgression>("GearProgression", CameraRendererCameraIdentifier.RTTWheelbaseTop, DisplayLayoutElementType.LEDEFFECTCAR,
+                SimDeviceType.Wheelbase, GameDataIdentifier.Gear, progression =>
+                    Set(progression, "stringProgression", Enumerable.Range(0, 7).Select(gear => gear.ToString()).ToList()));
         }
 
         /// <summary>A device model's product and LED pictures (blank placeholders for the missing art).</summary>

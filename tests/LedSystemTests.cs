@@ -153,6 +153,14 @@ namespace Tests
             Assert.True(wheelbaseFlag.interactable && Row<Toggle>("Yellow flag", "PedalToggle").interactable);
 
             ParticleSystem flash = Find<ParticleSystem>("YellowFlagFlash");
+            Transform needle = Find("RpmNeedle").transform, bar = Find("RpmBar").transform, marker = Find("GearMarker").transform;
+            var gearUps = new System.Collections.Generic.List<bool>();
+            Find<DisplayLayoutElementStringProgression>("GearProgression").AddStringIndexChangedAction(gearUps.Add);
+            (Vector3, Vector3, Vector3) Moved()
+            {
+                RunFrames(6);
+                return (needle.localEulerAngles, bar.localScale, marker.position);
+            }
             (Color, Color, bool) Shown(string datagram, string gear)
             {
                 SendTelemetry("Sim=AssettoCorsa;RpmMax=8000;" + datagram + ";Gear=" + gear);
@@ -163,7 +171,10 @@ namespace Tests
             try
             {
                 Assert.Equal((new Color(1, 0, 0), new Color(1, 1, 0), true), Shown("Rpm=8000;Flag=1", "4"));
+                Assert.True(Moved() == (new Vector3(0, 0, 270), Vector3.one, new Vector3(4, 1, 0)));
                 Assert.Equal((new Color(0, 1, 0), Color.black, false), Shown("Rpm=0;Flag=0", "2"));
+                Assert.True(Moved() == (Vector3.zero, new Vector3(0, 1, 1), new Vector3(2, 1, 0)));
+                Assert.Equal(new[] { true, false }, gearUps);
 
                 Row<Button>("Yellow flag", "DemoButton").onClick.Invoke();
                 RunFrames(1);
@@ -261,6 +272,8 @@ namespace Tests
             finally
             {
                 Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
+                // The scene lets go of the wheel, or its shift-light page answers later tests' settings changes with it.
+                WaitFor(() => RunOneFrame() || Mediators.MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
             }
         }
     }
