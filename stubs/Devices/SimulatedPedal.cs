@@ -65,7 +65,7 @@ namespace SimulatedHardware
 
         private static ushort[] LinearCurve()
         {
-            return Enumerable.Range(0, 101).Select(point => (ushort)(point * 65535 / 100)).ToArray();
+            return Enumerable.Range(0, 101).Select(point => (ushort)Math.Round(point * 65535 / 100.0)).ToArray();
         }
 
         protected override byte[] HandleCommand(byte[] packet)
