@@ -22,11 +22,7 @@ namespace Tests
             Scene.Build();
             RunFrames(2);
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
-            WaitFor(() =>
-            {
-                RunFrames(1);
-                return !GlobalDeviceManager.ConnectedRenroTorDevices.Any();
-            });
+            RunFramesUntil(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
             RunFrames(2);
             Assert.False(Enabled("DEVICEPEDAL") || Enabled("DEVICESTEERINGWHEEL") || Enabled("DEVICEWHEELBASE"));
             Assert.True(Enabled("SETTINGS"));
@@ -38,14 +34,10 @@ namespace Tests
                 pedal.RawInputs[(int)PedalPin.Brake] = 60000;
                 wheel.Buttons1 = 1u << 3;
                 wheelbase.Angle = 225;
-                WaitFor(() =>
-                {
-                    RunFrames(1);
-                    return GlobalDeviceManager.ConnectedRenroTorDevices.Count == 3 && Enabled("DEVICEPEDAL") && Enabled("DEVICESTEERINGWHEEL") && Enabled("DEVICEWHEELBASE")
-                        && DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) > 0.9f
-                        && DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3) == 1
-                        && DeviceInputService.GetDeviceInput(DeviceInputType.WheelbaseAngle) == 0.75f;
-                }, 15);
+                RunFramesUntil(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count == 3 && Enabled("DEVICEPEDAL") && Enabled("DEVICESTEERINGWHEEL") && Enabled("DEVICEWHEELBASE")
+                    && DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake) > 0.9f
+                    && DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 3) == 1
+                    && DeviceInputService.GetDeviceInput(DeviceInputType.WheelbaseAngle) == 0.75f, 15);
                 Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 2));
                 Assert.Equal(0, DeviceInputService.GetDeviceInput(DeviceInputType.SteeringWheelButton, 999));
 
@@ -60,11 +52,7 @@ namespace Tests
                 Assert.Equal(LedMediatorState.IdleNoEffects, LedMediatorMaster.Instance.mediatorStateCurrent);
 
                 SimulatedDevices.Unplug(wheel);
-                WaitFor(() =>
-                {
-                    RunFrames(1);
-                    return !Enabled("DEVICESTEERINGWHEEL");
-                }, 10);
+                RunFramesUntil(() => !Enabled("DEVICESTEERINGWHEEL"), 10);
                 Assert.True(Enabled("DEVICEPEDAL") && Enabled("SETTINGS"));
             }
             finally

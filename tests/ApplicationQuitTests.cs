@@ -26,11 +26,7 @@ namespace Tests
             {
                 WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Any(), 10);
                 RenroTorPedal pedal = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Single();
-                WaitFor(() =>
-                {
-                    RunFrames(1);
-                    return MediatorPedalsMaster.CurrentPedal == pedal;
-                });
+                RunFramesUntil(() => MediatorPedalsMaster.CurrentPedal == pedal);
                 MediatorPedalsMaster.SaveSettingsToCurrentPedal();
 
                 SoftwareUpdateService.IsUpdatingFirmware = true;
@@ -45,11 +41,7 @@ namespace Tests
                 Assert.False(PlayerLoop.HasQuit);
                 RunFrames(1);
                 Assert.True(InputLockerManager.IsInputLockerActive());
-                WaitFor(() =>
-                {
-                    RunFrames(1, 0.02f);
-                    return PlayerLoop.HasQuit;
-                }, 10);
+                RunFramesUntil(() => PlayerLoop.HasQuit, 10, 0.02f);
                 Assert.True(pedal.disposed);
                 Assert.True(simulated.SaveCount > saves);
                 Assert.Contains("--- Running Quit Actions ---", File.ReadAllText(LogFileManager.Instance.LogFilePath));

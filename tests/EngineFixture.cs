@@ -68,23 +68,34 @@ namespace Tests
 
         protected static void WaitFor(Func<bool> condition, double seconds = 5)
         {
+            Assert.True(Wait(condition, seconds));
+        }
+
+        /// <summary>Runs a frame at a time until the condition holds.</summary>
+        protected static void RunFramesUntil(Func<bool> condition, double seconds = 5, float deltaTime = 0.1f)
+        {
+            WaitFor(() =>
+            {
+                RunFrames(1, deltaTime);
+                return condition();
+            }, seconds);
+        }
+
+        private static bool Wait(Func<bool> condition, double seconds)
+        {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!condition() && clock.Elapsed.TotalSeconds < seconds)
             {
                 System.Threading.Thread.Sleep(20);
             }
-            Assert.True(condition());
+            return condition();
         }
 
         public void Dispose()
         {
             // The next test starts with no device left over from this one.
             SimulatedHardware.SimulatedDevices.UnplugAll();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while ((QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.ConnectedRenroTorDevices.Any() || QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.InitializingRenroTorDevices.Any()) && clock.Elapsed.TotalSeconds < 10)
-            {
-                System.Threading.Thread.Sleep(20);
-            }
+            Wait(() => !QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.ConnectedRenroTorDevices.Any() && !QuavaVex.RenroTorDevices.Manager.GlobalDeviceManager.InitializingRenroTorDevices.Any(), 10);
             Console.SetOut(_console);
             PlayerLoop.Reset();
         }

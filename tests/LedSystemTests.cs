@@ -52,12 +52,6 @@ namespace Tests
         }
 
         /// <summary>Runs a frame and goes on waiting: for a WaitFor whose condition needs frames.</summary>
-        private static bool RunOneFrame()
-        {
-            RunFrames(1);
-            return false;
-        }
-
         [Fact]
         public void LedStateFollowsIdleEffectFocusMenuSimAndQuitAndRenderingFollowsIt()
         {
@@ -164,7 +158,7 @@ namespace Tests
             (Color, Color, bool) Shown(string datagram, string gear)
             {
                 SendTelemetry("Sim=AssettoCorsa;RpmMax=8000;" + datagram + ";Gear=" + gear);
-                WaitFor(() => Find<TMP_Text>("GearText").text == gear || RunOneFrame());
+                RunFramesUntil(() => Find<TMP_Text>("GearText").text == gear);
                 RunFrames(1);
                 return (Find<Image>("RpmColorArea").color, Find<Image>("YellowFlagColorArea").color, flash.isPlaying);
             }
@@ -203,12 +197,12 @@ namespace Tests
             var simulated = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
             try
             {
-                WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Any() || RunOneFrame(), 15);
+                RunFramesUntil(() => GlobalDeviceManager.ConnectedRenroTorDevices.Any(), 15);
                 Color32[] pixels = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderTexture.pixels;
                 foreach (var (color, channel) in new[] { (new Color32(255, 0, 0, 255), 0), (new Color32(0, 0, 255, 255), 2) })
                 {
                     Enumerable.Repeat(color, pixels.Length).ToArray().CopyTo(pixels, 0);
-                    WaitFor(() => RunOneFrame() || simulated.LedColors.All(led => led[channel] > 0 && led.Where((_, c) => c != channel).All(v => v == 0)), 10);
+                    RunFramesUntil(() => simulated.LedColors.All(led => led[channel] > 0 && led.Where((_, c) => c != channel).All(v => v == 0)), 10);
                 }
             }
             finally
@@ -263,17 +257,17 @@ namespace Tests
                 for (int i = 0; i < devices.Length; i++)
                 {
                     SimulatedDevices.Plug(devices[i]);
-                    WaitFor(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i || RunOneFrame(), 20);
+                    RunFramesUntil(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count > i, 20);
                 }
                 string[] images = { "PedalProductImage", "PedalProductLedImage", "WheelbaseProductImage", "SteeringWheelProductImage" };
-                WaitFor(() => RunOneFrame() || images.All(image => Find<Image>(image).sprite != null), 10);
+                RunFramesUntil(() => images.All(image => Find<Image>(image).sprite != null), 10);
                 Assert.Equal(new[] { "FortePedals", "FortePedalsLeds", "ForteWheelbase", "ForteFormula" }, images.Select(image => Find<Image>(image).sprite.name));
             }
             finally
             {
                 Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
                 // The scene lets go of the wheel, or its shift-light page answers later tests' settings changes with it.
-                WaitFor(() => RunOneFrame() || Mediators.MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
+                RunFramesUntil(() => Mediators.MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
             }
         }
     }

@@ -164,11 +164,7 @@ namespace Tests
             Assert.Equal(new[] { "https://support.racehub.example", "https://store.racehub.example" }, File.ReadAllLines(opened).OrderByDescending(l => l.Contains("support")));
 
             items["Exit RaceHub"].PerformClick();
-            WaitFor(() =>
-            {
-                RunFrames(1, 0.02f);
-                return PlayerLoop.HasQuit;
-            }, 10);
+            RunFramesUntil(() => PlayerLoop.HasQuit, 10, 0.02f);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Tests
             _simulated = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte) { Serial = $"RTP{++_sets:D7}" });
             try
             {
-                WaitFor(() => { RunFrames(1); return MediatorPedalsMaster.CurrentPedal?.connected == true; }, 15);
+                RunFramesUntil(() => MediatorPedalsMaster.CurrentPedal?.connected == true, 15);
                 _pedal = MediatorPedalsMaster.CurrentPedal;
                 MediatorPedalsMaster.Instance.OnPanelEnable();
                 test();
