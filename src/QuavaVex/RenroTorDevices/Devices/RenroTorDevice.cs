@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Threading;
-using System.Threading.Tasks;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects.FirmwareVersions;
 using Microsoft.Win32.SafeHandles;
 using QuavaVex.RenroTorDevices.Manager;
@@ -48,7 +46,19 @@ namespace QuavaVex.RenroTorDevices.Devices
         /// <summary>The type of a device that names none of its own.</summary>
         public static SimDeviceType SimDeviceType => SimDeviceType.Unknown;
 
-        public bool ReadyToDispose { get; protected set; }
+        private bool _readyToDispose;
+        private DateTime? _disposeGiveUpTime;
+
+        /// <summary>
+        /// Once PrepareForDispose ran: true while the queue is empty (a command queued later makes it
+        /// false again until it has run), or after the timeout.
+        /// </summary>
+        public bool ReadyToDispose
+        {
+            get => _readyToDispose || _disposeGiveUpTime != null &&
+                (!connected || SafeFileHandleDAO.IsQueueEmptyAndTasksDone() || DateTime.Now >= _disposeGiveUpTime);
+            protected set => _readyToDispose = value;
+        }
         public bool Initialized { get; protected set; }
         public bool AwaitingFirmwareDataAfterUpdate { get; set; }
         public System.Drawing.Color RGB { get; set; }
@@ -120,20 +130,12 @@ namespace QuavaVex.RenroTorDevices.Devices
         }
 
         /// <summary>
-        /// Lets queued commands reach the device before disposal: ReadyToDispose is set once the
-        /// queue is empty, or after a timeout.
+        /// Lets queued commands reach the device before disposal: from now on ReadyToDispose follows
+        /// the queue, until a timeout.
         /// </summary>
         public virtual void PrepareForDispose()
         {
-            Task.Run(() =>
-            {
-                DateTime giveUp = DateTime.Now.AddMilliseconds(PrepareForDisposeTimeoutMs);
-                while (connected && !SafeFileHandleDAO.IsQueueEmptyAndTasksDone() && DateTime.Now < giveUp)
-                {
-                    Thread.Sleep(1);
-                }
-                ReadyToDispose = true;
-            });
+            _disposeGiveUpTime = DateTime.Now.AddMilliseconds(PrepareForDisposeTimeoutMs);
         }
 
         /// <summary>Drops a device that failed or vanished: it is disposed and leaves the device lists.</summary>
