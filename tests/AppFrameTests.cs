@@ -6,6 +6,7 @@ using System.IO;
 using Player;
 using ServicesAndManagers;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
@@ -102,16 +103,17 @@ namespace Tests
             RunFrames(1);
             resetColorMapPresets presets = Object.FindObjectOfType<resetColorMapPresets>();
             presets.presetbtn2.image.color = new Color(1, 0, 0);
-            presets.resetColor();
+            presets.presetbtn1.onClick.Invoke();
             Assert.Equal(new Color(1, 1, 1, 1), presets.presetbtn2.image.color);
 
             PedalMapsSliderHandleHandler handle = Object.FindObjectOfType<PedalMapsSliderHandleHandler>();
-            handle.ScaleUp();
+            EventTrigger handleTrigger = handle.GetComponent<EventTrigger>();
+            handleTrigger.OnPointerDown(null);
             RunFrames(1);
             Assert.InRange(handle.transformToScale.localScale.x, 1.01f, 1.49f);
             RunFrames(100);
             Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), handle.transformToScale.localScale);
-            handle.ScaleDown();
+            handleTrigger.OnPointerUp(null);
             RunFrames(100);
             Assert.Equal(1f, handle.transformToScale.localScale.x);
         }

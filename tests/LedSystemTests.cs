@@ -78,7 +78,7 @@ namespace Tests
                 User32.SetForegroundWindow(IntPtr.Zero);
                 Assert.Equal((LedMediatorState.NotAvailable, false), State());
                 User32.SetForegroundWindow(User32.GetActiveWindow());
-                LedMediatorMaster.Instance.ChangeDesiredMediatorStateFromUI((int)LedMediatorState.Menu);
+                Find<TMP_Dropdown>("LedStateDropdown").value = (int)LedMediatorState.Menu;
                 Assert.Equal((LedMediatorState.Menu, false), State());
 
                 SendTelemetry("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000");
@@ -173,8 +173,16 @@ namespace Tests
                 Row<Button>("Yellow flag", "DemoButton").onClick.Invoke();
                 RunFrames(1);
                 Assert.True(flash.isPlaying);
+                // The wheel page's flag lights: their demo shows the green flag a while; their toggle turns the green flag's lights off and on.
+                Find<Button>("FlagLightsDemoButton").onClick.Invoke();
+                Assert.Equal(FIA_Flags.Green, LedMediatorSteeringWheel.FlagLedDemoIdentifier);
                 RunFrames(25);
                 Assert.False(flash.isPlaying);
+                Assert.Equal(FIA_Flags.Max, LedMediatorSteeringWheel.FlagLedDemoIdentifier);
+                Find<Toggle>("FlagLightsToggle").isOn = false;
+                Assert.False(Find("GreenFlagLights").activeSelf || Saved().GetSerializables().Single(e => e.name == "Green flag SteeringWheel LEDFLAGLIGHTS").state);
+                Find<Toggle>("FlagLightsToggle").isOn = true;
+                Assert.True(Find("GreenFlagLights").activeSelf);
 
                 wheelbaseFlag.isOn = false;
                 Assert.False(flash.gameObject.activeSelf);

@@ -72,6 +72,13 @@ namespace Tests
             Assert.False(Find("LEDCONFIGPanel").activeSelf);
             Assert.Equal(Style(ColorStyleNames.ACCENT), Colors("SETTINGSINFOButton").Item1);
             Assert.Equal(Style(ColorStyleNames.SECONDARYBACKGROUND), Colors("SETTINGSGENERALButton").Item1);
+
+            // The side button chosen shows itself selected, also once the pointer leaves it, until another is chosen.
+            Find("LEDCONFIG").GetComponent<Button>().onClick.Invoke();
+            Find("LEDCONFIG").GetComponent<LeftPanelButton>().OnPointerExit(null);
+            Assert.Equal(Style(ColorStyleNames.ACCENT), Colors("LEDCONFIG").Item1);
+            Find("SETTINGS").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal((Style(ColorStyleNames.SECONDARYBACKGROUND), Style(ColorStyleNames.ACCENT)), (Colors("LEDCONFIG").Item1, Colors("SETTINGS").Item1));
         }
 
         [Fact]

@@ -13,6 +13,7 @@ using SFB;
 using SimulatedHardware;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -179,13 +180,13 @@ namespace Tests
                 _pedal.analogService.SetDeadzoneMin((int)PedalPin.Clutch, 12);
                 Settle();
                 StandaloneFileBrowser.Answers.Enqueue(file);
-                MediatorPedalsMaster.Instance.OnButtonExportProfile();
+                Find<Button>("PedalProfileExportButton").onClick.Invoke();
                 Assert.Contains("<deadzoneMinimum>12</deadzoneMinimum>", File.ReadAllText(file));
 
                 _pedal.analogService.SetDeadzoneMin((int)PedalPin.Clutch, 0);
                 Settle();
                 StandaloneFileBrowser.Answers.Enqueue(file);
-                MediatorPedalsMaster.Instance.OnButtonImportProfile();
+                Find<Button>("PedalProfileImportButton").onClick.Invoke();
                 Seconds(1);
                 Settle();
                 Assert.Equal(12, _simulated.DeadzoneMinPercent[(int)PedalPin.Clutch]);
@@ -252,6 +253,20 @@ namespace Tests
                 MediatorPedalsMaster.Instance.OnSubPanelEnable(Find<Transform>("PEDALSHOWROOM").gameObject);
                 Assert.Equal(0f, model.pedalModelTransform.position.y);
                 Assert.True(model.sceneLightBase.activeSelf);
+
+                // Dragging over the model's panel turns the model: a quarter of the screen's width is a quarter turn.
+                EventTrigger panel = Find<EventTrigger>("ModelMousePanel");
+                GameObject renderCamera = Find<Camera>("RTT3DCamera").gameObject;
+                Input.mousePosition = new Vector3(960, 500);
+                Input.mouseButtonsHeld[0] = true;
+                panel.OnPointerDown(null);
+                Input.mousePosition = new Vector3(1440, 500);
+                panel.OnDrag(null);
+                Assert.True(renderCamera.activeSelf);
+                Input.mouseButtonsHeld[0] = false;
+                panel.OnPointerUp(null);
+                Assert.False(renderCamera.activeSelf);
+                Assert.Equal(270f, model.pedalModelTransform.eulerAngles.y, 2);
                 SceneHandlerHelper.ChangePanel(PanelTypes.PEDALDEBUG);
                 Assert.False(model.PedalModelHolderTransform.gameObject.activeSelf);
             });

@@ -53,6 +53,9 @@ namespace Tests
         private RenroTorSteeringWheel _wheel;
         private MediatorSteeringWheelMaster _master;
 
+        private static T Find<T>(string name) where T : Component =>
+            Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).GetComponent<T>();
+
         private static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
@@ -250,7 +253,7 @@ namespace Tests
             _master.OnPanelEnable();
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             StandaloneFileBrowser.Answers.Enqueue(path);
-            _master.ExportCurrentSettings();
+            Find<Button>("WheelProfileExportButton").onClick.Invoke();
             var xml = XMLImportExportService.Read<RenroTorSteeringWheelProfileXML>(path);
             Assert.Equal(_wheel.currentProfileGuid, xml.guid);
 
@@ -259,7 +262,7 @@ namespace Tests
             xml.clutchBitepointLeft = 33;
             XMLImportExportService.Write(xml, path);
             StandaloneFileBrowser.Answers.Enqueue(path);
-            _master.ImportSettings();
+            Find<Button>("WheelProfileImportButton").onClick.Invoke();
             Accept("UserAskDialog");
             FramesUntil(() => _simulated.ClutchSettings[0][2] == 33 && _wheel.LedDataHolder.GetRpmLedGroup().Leds[4].RpmActiveLimit == 42);
             // The page shows the imported thresholds once the apply is done.
@@ -293,35 +296,39 @@ namespace Tests
             Assert.Equal(new[] { "FW Version: 2.3.0 \nBL Version: 1.0.4", "ThreeGamepads", _simulated.Serial },
                 new[] { bench.textFirmwareVersion.text, bench.textHidDescType.text, bench.textSerialNumber.text });
 
-            bench.OnSetSerialNumber("RW123");
-            bench.OnSetSerialNumber("RW12345678");
+            // A 10-character serial is written, a 9-character one refused.
+            TMP_InputField serial = Find<TMP_InputField>("SerialNumberField");
+            serial.text = "RW12345678";
+            serial.onSubmit.Invoke(serial.text);
+            serial.text = "RW1234567";
+            Find<Button>("SetSerialNumberButton").onClick.Invoke();
             bench.dropdownHwId.value = 1;
             bench.toggleRebootWheelOnSetHwId.isOn = true;
-            bench.OnSetHwId();
+            Find<Button>("SetHardwareIdButton").onClick.Invoke();
             bench.dropdownHidDescType.value = 0;
-            bench.OnSetHidDescType();
-            bench.OnRebootDevice();
+            Find<Button>("SetHidModeButton").onClick.Invoke();
+            Find<Button>("RebootButton").onClick.Invoke();
             Drain();
             Frames(1);
             Assert.Equal("RW12345678", bench.textSerialNumber.text);
             Assert.Equal((2, 0, 2), ((int)_simulated.HardwareId, (int)_simulated.HidDescriptorType, _simulated.RebootCount));
 
-            bench.SetTestSimRunning(true);
+            Find<Toggle>("TestSimToggle").isOn = true;
             WaitFor(() => GlobalData.SimRunning == Sim_ID.Test);
-            bench.SetTestSimRunning(false);
+            Find<Toggle>("TestSimToggle").isOn = false;
             WaitFor(() => !GlobalData.IsASimRunning);
 
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             StandaloneFileBrowser.Answers.Enqueue(path);
-            bench.ExportCurrentSettings();
+            Find<Button>("ExportSettingsButton").onClick.Invoke();
             var xml = XMLImportExportService.Read<RenroTorSteeringWheelProfileXML>(path);
             xml.clutchBitepointRight = 44;
             XMLImportExportService.Write(xml, path);
             StandaloneFileBrowser.Answers.Enqueue(path);
-            bench.ImportSettings();
+            Find<Button>("ImportSettingsButton").onClick.Invoke();
             FramesUntil(() => _simulated.ClutchSettings[1][2] == 44);
 
-            bench.EnterBootloader();
+            Find<Button>("EnterBootloaderButton").onClick.Invoke();
             WaitFor(() => _simulated.InBootloader && SimulatedDevices.DfuDevices.Length == 1);
         });
     }

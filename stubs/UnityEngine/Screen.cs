@@ -12,7 +12,10 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition { get; set; }
 
-        public static bool GetMouseButton(int button) => false;
+        /// <summary>The mouse buttons the host holds down: 0 left, 1 right, 2 middle.</summary>
+        public static bool[] mouseButtonsHeld { get; } = new bool[3];
+
+        public static bool GetMouseButton(int button) => mouseButtonsHeld[button];
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
     }
