@@ -101,7 +101,7 @@ namespace Player
             {
                 Set(master, "_contentPanelHandler", UnityEngine.Object.FindObjectOfType<ContentPanelHandler>());
                 Set(master, "ledMediatorCarAssists", CarAssists(ledPanel));
-                var ledBase = new LedMediatorBase { subPanel = SubPanel(canvas, "LEDCONFIGDENSITY", "LedDevicePanel") };
+                var ledBase = new LedMediatorBase { subPanel = PanelObject(canvas, "LEDCONFIGDENSITY") };
                 Set(master, "ledMediatorBase", ledBase);
                 Set(ledBase, "_toggleGroupHandler", Add<ToggleGroupHandler>("PedalWheelbaseToggleGroup", group =>
                 {
@@ -110,8 +110,8 @@ namespace Player
                 }, ledBase.subPanel.transform));
                 Set(ledBase, "pedalsObjects", Panel("PedalLedObjects", ledBase.subPanel.transform));
                 Set(ledBase, "wheelbaseObjects", Panel("WheelbaseLedObjects", ledBase.subPanel.transform));
-                Set(master, "ledMediatorBrightness", new LedMediatorBrightness { subPanel = SubPanel(canvas, "LEDCONFIGDEFAULT", "LedBrightnessPanel") });
-                Set(master, "ledMediatorIdleMode", new LedMediatorIdleMode { subPanel = SubPanel(canvas, "LEDCONFIGDEFAULT", "LedIdleModePanel") });
+                Set(master, "ledMediatorBrightness", new LedMediatorBrightness { subPanel = PanelObject(canvas, "LEDCONFIGDEFAULT") });
+                Set(master, "ledMediatorIdleMode", new LedMediatorIdleMode { subPanel = PanelObject(canvas, "LEDCONFIGDEFAULT") });
                 Set(master, "idleModeBrightnessSlider", SliderHandler("IdleModeBrightnessSlider", ledPanel));
                 Set(master, "idleEffects", IdleEffects.Select(effect =>
                 {
@@ -395,12 +395,6 @@ namespace Player
             var panel = new GameObject(name);
             panel.transform.SetParent(parent);
             return panel;
-        }
-
-        /// <summary>A sub-panel inside the named LED configuration panel (made by BuildNavigation).</summary>
-        private static GameObject SubPanel(Transform canvas, string panelName, string name)
-        {
-            return Panel(name, FindChild(canvas, panelName) ?? canvas);
         }
 
         private static Transform FindChild(Transform parent, string name)

@@ -188,8 +188,17 @@ namespace Player
             soundObject.transform.SetParent(parent);
             AudioSource source = soundObject.AddComponent<AudioSource>();
             source.clip = new AudioClip { name = name };
+            // The gears' progression: a shift up allows the sound, a shift down holds it back a moment.
+            var gears = soundObject.AddComponent<DisplayLayoutElementStringProgression>();
+            Set(gears, "data", new List<Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier>
+            {
+                Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.Gear
+            });
+            Set(gears, "stringProgression", Enumerable.Range(-1, 10).Select(gear => gear.ToString()).ToList());
+            Set(gears, "registerSelfAuto", false);
             DisplayLayoutElementSound sound = soundObject.AddComponent<DisplayLayoutElementSound>();
             Set(sound, "sound", source);
+            Set(sound, "stringProgression", gears);
             Set(sound, "data", new List<Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier>
             {
                 Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier.OptimalShiftPoint

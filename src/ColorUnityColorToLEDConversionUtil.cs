@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// LEDs light linearly while screens show colours gamma-encoded, so a colour picked on screen
-/// is gamma-decoded (2.2) for the LEDs, and its alpha dims it.
+/// is gamma-decoded (2.2) for the LEDs.
 /// </summary>
 public static class ColorUnityColorToLEDConversionUtil
 {
@@ -11,7 +11,7 @@ public static class ColorUnityColorToLEDConversionUtil
 
     public static Color GetLEDColor(Color color)
     {
-        return new Color(Decode(color.r) * color.a, Decode(color.g) * color.a, Decode(color.b) * color.a, 1);
+        return new Color(Decode(color.r), Decode(color.g), Decode(color.b), 1);
     }
 
     /// <summary>

@@ -68,7 +68,13 @@ public class ContentPanelHandler : SingletonMonoBehaviour<ContentPanelHandler>
     public void PanelActivateWithEnum(ContentPanelType contentPanelType)
     {
         PanelMenuHandler menu = GetMenu(contentPanelType);
-        menu.panelMenuButtons[menu.startIndex].button.onClick.Invoke();
+        int startIndex = menu.startIndex;
+        menu.panelMenuButtons[startIndex].button.onClick.Invoke();
+        // Opening a panel tells its mediator, which may name another start page: that page is shown.
+        if (menu.startIndex != startIndex)
+        {
+            menu.panelMenuButtons[menu.startIndex].button.onClick.Invoke();
+        }
     }
 
     public void SetStartIndex(ContentPanelType contentPanelType, int index)

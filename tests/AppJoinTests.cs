@@ -45,6 +45,7 @@ namespace Tests
                 Object.FindObjectsOfType<LeftPanelButton>().Single(b => b.name == "DEVICEPEDAL").button.onClick.Invoke();
                 RunFrames(1);
                 Assert.True(MediatorPedalsMaster.PedalUiActive);
+                Assert.Equal(PanelTypes.PEDALCALIBRATION, SceneHandlerHelper.currentPanel);
                 Assert.Equal(LedMediatorState.Idle, LedMediatorMaster.Instance.mediatorStateCurrent);
                 Object.FindObjectsOfType<LeftPanelButton>().Single(b => b.name == "LEDCONFIG").button.onClick.Invoke();
                 RunFrames(1);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Mediators.LedRendering;
 using Player;
 using QuavaVex.RenroTorDevices;
 using TMPro;
@@ -63,9 +64,12 @@ namespace Tests
             ContentPanelHandler.Instance.SetStartIndex(ContentPanelType.LEDCONFIG, (int)MenuPanel.Density);
             Assert.False(Find("LEDCONFIGDEFAULTButton").activeSelf);
             Assert.True(Find("LEDCONFIGDENSITYButton").activeSelf);
-            ContentPanelHandler.Instance.PanelActivateWithEnum(ContentPanelType.LEDCONFIG);
-            Assert.True(Find("LEDCONFIGDENSITY").activeSelf);
-            Assert.Equal(Style(ColorStyleNames.ACCENT), Colors("LEDCONFIGDENSITYButton").Item1);
+            // Opened, the LED page tells its sub-mediators: with no LED device it names its default page, whose idle effect shows.
+            Find("LEDCONFIG").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Find("LEDCONFIGDEFAULT").activeSelf && Find("LEDCONFIGDEFAULTButton").activeSelf);
+            Assert.Equal(Style(ColorStyleNames.ACCENT), Colors("LEDCONFIGDEFAULTButton").Item1);
+            RunFrames(1);
+            Assert.Equal(LedMediatorState.Idle, LedMediatorMaster.Instance.mediatorStateCurrent);
 
             Find("SETTINGSINFOButton").GetComponent<Button>().onClick.Invoke();
             Assert.True(Find("SETTINGSINFO").activeSelf);

@@ -213,7 +213,8 @@ namespace Tests
                 Drag("Hue", "PedalColorPicker", 1f / 3);
                 WaitFor(() => { Settle(1); return Led()[1] > 200 && Led()[2] == 0; });
                 Drag("Brightness", "PedalColorPicker", 0.5f);
-                WaitFor(() => { Settle(1); return Led()[1] < 100 && Led()[1] > 10; });
+                // Brightness counts once: 0.5 is 55 of 255 after the LED colour correction.
+                WaitFor(() => { Settle(1); return Led()[1] == 55; });
                 Find<Toggle>("Toggle", "PedalLedToggle").isOn = false;
                 WaitFor(() => { Settle(1); return Led().All(c => c == 0); });
                 Find<Toggle>("Toggle", "PedalLedToggle").isOn = true;

@@ -104,7 +104,7 @@ namespace Tests
             }
         }
 
-        private RenroTorSteeringWheelProfileXML SavedProfile => SteeringWheelProfileManager.GetProfile(_wheel.currentProfileGuid);
+        private RenroTorSteeringWheelProfileXML SavedProfile => SteeringWheelProfileManager.GetProfile(SteeringWheelProfileManager.GetGuidForDefaultProfile(_wheel));
 
         private void Run(Action test)
         {
@@ -208,13 +208,32 @@ namespace Tests
             Field<RadioButtonGroup>(shiftLights, "_radioButtonGroupOSP").RadioButtonSelectWithIndex(1, true);
             LedMediatorSteeringWheel.RpmLedDemoVal = 0.5f;
             Drag(Field<SliderHandler>(shiftLights, "ledBrightnessSlider"), 0f, false);
-            FramesUntil(() => Led(0) == "4c0000");
-            Assert.Equal(new[] { "4c2500", "000000" }, new[] { Led(4), Led(6) });
+            FramesUntil(() => Led(0) == "120000");
+            Assert.Equal(new[] { "120400", "000000" }, new[] { Led(4), Led(6) });
             Drag(Field<SliderHandler>(shiftLights, "ledBrightnessSlider"), 1f, false);
             Assert.True(_wheel.LedDataHolder.GetRpmLedGroup().Leds.All(led => led.RpmBlinkLimit == 100 && led.BlinkActiveColor.color == led.ActiveColor.color));
 
             FramesUntil(() => SavedProfile.rpmLeds[3].activeLimit == 37 && SavedProfile.rpmLeds[0].activeColor.color == Red && SavedProfile.rpmLeds[0].blinkLimit == 100);
             Assert.True(SavedProfile.rpmValuesAutoOverride && SavedProfile.useShiftLightColorsForOsp);
+
+            // The bench's test sim shifts up and reaches the shift point: the shift-point sound plays.
+            AudioSource beep = Object.FindObjectsOfType<AudioSource>().Single(source => source.name == "OSPBeep");
+            Object.FindObjectOfType<SteeringWheelTestScript>().SetTestSimRunning(true);
+            try
+            {
+                FramesUntil(() => beep.isPlaying, 600);
+            }
+            finally
+            {
+                Object.FindObjectOfType<SteeringWheelTestScript>().SetTestSimRunning(false);
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+
+            // Plugged again, the wheel takes the saved settings.
+            SimulatedDevices.Unplug(_simulated);
+            FramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
+            _simulated = SimulatedDevices.Plug(new Wheel { Serial = _simulated.Serial });
+            FramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel()?.LedDataHolder.GetRpmLedGroup().Leds[3].RpmActiveLimit == 37, 500);
         });
 
         [Fact]
@@ -231,7 +250,7 @@ namespace Tests
             // Menu state: base layer, button and encoder colours, rev lights at the demo value, no flag.
             _master.OnPanelEnable();
             FramesUntil(() => Led(18) == "00ff00");
-            Assert.Equal(new[] { "ff7b00", "000000", "ff7b00", "0000ff" }, new[] { Led(0), Led(10), Led(16), Led(34) });
+            Assert.Equal(new[] { "ff3300", "000000", "ff3300", "0000ff" }, new[] { Led(0), Led(10), Led(16), Led(34) });
             _simulated.Buttons1 = 1u << 2;
             FramesUntil(() => Led(18) == "ffffff");
 

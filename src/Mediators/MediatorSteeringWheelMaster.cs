@@ -552,7 +552,7 @@ namespace Mediators
                 yield return new WaitForEndOfFrame();
             }
 
-            SteeringWheelProfileManager.SetSettingsToProfileAndSave(profileGuid, renroTorSteeringWheel);
+            SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
             saveRoutineRunning = false;
         }
 

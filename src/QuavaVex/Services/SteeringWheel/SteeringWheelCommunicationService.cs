@@ -203,7 +203,7 @@ namespace QuavaVex.Services.SteeringWheel
                     byte[] packet = Packet(LedGroup, LedStream, (byte)count, (byte)(offset >> 8), (byte)offset);
                     for (int i = 0; i < count; i++)
                     {
-                        Color32 color = leds[offset + i].Color;
+                        Color32 color = ColorUnityColorToLEDConversionUtil.GetLEDColor(leds[offset + i].Color);
                         packet[6 + i * 3] = color.r;
                         packet[7 + i * 3] = color.g;
                         packet[8 + i * 3] = color.b;
