@@ -188,8 +188,9 @@ namespace QuavaVex.Services.SteeringWheel
         }
 
         /// <summary>
-        /// Sends the wheel's LED colours from the LED mediator's transmission buffer, in packets of
-        /// 19 LEDs: count, offset and R, G, B per LED. It runs when the queues are empty.
+        /// Sends the wheel's LED colours from the LED mediator's transmission buffer, corrected for the
+        /// LEDs as the pedals' and wheelbase's are, in packets of 19 LEDs: count, offset and R, G, B per
+        /// LED. It runs when the queues are empty.
         /// </summary>
         public void SetAllLedsWithAction()
         {
