@@ -188,8 +188,9 @@ namespace QuavaVex.Services.SteeringWheel
         }
 
         /// <summary>
-        /// Sends the wheel's LED colours from the LED mediator's transmission buffer, in packets of
-        /// 19 LEDs: count, offset and R, G, B per LED. It runs when the queues are empty.
+        /// Sends the wheel's LED colours from the LED mediator's transmission buffer, corrected for the
+        /// LEDs as the pedals' and wheelbase's are, in packets of 19 LEDs: count, offset and R, G, B per
+        /// LED. It runs when the queues are empty.
         /// </summary>
         public void SetAllLedsWithAction()
         {
@@ -203,7 +204,7 @@ namespace QuavaVex.Services.SteeringWheel
                     byte[] packet = Packet(LedGroup, LedStream, (byte)count, (byte)(offset >> 8), (byte)offset);
                     for (int i = 0; i < count; i++)
                     {
-                        Color32 color = leds[offset + i].Color;
+                        Color32 color = ColorUnityColorToLEDConversionUtil.GetLEDColor(leds[offset + i].Color);
                         packet[6 + i * 3] = color.r;
                         packet[7 + i * 3] = color.g;
                         packet[8 + i * 3] = color.b;
