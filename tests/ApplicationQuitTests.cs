@@ -45,6 +45,9 @@ namespace Tests
                 Assert.True(pedal.disposed);
                 Assert.True(simulated.SaveCount > saves);
                 Assert.Contains("--- Running Quit Actions ---", File.ReadAllText(LogFileManager.Instance.LogFilePath));
+                // The pedal, still plugged, is not found and connected again after the quit closed it.
+                System.Threading.Thread.Sleep(1200);
+                Assert.Empty(GlobalDeviceManager.InitializingRenroTorDevices.Values.Concat(GlobalDeviceManager.ConnectedRenroTorDevices.Values));
             }
             finally
             {

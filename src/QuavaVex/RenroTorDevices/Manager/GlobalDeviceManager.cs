@@ -10,12 +10,14 @@ using QuavaVex.Services;
 using QuavaVex.Services.USBHandler;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects;
+using ServicesAndManagers;
 
 namespace QuavaVex.RenroTorDevices.Manager
 {
     /// <summary>
     /// Finds the app's devices and keeps them. From its static constructor a discovery thread
-    /// looks at the HID device paths every half second: a path that matches a device class's
+    /// looks at the HID device paths every half second, once the service start-up has run and until
+    /// the quit begins: a path that matches a device class's
     /// DeviceIds becomes a device of that class, with the handles of its other HID collections as
     /// gamepad handles keyed by collection number, and is initialized; it counts as connected once
     /// its initialization moves it. A device whose path disappears is discarded.
@@ -59,8 +61,12 @@ namespace QuavaVex.RenroTorDevices.Manager
             {
                 try
                 {
-                    Discover(Win32Native.GetHidDevicePaths());
-                    DiscoverBootloaderDevices();
+                    // Scene objects touch this class while the scene loads, before the service start-up's turn.
+                    if (ServiceStartupManager.ServicesStarted && !ApplicationQuitManager.IsQuitting)
+                    {
+                        Discover(Win32Native.GetHidDevicePaths());
+                        DiscoverBootloaderDevices();
+                    }
                 }
                 catch (Exception e)
                 {
