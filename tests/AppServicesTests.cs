@@ -164,7 +164,6 @@ namespace Tests
                 InputLockerManager.SetSpinnerEnable(false);
                 InputLockerManager.SetLoadingBarEnable(true);
                 InputLockerManager.SetLoadingBarValueNormalized(0.5f);
-                InputLockerManager.SetMessageTextEnable(true);
                 InputLockerManager.SetMessageTextString("Updating firmware");
             }).Wait();
             RunFrames(1);
@@ -172,6 +171,8 @@ namespace Tests
             Assert.True(Field<GameObject>(InputLockerManager.Instance, "lockerObject").activeSelf);
             Assert.Equal(0.5f, Field<Slider>(InputLockerManager.Instance, "loadingBar").value);
             Assert.Equal("Updating firmware", Field<TMP_Text>(InputLockerManager.Instance, "messageText").text);
+            // As the firmware update sets it, without enabling the message text.
+            Assert.True(Field<TMP_Text>(InputLockerManager.Instance, "messageText").gameObject.activeSelf);
             Assert.False(Field<GameObject>(InputLockerManager.Instance, "spinner").activeSelf);
             InputLockerManager.DisableInputLocker();
             RunFrames(1);

@@ -21,7 +21,7 @@ namespace ServicesAndManagers
         private static volatile bool _spinnerEnabled;
         private static volatile bool _loadingBarEnabled;
         private static volatile bool _titleEnabled;
-        private static volatile bool _messageTextEnabled;
+        private static volatile bool _messageTextEnabled = true;
         private static float _loadingBarValue;
         private static string _messageTextString = "";
 
