@@ -90,6 +90,7 @@ namespace SimulatedHardware
             {
                 PluggedDevices.Add(device);
             }
+            device.Pluggings++;
             device.Plugged = true;
             return device;
         }

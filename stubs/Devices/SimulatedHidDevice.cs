@@ -29,6 +29,9 @@ namespace SimulatedHardware
 
         public volatile bool Plugged;
 
+        /// <summary>How often the device was plugged in.</summary>
+        public volatile int Pluggings;
+
         /// <summary>The HID paths of the collections, as Windows names them.</summary>
         public string[] Paths => new[] { _commandCollection }.Concat(_gamepadCollections).Distinct().Select(Path).ToArray();
 

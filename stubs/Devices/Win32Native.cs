@@ -1,7 +1,8 @@
 // Stand-in for Windows' HID access (setupapi, kernel32 and hid.dll) behind the app's wrapper
 // QuavaVex.Services.USBHandler.Win32Native: the HID paths of the plugged simulated devices,
 // handles on them, the reports written to and read from them, and the memory installed. Failures
-// set the Win32 last error as Windows does.
+// set the Win32 last error as Windows does; a device that leaves HID, if only for its bootloader,
+// re-enumerates, so the handles opened before fail for good.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -20,8 +21,9 @@ namespace QuavaVex.Services.USBHandler
         public const int ERROR_DEVICE_NOT_CONNECTED = 1167;
         public const int ERROR_TIMEOUT = 1460;
 
-        private static readonly ConcurrentDictionary<IntPtr, (SimulatedHidDevice Device, int Collection)> Handles =
-            new ConcurrentDictionary<IntPtr, (SimulatedHidDevice, int)>();
+        /// <summary>The open handles, each valid only while its device stays plugged as it was when opened.</summary>
+        private static readonly ConcurrentDictionary<IntPtr, (SimulatedHidDevice Device, int Collection, int Plugging)> Handles =
+            new ConcurrentDictionary<IntPtr, (SimulatedHidDevice, int, int)>();
         private static int _lastHandle = 0x1000;
 
         /// <summary>The memory installed, in kilobytes, from the host's /proc/meminfo; false where it is not there.</summary>
@@ -46,7 +48,7 @@ namespace QuavaVex.Services.USBHandler
                 if (collection > 0)
                 {
                     var handle = new IntPtr(Interlocked.Increment(ref _lastHandle));
-                    Handles[handle] = (device, collection);
+                    Handles[handle] = (device, collection, device.Pluggings);
                     return new SafeFileHandle(handle, false);
                 }
             }
@@ -97,7 +99,7 @@ namespace QuavaVex.Services.USBHandler
                 SetLastError(ERROR_INVALID_HANDLE);
                 return false;
             }
-            if (!opened.Device.Plugged)
+            if (!opened.Device.Plugged || opened.Plugging != opened.Device.Pluggings)
             {
                 SetLastError(ERROR_DEVICE_NOT_CONNECTED);
                 return false;
