@@ -46,8 +46,11 @@ namespace Tests
             string home = Path.Combine(Path.GetTempPath(), "racehub-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
-            // Any free port, so the tests and a player they start do not share one.
-            SettingsManager.SetIntSetting(RaceHubSettingsInt.SimDataReceivePort, 0);
+            // A free port, which the tests send their telemetry datagrams to.
+            using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+            {
+                SettingsManager.SetIntSetting(RaceHubSettingsInt.SimDataReceivePort, ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port);
+            }
         }
 
         protected EngineFixture()

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using Assets.Race_Hub_Scripts.MediatorDevice;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using Display.Profile;
 using Mediators.LedRendering;
 using Player;
@@ -47,7 +46,7 @@ namespace Tests
         {
             using (var sender = new UdpClient())
             {
-                sender.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), new IPEndPoint(IPAddress.Loopback, Receive.Port));
+                sender.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), new IPEndPoint(IPAddress.Loopback, SettingsManager.GetIntSetting(RaceHubSettingsInt.SimDataReceivePort)));
             }
         }
 

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using MenuHandling.DialogBoxes;
 using Mediators;
 using Mediators.LedRendering;
@@ -238,7 +237,7 @@ namespace Tests
             using (var sender = new UdpClient())
             {
                 string datagram = "Sim=AssettoCorsa;Rpm=7000;RpmMax=8000;Gear=3;GearMax=6;OrigRevPercent=30;Flag=" + (int)FIA_Flags.Blue;
-                sender.Send(Encoding.UTF8.GetBytes(datagram), datagram.Length, new IPEndPoint(IPAddress.Loopback, Receive.Port));
+                sender.Send(Encoding.UTF8.GetBytes(datagram), datagram.Length, new IPEndPoint(IPAddress.Loopback, SettingsManager.GetIntSetting(RaceHubSettingsInt.SimDataReceivePort)));
                 // Game state: the scene's flag lights show the flag of the telemetry on the flag LEDs, the pressed button stays lit.
                 FramesUntil(() => Led(10) == "0000ff" && Led(15) == "0000ff" && Led(18) == "ffffff");
             }

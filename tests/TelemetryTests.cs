@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using Player;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.RawDataFormats;
@@ -56,7 +55,7 @@ namespace Tests
             RunFrames(1);
             using (var sender = new UdpClient())
             {
-                void Send(string text) => sender.Send(Encoding.UTF8.GetBytes(text), Encoding.UTF8.GetByteCount(text), new IPEndPoint(IPAddress.Loopback, Receive.Port));
+                void Send(string text) => sender.Send(Encoding.UTF8.GetBytes(text), Encoding.UTF8.GetByteCount(text), new IPEndPoint(IPAddress.Loopback, SettingsManager.GetIntSetting(RaceHubSettingsInt.SimDataReceivePort)));
                 Send("Sim=AssettoCorsa;Rpm=4000;RpmMax=8000;Gear=3;OrigRevPercent=50;Flag=1;LapTime=83.456");
                 WaitFor(() => GlobalData.SimRunning == Sim_ID.AssettoCorsa);
                 Assert.Equal(0.5f, GameDataMediator.GetGameDataFloat(GameDataIdentifier.RpmNormalized));
@@ -108,10 +107,7 @@ namespace Tests
                 h.HandleNewFloat(300);
             }));
             Assert.Equal("True", UiString(GameDataType.Bool, h => h.HandleNewBool(true)));
-            Assert.Equal("Monza", UiString(GameDataType.String, h => h.HandleNewString("Monza")));
             Assert.Equal("1:23.400", UiString(GameDataType.Time, h => h.HandleNewTime(new CustomTimes(83.4, false, 1, false))));
-            Assert.Equal("1.500", UiString(GameDataType.Double, h => h.HandleNewDouble(1.5)));
-            Assert.Equal("42", UiString(GameDataType.CustomInt, h => h.HandleNewCustomInt(42)));
             Assert.Equal("7", UiString(GameDataType.Int, h => h.HandleNewInt(7)));
             Assert.Equal("", UiString(GameDataType.Unknown, h => { }));
 

@@ -27,8 +27,6 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.UDP
             new Thread(Listen) { IsBackground = true, Name = "SimData Receive" }.Start();
         }
 
-        public static int Port => ((IPEndPoint)Client.Client.LocalEndPoint).Port;
-
         public static double SecondsSinceLastDatagram => SinceLastDatagram.IsRunning ? SinceLastDatagram.Elapsed.TotalSeconds : double.MaxValue;
 
         private static void Listen()

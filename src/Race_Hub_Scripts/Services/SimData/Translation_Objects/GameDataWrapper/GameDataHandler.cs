@@ -35,24 +35,6 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
             GameDataBool = value;
         }
 
-        public void HandleNewString(string value)
-        {
-            DataChangedThisFrame = GameDataString != value;
-            GameDataString = value;
-        }
-
-        public void HandleNewDouble(double value)
-        {
-            DataChangedThisFrame = GameDataDouble.val != value;
-            GameDataDouble.val = value;
-        }
-
-        public void HandleNewCustomInt(long value)
-        {
-            DataChangedThisFrame = GameDataCustomInt.val != value;
-            GameDataCustomInt.val = value;
-        }
-
         public void HandleNewInt(int value)
         {
             DataChangedThisFrame = GameDataInt != value;
