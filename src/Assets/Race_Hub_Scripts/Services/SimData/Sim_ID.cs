@@ -7,10 +7,6 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
     {
         None = 0,
         Test,
-        AssettoCorsa,
-        AssettoCorsaCompetizione,
-        IRacing,
-        RFactor2,
-        F1
+        AssettoCorsa
     }
 }
