@@ -36,11 +36,6 @@ namespace System.Windows
             Click?.Invoke(this, EventArgs.Empty);
         }
 
-        public void PerformRightClick()
-        {
-            RightClick?.Invoke(this, EventArgs.Empty);
-        }
-
         public void Dispose()
         {
             Visible = false;

@@ -109,15 +109,5 @@ namespace UnityEngine
         {
             PlayerLoop.StopCoroutine(routine);
         }
-
-        public void StopAllCoroutines()
-        {
-            PlayerLoop.StopCoroutinesOf(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 }

@@ -101,11 +101,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Destroy(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             // The stand-in loads no other scene, so every object already lives on.

@@ -9,7 +9,6 @@ namespace Windows
     {
         public const int SW_HIDE = 0;
         public const int SW_SHOWNORMAL = 1;
-        public const int SW_MINIMIZE = 6;
         public const int SW_RESTORE = 9;
         public const int SM_CXSCREEN = 0;
         public const int SM_CYSCREEN = 1;
@@ -33,8 +32,6 @@ namespace Windows
         public static IntPtr GetActiveWindow() => PlayerWindow;
 
         public static IntPtr GetForegroundWindow() => _foreground ? PlayerWindow : IntPtr.Zero;
-
-        public static bool IsIconic(IntPtr hWnd) => hWnd == PlayerWindow && _showState == SW_MINIMIZE;
 
         public static bool IsWindowVisible(IntPtr hWnd) => hWnd == PlayerWindow && _showState != SW_HIDE;
 
