@@ -23,6 +23,7 @@ namespace QuavaVex.Services.DAO
         private uint bufferSize;
         private bool _ledActionSet;
         private bool _clearLedActionSet;
+        private readonly bool _logTimeout;
         private Action _ledAction;
         private Action tempAction;
         private DateTime dateTimeAtHaltRequest;
@@ -73,7 +74,8 @@ namespace QuavaVex.Services.DAO
             RenroTorDevice device,
             uint bufferSize = 64, 
             int queueSleepTime = 1,
-            bool clearLedActionSet = true) : 
+            bool clearLedActionSet = true,
+            bool logTimeout = false) : 
             base(USBPath, writeHandle, readHandle, device, bufferSize) {
             _HIDReportId = HIDReportId;
             // The buffer is this size for writes and reads; received buffers are allocated one
@@ -82,6 +84,7 @@ namespace QuavaVex.Services.DAO
             this.BufferSize = bufferSize;
             QueueSleepTime = queueSleepTime;
             _clearLedActionSet = clearLedActionSet;
+            _logTimeout = logTimeout;
         }
 
         /// <summary>
@@ -494,6 +497,11 @@ namespace QuavaVex.Services.DAO
             var timeSpan = TimeSpan.FromMilliseconds(timeout);
             if (!sendAndReceiveTask.Wait(timeSpan)) {
                 inBuffer = SetCommunicationResult(inBuffer, expectedIncomingReportId);
+                if (_logTimeout) {
+                    ErrorInformer.AddErrorMessage("SafeFileHandleDAO.Send_with_timeOut \n" +
+                                                  "No report " + expectedIncomingReportId + " from " + usbPath +
+                                                  " within " + timeout + " ms: " + (HIDCommunicationResult)inBuffer[0]);
+                }
             }
 
             return inBuffer;

@@ -78,7 +78,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             analogSettings = new AnalogSettings(NUMBER_OF_ANALOG_PINS, this);
 
-            safeFileHandleDAO = new SafeFileHandleDAOExtended(USBPath, writeHandle, readHandle, 1, this, bufferSize);
+            safeFileHandleDAO = new SafeFileHandleDAOExtended(USBPath, writeHandle, readHandle, 1, this, bufferSize, logTimeout: true);
             analogService = new PedalAnalogService(safeFileHandleDAO, AnalogSettings, this);
             LedService = new LEDService(safeFileHandleDAO, this);
             PedalGeneralFunctionsService = new PedalGeneralFunctionsService(safeFileHandleDAO, this);
