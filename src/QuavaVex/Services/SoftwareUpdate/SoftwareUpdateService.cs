@@ -856,8 +856,6 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 if (bootloaderPidVid == null)
                 {
-                    DisableFirmwareUpdateMode();
-
                     return false;
                 }
 
@@ -962,24 +960,13 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             usbDevice.DownloadProgressChanged += OnDownloadFileProgress;
 
-            try
-            {
-                usbDevice.DownloadFirmware(flashBootloaderMemory);
+            usbDevice.DownloadFirmware(flashBootloaderMemory);
 
-                usbDevice.Manifest();
+            usbDevice.Manifest();
 
-                usbDevice.Close();
+            usbDevice.Close();
 
-                usbDevice.Dispose();
-            }
-            catch (Exception ex)
-            {
-                ErrorInformer.AddException(ex);
-
-                DisableFirmwareUpdateMode();
-
-                return false;
-            }
+            usbDevice.Dispose();
 
             InputLockerManager.SetMessageTextString("New bootloader has been downloaded. Waiting for update to be applied");
 
