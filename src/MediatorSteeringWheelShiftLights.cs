@@ -150,7 +150,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
 
     private void OnSettingsChanged(object sender, RaceHubSettingChangedEventArgs eventArgs)
     {
-        if (!eventArgs.Setting.Equals(RaceHubSettingsFloat.OspAudioVolume) || steeringWheel == null)
+        if (!eventArgs.Setting.Equals(RaceHubSettingsFloat.OspAudioVolume))
         {
             return;
         }

@@ -287,7 +287,6 @@ namespace Mediators
             {
                 UnsubscribeFromDevice();
                 renroTorSteeringWheel = null;
-                ActionUtil.RunActionList(newSteeringWheelActions);
                 return;
             }
 
@@ -310,7 +309,6 @@ namespace Mediators
                  renroTorSteeringWheel.FirmwareVersion.UpdateState == UpdateState.UnsupportedTooOld))
             {
                 renroTorSteeringWheel = null;
-                ActionUtil.RunActionList(newSteeringWheelActions);
                 return;
             }
 
