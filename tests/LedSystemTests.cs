@@ -265,7 +265,7 @@ namespace Tests
             finally
             {
                 Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
-                // The scene lets go of the wheel, or its shift-light page answers later tests' settings changes with it.
+                // The scene lets go of the wheel before the next test's scene starts.
                 RunFramesUntil(() => Mediators.MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
             }
         }

@@ -131,7 +131,7 @@ namespace Tests
                 {
                     SimulatedDevices.LeaveDfu(dfu);
                 }
-                // The page hears the wheel go, so it leaves the next scene's settings alone.
+                // The scene lets go of the wheel before the next test plugs its own.
                 FramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
             }
         }
