@@ -56,6 +56,8 @@ namespace Tests
         protected EngineFixture()
         {
             PlayerLoop.Reset();
+            // The settings listeners of the scenes that Reset destroyed go with them, as they go with the app's process.
+            typeof(SettingsManager).GetField(nameof(SettingsManager.RaceHubSettingChangedEvent), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             // A quit in an earlier test leaves the app's quitting flag set.
             ApplicationQuitManager.IsQuitting = false;
             Console.SetOut(Log);
