@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using Assets.Race_Hub_Scripts.MediatorDevice;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using Display.Profile;
 using Mediators.LedRendering;
 using Player;
@@ -47,7 +46,7 @@ namespace Tests
         {
             using (var sender = new UdpClient())
             {
-                sender.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), new IPEndPoint(IPAddress.Loopback, Receive.Port));
+                sender.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), new IPEndPoint(IPAddress.Loopback, SettingsManager.GetIntSetting(RaceHubSettingsInt.SimDataReceivePort)));
             }
         }
 
@@ -274,7 +273,7 @@ namespace Tests
             finally
             {
                 Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
-                // The scene lets go of the wheel, or its shift-light page answers later tests' settings changes with it.
+                // The scene lets go of the wheel before the next test's scene starts.
                 RunFramesUntil(() => Mediators.MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null);
             }
         }
