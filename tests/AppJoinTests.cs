@@ -51,6 +51,8 @@ namespace Tests
                 RunFrames(1);
                 Assert.False(MediatorPedalsMaster.PedalUiActive);
                 Assert.Equal(LedMediatorState.IdleNoEffects, LedMediatorMaster.Instance.mediatorStateCurrent);
+                // With LED devices the LED page opens on theirs, and the default page's button stays.
+                Assert.Equal(new[] { "LEDCONFIGDEFAULTButton", "LEDCONFIGDENSITYButton" }, Object.FindObjectsOfType<LeftPanelButton>().Select(b => b.name).Where(n => n.StartsWith("LEDCONFIGD")).OrderBy(n => n));
 
                 SimulatedDevices.Unplug(wheel);
                 RunFramesUntil(() => !Enabled("DEVICESTEERINGWHEEL"), 10);

@@ -61,9 +61,8 @@ namespace Tests
         [Fact]
         public void SubMenusStartAtTheirStartIndexAndToggleOneButton()
         {
-            ContentPanelHandler.Instance.SetStartIndex(ContentPanelType.LEDCONFIG, (int)MenuPanel.Density);
-            Assert.False(Find("LEDCONFIGDEFAULTButton").activeSelf);
-            Assert.True(Find("LEDCONFIGDENSITYButton").activeSelf);
+            ContentPanelHandler.Instance.SetStartIndex(ContentPanelType.LEDCONFIG, (int)MenuPanel.Default);
+            Assert.False(Find("LEDCONFIGDENSITYButton").activeSelf);
             // Opened, the LED page tells its sub-mediators: with no LED device it names its default page, whose idle effect shows.
             Find("LEDCONFIG").GetComponent<Button>().onClick.Invoke();
             Assert.True(Find("LEDCONFIGDEFAULT").activeSelf && Find("LEDCONFIGDEFAULTButton").activeSelf);
