@@ -176,16 +176,18 @@ namespace Player
 
             Set(shiftLights, "sliderOSPSound", SliderHandler("OSPSoundVolumeSlider", panel));
             Set(shiftLights, "dropdownOSPSoundSelector", Dropdown("OSPSoundDropdown", panel));
-            Set(shiftLights, "OSPSounds", new List<DisplayLayoutElementSound> { OspSound("OSPBeep", panel) });
+            Set(shiftLights, "OSPSounds", new List<DisplayLayoutElementSound> { OspSound("OSPBeep") });
             return shiftLights;
         }
 
-        /// <summary>The optimal-shift-point alert sound: its clip names the sound dropdown's item.</summary>
-        private static DisplayLayoutElementSound OspSound(string name, Transform parent)
+        /// <summary>
+        /// The optimal-shift-point alert sound: its clip names the sound dropdown's item. It sits at
+        /// the scene's root, so it sounds whichever page is open.
+        /// </summary>
+        private static DisplayLayoutElementSound OspSound(string name)
         {
             var soundObject = new GameObject(name);
             soundObject.SetActive(false);
-            soundObject.transform.SetParent(parent);
             AudioSource source = soundObject.AddComponent<AudioSource>();
             source.clip = new AudioClip { name = name };
             // The gears' progression: a shift up allows the sound, a shift down holds it back a moment.

@@ -218,16 +218,17 @@ namespace Tests
             FramesUntil(() => SavedProfile.rpmLeds[3].activeLimit == 37 && SavedProfile.rpmLeds[0].activeColor.color == Red && SavedProfile.rpmLeds[0].blinkLimit == 100);
             Assert.True(SavedProfile.rpmValuesAutoOverride && SavedProfile.useShiftLightColorsForOsp);
 
-            // The bench's test sim shifts up and reaches the shift point: the shift-point sound plays.
+            // The bench's test sim shifts up and reaches the shift point: the shift-point sound plays, on any page.
             AudioSource beep = Object.FindObjectsOfType<AudioSource>().Single(source => source.name == "OSPBeep");
-            Object.FindObjectOfType<SteeringWheelTestScript>().SetTestSimRunning(true);
+            Find<Button>("SETTINGS").onClick.Invoke();
+            Find<Toggle>("TestSimToggle").isOn = true;
             try
             {
                 FramesUntil(() => beep.isPlaying, 600);
             }
             finally
             {
-                Object.FindObjectOfType<SteeringWheelTestScript>().SetTestSimRunning(false);
+                Find<Toggle>("TestSimToggle").isOn = false;
                 WaitFor(() => !GlobalData.IsASimRunning);
             }
 
