@@ -51,6 +51,11 @@ namespace Tests
             {
                 SettingsManager.SetIntSetting(RaceHubSettingsInt.SimDataReceivePort, ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port);
             }
+            // A free port, which the update server is served on only while a test needs it.
+            var server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            server.Start();
+            Environment.SetEnvironmentVariable("RACEHUB_DOWNLOAD_URL_BASE", $"http://127.0.0.1:{((System.Net.IPEndPoint)server.LocalEndpoint).Port}/");
+            server.Stop();
         }
 
         protected EngineFixture()

@@ -1,16 +1,149 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using Mediators;
+using Player;
+using QuavaVex.RenroTorDevices.Devices.Wheel;
 using QuavaVex.Services;
+using QuavaVex.Services.SoftwareUpdate;
+using ServicesAndManagers;
 using SFB;
 using SimulatedHardware;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
 {
     public class SoftwareUpdateTests : EngineFixture
     {
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [DllImport("libc")]
+        private static extern int dup2(int fd, int newFd);
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>Holds the server's firmware images back until set, as a slow line would.</summary>
+        private readonly ManualResetEventSlim _firmwareSent = new ManualResetEventSlim();
+
+        /// <summary>Serves the update server's folder on the download base address until closed.</summary>
+        private HttpListener ServeUpdateServer()
+        {
+            string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/UpdateServer/");
+            // The fixture's address, which the app reads when the scene first starts its update service.
+            string address = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_URL_BASE");
+            var listener = new HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        string file = root + Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+                        bool found = File.Exists(file);
+                        if (file.EndsWith(".bin"))
+                        {
+                            _firmwareSent.Wait();
+                        }
+                        byte[] body = found ? File.ReadAllBytes(file) : new byte[0];
+                        if (file.EndsWith("racehubdownloadaddress.txt"))
+                        {
+                            // The installer address names the README's port; it is served on this one.
+                            body = Encoding.UTF8.GetBytes(address + new Uri(Encoding.UTF8.GetString(body)).AbsolutePath.Substring(1));
+                        }
+                        context.Response.StatusCode = found ? 200 : 404;
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                        // A request cut short fails that download alone; a closed listener ends the loop.
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void UpdateCheckFindsTheNewVersionsTheWheelPageFlashesTheWheelAndTheSelfUpdateStartsTheInstallerAndQuits()
+        {
+            HttpListener server = ServeUpdateServer();
+            // The app repeats its start-up check (which may have run in an earlier test) on an hourly timer; the test runs it now.
+            MethodInfo check = typeof(SoftwareUpdateService).GetMethod("CheckForUpdatesToAppAndDevices", BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+                Scene.Build();
+                RunFrames(2);
+                check.Invoke(null, null);
+                Assert.Equal(UpdateState.OutDated, SoftwareUpdateService.SoftwareUpdateState);
+                var simulated = SimulatedDevices.Plug(new SimulatedSteeringWheel());
+                MediatorSteeringWheelMaster master = MediatorSteeringWheelMaster.Instance;
+                TextMeshProUGUI title = Field<TextMeshProUGUI>(master, "panelMenuFirmwareVersionTitleText");
+                TextMeshProUGUI version = Field<TextMeshProUGUI>(master, "panelMenuFirmwareVersionText");
+                RunFramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() != null, 20);
+                RenroTorSteeringWheel before = MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
+                Assert.Equal(new[] { "Update your steering wheel", "Version 2.3.0" }, new[] { title.text, version.text });
+
+                // The page's update button flashes the server's image behind the input locker; the wheel comes back with it.
+                Field<Button>(master, "panelMenuFirmwareVersionButton").onClick.Invoke();
+                RunFrames(1);
+                GameObject locker = Field<GameObject>(InputLockerManager.Instance, "lockerObject");
+                Assert.True(locker.activeSelf && Field<TMP_Text>(InputLockerManager.Instance, "messageText").gameObject.activeSelf);
+                _firmwareSent.Set();
+                RunFramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() is { } wheel && wheel != before && version.text == "Version 2.4.0", 30);
+                Assert.Equal(new Version(2, 4, 0), simulated.Firmware);
+                Assert.Equal("Your steering wheel is up to date", title.text);
+                Assert.False(locker.activeSelf);
+
+                // The self-update downloads the installer, then starts it and quits.
+                bool downloaded = false, failed = false;
+                Action install = SoftwareUpdateService.DownloadAndInstallNewestVersion((fraction, bytesPerSecond, final) => downloaded |= final, () => failed = true);
+                WaitFor(() => downloaded || failed, 30);
+                Assert.False(failed);
+                string output = Path.GetTempFileName();
+                int standardOutput = dup(1);
+                using (FileStream file = File.OpenWrite(output))
+                {
+                    // Started programs write to this process's standard output, which goes to the file for now.
+                    dup2((int)file.SafeFileHandle.DangerousGetHandle(), 1);
+                }
+                try
+                {
+                    install();
+                    WaitFor(() => File.ReadAllText(output).Contains("RaceHub installer stand-in ran"), 30);
+                }
+                finally
+                {
+                    dup2(standardOutput, 1);
+                    File.Delete(output);
+                }
+                RunFramesUntil(() => PlayerLoop.HasQuit, 20, 0.02f);
+            }
+            finally
+            {
+                _firmwareSent.Set();
+                server.Close();
+                // The app's next check, without the server, forgets the newest firmware as the other tests expect.
+                check.Invoke(null, null);
+            }
+        }
+
         [Fact]
         public void DfuTestFlashesTheChosenImageToTheWheelbaseInBootloaderMode()
         {
