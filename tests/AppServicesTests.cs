@@ -23,11 +23,6 @@ namespace Tests
     {
         private const string RunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-        }
-
         private static UIBuilderFrame Dialog(string name)
         {
             return Object.FindObjectsOfType<UIBuilderFrame>().SingleOrDefault(f => f.name == name);

@@ -68,6 +68,12 @@ namespace Tests
             Console.SetOut(Log);
         }
 
+        /// <summary>A private field of the app's object, as the scene's inspector sets it.</summary>
+        protected static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        }
+
         protected static void RunFrames(int count, float deltaTime = 0.1f)
         {
             for (int i = 0; i < count; i++)

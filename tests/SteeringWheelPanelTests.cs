@@ -55,11 +55,6 @@ namespace Tests
         private static T Find<T>(string name) where T : Component =>
             Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).GetComponent<T>();
 
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-        }
-
         /// <summary>Frames at 50 fps with the wheel's threads running, until the condition holds.</summary>
         private static void FramesUntil(Func<bool> condition, int maxFrames = 150, float deltaTime = 0.02f, Func<string> state = null)
         {

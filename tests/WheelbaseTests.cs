@@ -27,6 +27,7 @@ namespace Tests
         public void WheelbaseIsReadAtConnectAndItsProfilesSettingsAndHighTorqueReachTheDevice()
         {
             Scene.Build();
+            RunFrames(2);
             SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
             WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
             var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
@@ -71,6 +72,7 @@ namespace Tests
         {
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
             Scene.Build();
+            RunFrames(2);
             WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
             var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
             try
