@@ -119,8 +119,12 @@ namespace Tests
         }
 
         [Fact]
-        public void PlayerStartsLogsAndQuitsAtTheEndOfInput()
+        public void PlayerWithDevicesQuitsAtTheEndOfInputAndWritesTheLog()
         {
+            // As the README starts it, with the warning accepted so that the wheelbase's LEDs stream while it quits.
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+            string logFile = Path.Combine(Application.persistentDataPath, "RaceHubLog.txt");
+            File.Delete(logFile);
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Player.exe");
             var start = new ProcessStartInfo("mono", $"\"{exe}\"")
             {
@@ -129,21 +133,29 @@ namespace Tests
                 RedirectStandardError = true,
                 UseShellExecute = false
             };
+            start.EnvironmentVariables[SimulatedHardware.SimulatedDevices.EnvironmentVariable] = "Forte,ForteFormula,ForteWheelbase";
             using (Process player = Process.Start(start))
             {
-                player.StandardInput.Close();
-                // Both streams are read while waiting, so the 30 s bound holds and a full pipe can't stall the player.
-                var output = player.StandardOutput.ReadToEndAsync();
+                // Both streams are read while waiting, so the 30 s bounds hold and a full pipe can't stall the player.
+                var output = new LogWriter();
+                player.OutputDataReceived += (sender, e) => output.WriteLine(e.Data);
+                player.BeginOutputReadLine();
                 var errors = player.StandardError.ReadToEndAsync();
+                bool connected = Wait(() => output.ToString().Contains("Forte Wheelbase connected"), 30);
+                player.StandardInput.Close();
                 bool exited = player.WaitForExit(30000);
                 if (!exited)
                 {
                     player.Kill();
                 }
-                Assert.True(exited, output.Result);
+                // Waits for the last lines of the output too.
+                player.WaitForExit();
+                Assert.True(connected && exited, output.ToString());
+                // An exception that ends a device thread during the quit is logged and the quit goes on.
                 Assert.True(player.ExitCode == 0, errors.Result);
-                Assert.Contains("Player started", output.Result);
-                Assert.Contains("Player stopped", output.Result);
+                Assert.Contains("--- Running Quit Actions ---", output.ToString());
+                Assert.Contains("Player stopped", output.ToString());
+                Assert.True(File.Exists(logFile));
             }
         }
     }

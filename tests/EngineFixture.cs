@@ -97,7 +97,7 @@ namespace Tests
             }, seconds);
         }
 
-        private static bool Wait(Func<bool> condition, double seconds)
+        protected static bool Wait(Func<bool> condition, double seconds)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!condition() && clock.Elapsed.TotalSeconds < seconds)
