@@ -107,13 +107,13 @@ public class MousePositionScaler : MonoBehaviour
                 objectFound = results[0].gameObject;
                 SendOnPointerEnter(objectFound);
             }
-            // Dragging needs a press recorded earlier (clicked). Drag begin goes to the object
-            // under the cursor, but each drag step goes to the object that was pressed.
+            // Dragging needs a press recorded earlier (clicked). Drag begin and each drag step go
+            // to the object that was pressed.
             if (Input.GetMouseButton(0) && clicked == true)
             {
                 if (dragging == false)
                 {
-                    SendOnPointerDragBegin(objectFound);
+                    SendOnPointerDragBegin(objectFoundClick);
                     dragging = true;
                 }
                 if (dragging == true)
@@ -129,16 +129,6 @@ public class MousePositionScaler : MonoBehaviour
                 SendOnPointerDown(objectFound);
                 clicked = true;
             }
-            // Release is only seen while something is under the cursor. If the button is let go
-            // over empty space, clicked and dragging stay set.
-            if (Input.GetMouseButtonUp(0))
-            {
-                if (dragging == true)
-                {
-                    SendOnPointerDragEnd(objectFound);
-                }
-                SendOnPointerUp();
-            }
         }
         else
         {
@@ -149,6 +139,16 @@ public class MousePositionScaler : MonoBehaviour
             // -1 marks that nothing is hovered, so the next hit always counts as a new object.
             objectFoundID = -1;
             objectFound = null;
+        }
+        // Release goes to the pressed object wherever the cursor is; a press over empty space
+        // recorded none, so its release sends nothing.
+        if (Input.GetMouseButtonUp(0) && clicked == true)
+        {
+            if (dragging == true)
+            {
+                SendOnPointerDragEnd(objectFoundClick);
+            }
+            SendOnPointerUp();
         }
         // The on-screen cursor graphic follows the raw screen mouse, not the rescaled one.
         mouseGraphic.transform.position = new Vector3(Input.mousePosition.x, Input.mousePosition.y, mouseGraphic.transform.position.z);
@@ -161,8 +161,6 @@ public class MousePositionScaler : MonoBehaviour
         // moves to another object.
         objectFoundClick = gameObjectToSendFrom;
         gameObjectToSendFrom.SendMessageUpwards("OnPointerDown", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
-        // Click is sent right after down, on the press frame, not on release.
-        gameObjectToSendFrom.SendMessageUpwards("OnPointerClick", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
     }
  
     void SendOnPointerDragBegin(GameObject gameObjectToSendFrom)
@@ -170,19 +168,13 @@ public class MousePositionScaler : MonoBehaviour
         Debug.Log("Drag begin: " + gameObjectToSendFrom.name);
         m_PointerEventData.dragging = true;
         m_PointerEventData.pointerDrag = gameObjectToSendFrom;
-        // pressPosition is set equal to position first, so the subtraction below gives zero on the
-        // first drag frame.
         m_PointerEventData.pressPosition = m_PointerEventData.position;
-        m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position;
         gameObjectToSendFrom.SendMessageUpwards("OnBeginDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
         gameObjectToSendFrom.SendMessageUpwards("OnMouseDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
     }
     void SendOnPointerDrag(GameObject gameObjectToSendFrom)
     {
         Debug.Log("Dragging: " + gameObjectToSendFrom.name);
-        // Overwrites position with the offset from the press point. Later frames recompute
-        // position in LateUpdate before this runs again.
-        m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position;
         gameObjectToSendFrom.SendMessageUpwards("OnDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
         gameObjectToSendFrom.SendMessageUpwards("OnMouseDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
     }
@@ -191,15 +183,17 @@ public class MousePositionScaler : MonoBehaviour
         Debug.Log("Drag end: " + gameObjectToSendFrom.name);
         m_PointerEventData.dragging = false;
         m_PointerEventData.pointerDrag = null;
-        m_PointerEventData.position = m_PointerEventData.pressPosition - m_PointerEventData.position;
         gameObjectToSendFrom.SendMessageUpwards("OnEndDrag", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
     }
     void SendOnPointerUp()
     {
-        // Relies on an earlier down having set objectFoundClick; it is null if the button was
-        // already held when the cursor arrived.
         Debug.Log("pointer up from: " + objectFoundClick.name);
         objectFoundClick.SendMessageUpwards("OnPointerUp", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
+        // Click only on a release over the pressed object, as Unity's event system sends it.
+        if (objectFound == objectFoundClick)
+        {
+            objectFoundClick.SendMessageUpwards("OnPointerClick", m_PointerEventData, SendMessageOptions.DontRequireReceiver);
+        }
         clicked = false;
         dragging = false;
     }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Player;
 using ServicesAndManagers;
 using UnityEngine;
@@ -116,6 +117,69 @@ namespace Tests
             handleTrigger.OnPointerUp(null);
             RunFrames(100);
             Assert.Equal(1f, handle.transformToScale.localScale.x);
+        }
+
+        /// <summary>A UI object of the rendered UI that notes the pointer messages reaching it.</summary>
+        private class PointerReceiver : MonoBehaviour
+        {
+            public static readonly List<string> Heard = new List<string>();
+            public static readonly List<float> DragX = new List<float>();
+
+            private void OnPointerDown(PointerEventData data) => Heard.Add(name + " down");
+            private void OnPointerClick(PointerEventData data) => Heard.Add(name + " click");
+            private void OnBeginDrag(PointerEventData data) => Heard.Add(name + " begin drag");
+            private void OnDrag(PointerEventData data) => DragX.Add(data.position.x);
+            private void OnEndDrag(PointerEventData data) => Heard.Add(name + " end drag");
+            private void OnPointerUp(PointerEventData data) => Heard.Add(name + " up");
+        }
+
+        /// <summary>One frame with the mouse at x over the given UI object (none: over nothing).</summary>
+        private static void Mouse(float x, bool held, GameObject over)
+        {
+            Input.mousePosition = new Vector3(x, 500);
+            Input.mouseButtonsHeld[0] = held;
+            EventSystem.current.pointerHits.Clear();
+            if (over != null)
+            {
+                EventSystem.current.pointerHits.Add(over);
+            }
+            RunFrames(1);
+        }
+
+        [Fact]
+        public void MouseOnTheRenderedUiPressesDragsAndClicksAsUnitysEventSystemDoes()
+        {
+            Scene.Build();
+            RunFrames(1);
+            Transform canvas = Object.FindObjectsOfType<Canvas>().Single(c => c.name == "CanvasRTT").transform;
+            GameObject button = Scene.Add<PointerReceiver>("Button", parent: canvas).gameObject;
+            GameObject other = Scene.Add<PointerReceiver>("Other", parent: canvas).gameObject;
+            PointerReceiver.Heard.Clear();
+            PointerReceiver.DragX.Clear();
+
+            // Pressed over nothing and released over the other object: nothing was pressed, so nothing is sent.
+            Mouse(100, true, null);
+            Mouse(100, true, other);
+            Mouse(100, false, other);
+            Assert.Empty(PointerReceiver.Heard);
+            Assert.DoesNotContain("NullReferenceException", Log.ToString());
+
+            // Pressed on the button, dragged right onto the other and released there: the drag is the button's, with no click.
+            Mouse(100, true, button);
+            Mouse(400, true, other);
+            Mouse(700, true, other);
+            Mouse(700, false, other);
+            Assert.Equal(new[] { "Button down", "Button begin drag", "Button end drag", "Button up" }, PointerReceiver.Heard);
+            Assert.True(PointerReceiver.DragX.Count == 2 && PointerReceiver.DragX[0] < PointerReceiver.DragX[1], string.Join(" ", PointerReceiver.DragX));
+
+            // A click on release over the button; a release over nothing still ends the press.
+            PointerReceiver.Heard.Clear();
+            Mouse(100, true, button);
+            Mouse(100, false, button);
+            Mouse(100, true, button);
+            Mouse(100, true, null);
+            Mouse(100, false, null);
+            Assert.Equal(new[] { "Button down", "Button up", "Button click", "Button down", "Button up" }, PointerReceiver.Heard);
         }
 
         [Fact]

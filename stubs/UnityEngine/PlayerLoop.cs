@@ -44,6 +44,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime)
         {
             Time.BeginFrame(Math.Min(deltaTime, Time.maximumDeltaTime));
+            Input.BeginFrame();
             foreach ((Object target, float _) in DelayedDestroys.Where(d => d.Time <= Time.time).ToList())
             {
                 DelayedDestroys.RemoveAll(d => ReferenceEquals(d.Target, target));

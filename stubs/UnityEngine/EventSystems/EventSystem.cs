@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI event system (UnityEngine.EventSystems). With nothing drawn there is
-// nothing under the pointer, so raycasts find no UI.
+// Stand-in for Unity's UI event system (UnityEngine.EventSystems). With nothing drawn, the UI under
+// the pointer is what the host places there (none unless set); raycasts find it.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -13,9 +13,19 @@ namespace UnityEngine.EventSystems
             current = this;
         }
 
+        /// <summary>Stand-in only: the UI objects under the pointer, topmost first, as the host places them.</summary>
+        public List<GameObject> pointerHits { get; } = new List<GameObject>();
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (GameObject hit in pointerHits)
+            {
+                if (hit != null && hit.activeInHierarchy)
+                {
+                    raycastResults.Add(new RaycastResult { gameObject = hit });
+                }
+            }
         }
     }
 
