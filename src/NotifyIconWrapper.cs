@@ -52,17 +52,14 @@ public static class NotifyIconWrapper
     {
         if (!clickActionsAdded)
         {
-            // If this runs first, right-click runs the left-click list and the shared flag stops
-            // RunRightClickActions from ever being attached.
-            notifyIcon.RightClick += RunClickActions;
+            notifyIcon.Click += RunClickActions;
+            notifyIcon.RightClick += RunRightClickActions;
             clickActionsAdded = true;
         }
         
-        // Right-click actions are stored in clickActions, so they also run on left click and on
-        // Show; clickActionsRight is never filled here.
-        if (!clickActions.Contains(action))
+        if (!clickActionsRight.Contains(action))
         {
-            clickActions.Add(action);
+            clickActionsRight.Add(action);
         }
     }
 

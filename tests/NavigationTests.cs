@@ -149,9 +149,15 @@ namespace Tests
             Assert.Equal("RaceHub", icon.Text);
             Assert.NotNull(icon.Icon);
             Assert.False(User32.IsWindowVisible(User32.GetActiveWindow()));
+            // An action registered for the right click runs on the right click alone.
+            int rightClicks = 0;
+            NotifyIconWrapper.AddNotifyRightClickEventAction(() => rightClicks++);
             icon.PerformClick();
             Assert.True(RaceHubWindowHandler.CheckIfTopWindow());
             Assert.False(icon.Visible);
+            Assert.Equal(0, rightClicks);
+            icon.PerformRightClick();
+            Assert.Equal(1, rightClicks);
 
             Dictionary<string, System.Windows.ContextMenuStrip.MenuItem> items = icon.ContextMenuStrip.Items.ToDictionary(i => i.Text);
             User32.SetWindowPos(User32.GetActiveWindow(), IntPtr.Zero, 0, 0, 1600, 900, 0);

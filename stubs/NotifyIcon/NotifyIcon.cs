@@ -36,6 +36,11 @@ namespace System.Windows
             Click?.Invoke(this, EventArgs.Empty);
         }
 
+        public void PerformRightClick()
+        {
+            RightClick?.Invoke(this, EventArgs.Empty);
+        }
+
         public void Dispose()
         {
             Visible = false;
