@@ -26,8 +26,8 @@ public class PanelSelectButton : PanelSelect
             }
         }
 
-        // A listener is added on every enable with no removal shown, so repeated enable cycles can
-        // register SelectPanel more than once.
+        // Removed first, so repeated enable cycles keep one listener.
+        button.onClick.RemoveListener(SelectPanel);
         button.onClick.AddListener(SelectPanel);
     }
 }

@@ -31,6 +31,11 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
         StartCoroutine(StartSettingHandler());
     }
 
+    private void OnDestroy()
+    {
+        SettingsManager.RaceHubSettingChangedEvent -= SettingChanged;
+    }
+
     private void SettingChanged(object sender, RaceHubSettingChangedEventArgs e)
     {
         if (!Equals(e.Setting, RaceHubSettingsBool.StartWithWindows))
@@ -81,6 +86,8 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
             Debug.Log("Tried to change start with windows state. But couldn't." + e);
             SpawnStartWithWindowsError(newErrorCode);
         }
+
+        key.Close();
     }
 
     private void SpawnStartWithWindowsError(int errorCode)

@@ -88,7 +88,7 @@ namespace ServicesAndManagers
                     "Unable to connect to internet - Didn't find IpV4 address to download site");
             }
 
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
 
             try
             {
@@ -114,7 +114,7 @@ namespace ServicesAndManagers
             {
                 try
                 {
-                    var myWebClient = new WebClient();
+                    using var myWebClient = new WebClient();
 
                     byte[] myDataBuffer =
                         myWebClient.DownloadData("https://download.example/racehub/InternetConnectionTest.txt");

@@ -16,7 +16,10 @@ namespace ServicesAndManagers
 
         public static void AddToSingletonActions(Action action)
         {
-            SingletonActions.Add(action);
+            lock (SingletonActions)
+            {
+                SingletonActions.Add(action);
+            }
         }
 
         private void Awake()
@@ -37,7 +40,13 @@ namespace ServicesAndManagers
 
         private static void RunSingletonActions()
         {
-            foreach (Action singletonAction in SingletonActions)
+            Action[] singletonActions;
+            lock (SingletonActions)
+            {
+                singletonActions = SingletonActions.ToArray();
+            }
+
+            foreach (Action singletonAction in singletonActions)
             {
                 try
                 {
@@ -58,8 +67,12 @@ namespace ServicesAndManagers
                 singletonAction();
             }
 
-            // The list is cleared only after all actions run, so each action runs once.
-            SingletonActions.Clear();
+            // Only the actions run here are removed, so each runs once; one added meanwhile runs on
+            // the next LateUpdate.
+            lock (SingletonActions)
+            {
+                SingletonActions.RemoveRange(0, singletonActions.Length);
+            }
         }
     }
 }
