@@ -121,10 +121,17 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         {
             pedalEventArgsUpdated = false;
 
-            foreach (var args in lastDeviceEventArgs)
-                ActionUtil.RunActionListWithArguments(_onDeviceArgsChangedActions, args);
+            // The device thread adds to the list under its lock; the events are taken out in one
+            // step and sent outside it.
+            List<DevicePropertyEventArgs> eventArgs;
+            lock (lastDeviceEventArgs)
+            {
+                eventArgs = new List<DevicePropertyEventArgs>(lastDeviceEventArgs);
+                lastDeviceEventArgs.Clear();
+            }
 
-            lastDeviceEventArgs.Clear();
+            foreach (var args in eventArgs)
+                ActionUtil.RunActionListWithArguments(_onDeviceArgsChangedActions, args);
 
             PanelProductGraphicsHandler.ActivateCurrentDevice(SimDeviceType.Pedal);
         }
@@ -341,6 +348,10 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         //Unsubscribe coroutine from updating device input
         if (coroutinePedalInput != null) StopCoroutine(coroutinePedalInput);
 
+        // The pedal found before, which may be the same one, stops sending its events here.
+        if (CurrentPedal != null)
+            CurrentPedal.PropertyChangedEvent -= OnPedalPropertyChangedEvent;
+
         // Only the first pedal found is used when several are connected.
         CurrentPedal = RenroTorPedals[0];
         CurrentPedal.PropertyChangedEvent += OnPedalPropertyChangedEvent;
@@ -498,10 +509,13 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         }
         else
         {
-            // Non-input events are queued so none are lost between frames; Update sends them in
-            // arrival order, then clears the list.
-            lastDeviceEventArgs.Add(args);
-            pedalEventArgsUpdated = true;
+            // Non-input events are queued so none are lost between frames; Update empties the list
+            // and sends them in arrival order.
+            lock (lastDeviceEventArgs)
+            {
+                lastDeviceEventArgs.Add(args);
+                pedalEventArgsUpdated = true;
+            }
         }
     }
 
@@ -610,6 +624,14 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         {
             yield return new WaitForFixedUpdate();
             saveDelay -= Time.fixedDeltaTime;
+        }
+
+        // A pedal unplugged during the countdown has nothing left to save to; the next change
+        // starts a new save.
+        if (CurrentPedal == null)
+        {
+            IsSaving = false;
+            yield break;
         }
         
         ErrorInformer.AddMessage("Saving Pedal Settings");

@@ -116,6 +116,10 @@ namespace Tests
                 Settle();
                 Assert.Equal(34000 + 65, _simulated.CalibrationMin[(int)PedalPin.Throttle]);
                 Assert.Equal(50000, _simulated.CalibrationMax[(int)PedalPin.Throttle]);
+                // Completing leaves calibration mode, so the button starts a new calibration.
+                Assert.Equal("Calibrate", Find<TextMeshProUGUI>("CalibrationButtonText", "ThrottleCalibrationBar").text);
+                calibrate.onClick.Invoke();
+                Assert.False(calibrate.interactable);
                 Find<Button>("CancelButton", "ThrottleCalibrationBar").onClick.Invoke();
                 Assert.False(Find<Button>("CancelButton", "ThrottleCalibrationBar").gameObject.activeSelf);
                 Assert.Equal("Calibrate", Find<TextMeshProUGUI>("CalibrationButtonText", "ThrottleCalibrationBar").text);
@@ -128,6 +132,10 @@ namespace Tests
                 Assert.Equal(0.45f, Find<SliderHandler>("DeadzoneLowSlider", "BrakeCalibrationBar").sliderValue, 3);
                 var profile = PedalProfileManager.GetProfile(ProfileGuid);
                 Assert.Equal((45, 10), (profile.brake.deadzoneMinimum, profile.brake.deadzoneMaximum));
+                // Dragged back to where it started, the deadzone is saved again.
+                Drag("DeadzoneLowSlider", "BrakeCalibrationBar", 0f);
+                Settle();
+                Assert.Equal(0, PedalProfileManager.GetProfile(ProfileGuid).brake.deadzoneMinimum);
                 Assert.Equal(34065, _pedal.analogSettings.AnalogPins[(int)PedalPin.Throttle].CalibrationMin);
             });
         }
@@ -194,6 +202,13 @@ namespace Tests
                 Seconds(2);
                 Settle();
                 Assert.Equal(saves + 2, _simulated.SaveCount);
+
+                // A pedal unplugged during the countdown leaves no save pending.
+                MediatorPedalsMaster.SaveSettingsToCurrentPedal();
+                SimulatedDevices.Unplug(_simulated);
+                RunFramesUntil(() => MediatorPedalsMaster.CurrentPedal == null);
+                Seconds(61);
+                Assert.False(MediatorPedalsMaster.Instance.IsSaving);
             });
         }
 
@@ -241,8 +256,16 @@ namespace Tests
                 Assert.Equal((int)PedalPanels.CALIBRATION, Find<PanelMenuHandler>("DEVICEPEDALMenu").startIndex);
                 ModelHandlerPedals model = Object.FindObjectOfType<ModelHandlerPedals>();
                 Assert.True(model.clutchModel.activeSelf);
+                // A second set plugged in runs the pedal search again: only the pedal it keeps tells its changes, once.
+                var second = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte) { Serial = $"RTP{++_sets:D7}" });
+                RunFramesUntil(() => Log.ToString().Split(new[] { "Found first pedal" }, StringSplitOptions.None).Length == 3, 15);
+                int changes = 0;
+                MediatorPedalsMaster.AddDeviceArgsChangedAction(args => changes += args.property == DevicePropertyEventType.ClutchConnection ? 1 : 0);
+                second.ClutchConnected = false;
                 _simulated.ClutchConnected = false;
                 WaitFor(() => { RunFrames(1, 0.25f); return !model.clutchModel.activeSelf; });
+                RunFrames(4, 0.25f);
+                Assert.Equal(1, changes);
                 Assert.True(model.shadowBlobNoClutch.activeSelf);
                 Assert.False(Find<Transform>("ClutchCalibrationBar").gameObject.activeSelf);
                 Assert.False(Find<Transform>("ClutchPedalMap").gameObject.activeSelf);

@@ -139,7 +139,8 @@ namespace Handlers.Pedals
             ActionUtil.RunActionListWithArguments(
                 _calibrationButtonOnClickActionList,
                 pedalPin);
-            SetWarningMessageActive(true);
+            // Shown while calibrating; a completed calibration hides it as cancel does.
+            SetWarningMessageActive(_isCalibrating);
         }
 
         private void OnCancelButtonOnClick()

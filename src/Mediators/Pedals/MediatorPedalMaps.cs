@@ -63,6 +63,13 @@ namespace Mediators.Pedals
 
             RenroTorPedalProfileXML profile = PedalProfileManager.GetProfile(MediatorPedalsMaster.CurrentPedal.currentProfileGuid);
 
+            // As in ApplyCurrentPedalProfileToPedalMapGraph, a pedal without a stored profile
+            // leaves the maps as they are.
+            if (profile == null)
+            {
+                return;
+            }
+
             toggleButton.SetButtonState(profile.pedalMapToggleState, true);
             SetPedalMapsEnabledState(profile.pedalMapToggleState);
             ApplyCurrentPedalProfileToPedalMapGraph();

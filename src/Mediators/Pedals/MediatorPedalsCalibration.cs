@@ -32,8 +32,8 @@ namespace Mediators.Pedals
         /// </summary>
         private readonly PedalInputHolder _pedalInputHolderZero = new PedalInputHolder();
         /// <summary>
-        /// Snapshot of each pin's calibration and deadzone, taken on reset, used to tell whether a
-        /// finished slider drag changed anything.
+        /// Snapshot of each pin's calibration and deadzone, taken on reset and moved on by each
+        /// deadzone save, used to tell whether a finished slider drag changed anything.
         /// </summary>
         private Dictionary<PedalPin, ReadOnlyAnalogPin> _analogPinsDict = new Dictionary<PedalPin, ReadOnlyAnalogPin>();
         private bool _isCalibrating;
@@ -161,14 +161,20 @@ namespace Mediators.Pedals
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
 
-            // The snapshot is not refreshed after a save, so dragging back to the old value after
-            // a save will not save again.
             if (value == oldValue)
             {
                 return;
             }
 
             MediatorPedalsMaster.SaveSettingsToCurrentPedal(-1);
+
+            // The saved value is the one later drags are compared against, so dragging back to an
+            // earlier value saves again. It is kept as the device keeps it, a share of the range.
+            ReadOnlyAnalogPin saved = _analogPinsDict[pedalPin];
+            int deadzone = ConverterUtil.MultiplyWithIntegerPercentage(saved.CalibratedRange, value);
+            _analogPinsDict[pedalPin] = type == PedalCalibration.InnerDeadzone
+                ? new ReadOnlyAnalogPin(saved.CalibrationMax, saved.CalibrationMin, saved.DeadzoneMax, deadzone, saved.ResponseCurveActive)
+                : new ReadOnlyAnalogPin(saved.CalibrationMax, saved.CalibrationMin, deadzone, saved.DeadzoneMin, saved.ResponseCurveActive);
         }
         
         /// <summary>
@@ -247,7 +253,9 @@ namespace Mediators.Pedals
                     return;
                 }
 
-                listCalibrationHandlers[i].Val.SetInputData(inputHolder);
+                // While one pedal is calibrated, the others keep the zeroed readout they were given.
+                if (!_isCalibrating || listCalibrationHandlers[i].Key == _pedalBeingCalibrated)
+                    listCalibrationHandlers[i].Val.SetInputData(inputHolder);
                 listCalibrationHandlers[i].Val.CheckPedalMapWarning(i);
             }
         }
@@ -374,8 +382,9 @@ namespace Mediators.Pedals
             currentPedal.analogService.SetCalibrationMin((int) pin, minCalibration);
             currentPedal.analogService.SetCalibrationMax((int) pin, maxCalibration);
 
-            // _isCalibrating is not cleared here; only the cancel path resets it.
             calibrationDataHandler.SetMaxCalibrationSubTitleText(false);
+            // The calibration is taken, so every bar leaves calibration mode as on cancel.
+            OnCancelCalibrationButtonClick(pin);
 
             MediatorPedalsMaster.SaveSettingsToCurrentPedal(-1);
         }
