@@ -668,10 +668,10 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
 
         if (lightsOn)
         {
-            // Turning the flash on re-applies the current slider against the stored maximum.
-            // forceUpdate writes it even if the rounded value did not change.
-            float blinkLimitNorm = NormalizationUtil.GetNormalizedValue(GetBlinkLimit(), 0, 100);
-            HandleBlinkValueSliderChanged(blinkValueSliderHandler.sliderValue, blinkLimitNorm, true);
+            // Turning the flash on re-applies the current slider against the highest rev light,
+            // as a drag does; the stored limit may still be the raw "off" value. forceUpdate
+            // writes it even if the rounded value did not change.
+            HandleBlinkValueSliderChanged(blinkValueSliderHandler.sliderValue, revLightSliderGroup.GetHighestSliderValue(), true);
         }
         else
         {

@@ -16,7 +16,7 @@ public class ProfileManagerProfile<T, K> where T : class where K: class
     [SerializeField]
     public string name = "Default";
     [SerializeField]
-    public List<SerializableKeyValuePair<string, bool>> boolKeys;
+    public List<SerializableKeyValuePair<string, bool>> boolKeys = new List<SerializableKeyValuePair<string, bool>>();
     [SerializeField]
     private List<T> _profileSerializables;
     [SerializeField]

@@ -62,9 +62,10 @@ public class SteeringWheelTestScript : MonoBehaviour
 
     public void EnterBootloader()
     {
-        // Unlike the other actions this indexes the list directly, so it throws when no wheel is
-        // connected.
-        GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>()[0].CommunicationService.EnterBootloaderWithAction();
+        if (!GetSteeringWheel(out RenroTorSteeringWheel steeringWheel))
+            return;
+
+        steeringWheel.CommunicationService.EnterBootloaderWithAction();
     }
 
     public void ExportCurrentSettings()

@@ -1,3 +1,6 @@
+using Mediators.LedRendering;
+using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -29,6 +32,18 @@ namespace Tests
             var blink = new TweenBlink { timeScale = 2 };
             Assert.Equal(new float[] { 1, 0, 1, 0 }, new[] { blink.TweenValue(0.1f), blink.TweenValue(0.3f), blink.TweenValue(0.6f), blink.TweenValue(0.8f) });
             Assert.Null(TweenBase.GetTweenObjectType(TweenType.NONE));
+        }
+
+        [Fact]
+        public void ACopiedLedBufferKeepsItsColoursWhenItsSourceIsWrittenAgain()
+        {
+            var leds = new System.Collections.Generic.List<SimDeviceLed> { new SimDeviceLed(0), new SimDeviceLed(1) };
+            var rendered = new LedColorBuffer(leds);
+            var transmitted = new LedColorBuffer(leds);
+            rendered.SetColorInfo(1, new Color(1, 0, 0), 100);
+            transmitted.CopyColorsFromBuffer(rendered);
+            rendered.SetColorInfo(1, new Color(0, 0, 1), 100);
+            Assert.Equal((new Color(1, 0, 0), 100), (transmitted.GetBuffer()[1].Color, transmitted.GetBuffer()[1].ColorPriority));
         }
     }
 }

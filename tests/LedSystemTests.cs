@@ -219,6 +219,29 @@ namespace Tests
         }
 
         [Fact]
+        public void LedPageShowsTheWheelbasePanelWhenOnlyTheWheelbaseHasLeds()
+        {
+            Scene.Build();
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.ConnectedRenroTorDevices.Any());
+            var devices = new SimulatedHidDevice[] { new SimulatedPedal(SimulatedPedal.Model.Forte) { LedLayout = 0 }, new SimulatedWheelbase() };
+            try
+            {
+                SimulatedDevices.Plug(devices[0]);
+                RunFramesUntil(() => MediatorPedalsMaster.CurrentPedal?.connected == true, 15);
+                LedMediatorMaster.Instance.OnSubPanelEnable(Find("LEDCONFIGDENSITY"));
+                SimulatedDevices.Plug(devices[1]);
+                RunFramesUntil(() => GlobalDeviceManager.ConnectedRenroTorDevices.Count == 2, 20);
+                RunFrames(5);
+                Assert.Equal((false, true), (Find("PedalLedObjects").activeSelf, Find("WheelbaseLedObjects").activeSelf));
+            }
+            finally
+            {
+                Array.ForEach(devices, device => SimulatedDevices.Unplug(device));
+            }
+        }
+
+        [Fact]
         public void FocusAndSimStateSwitchTheGraphicsMode()
         {
             SettingsManager.SetEnumSetting(RaceHubSettingsEnum.LedIdleMode, DeviceIdleModeEffect.Off);

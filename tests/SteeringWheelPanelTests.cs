@@ -282,6 +282,14 @@ namespace Tests
             // The page shows the imported thresholds once the apply is done.
             var sliderGroup = Field<SliderGroupHandler>(MediatorSteeringWheelMaster.GetShiftLightsMediator(), "revLightSliderGroup");
             FramesUntil(() => Math.Abs(sliderGroup.GetSliderValuesAsList()[4] - 0.42f) < 0.001f);
+
+            // A save cut short by an unplug lets the next one start.
+            FramesUntil(() => !_master.SaveRoutineRunning);
+            _master.StartSaveRoutine(_wheel.currentProfileGuid);
+            SimulatedDevices.Unplug(_simulated);
+            FramesUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null, 400, 0.001f);
+            Frames(30);
+            Assert.False(_master.SaveRoutineRunning);
         });
 
         [Fact]

@@ -545,9 +545,16 @@ namespace Mediators
             yield return new WaitForSeconds(.5f);
             // The profile is saved only after the device's file handler has emptied its queue and
             // finished its tasks, so the stored settings match what the wheel actually holds.
-            while (!renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone())
+            while (renroTorSteeringWheel?.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
             {
                 yield return new WaitForEndOfFrame();
+            }
+
+            // A wheel unplugged meanwhile is not saved, and later saves still start.
+            if (renroTorSteeringWheel == null)
+            {
+                saveRoutineRunning = false;
+                yield break;
             }
 
             SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
@@ -596,7 +603,7 @@ namespace Mediators
             renroTorSteeringWheel.ApplyProfile(profileXML, true);
             // As in SaveRoutine, the apply task gets time to queue its writes before the queue is checked.
             yield return new WaitForSeconds(.5f);
-            while (!renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone())
+            while (renroTorSteeringWheel?.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -604,6 +611,11 @@ namespace Mediators
             // The flag must be cleared before StartSaveRoutine below, or that call would return
             // without saving.
             saveRoutineRunning = false;
+            // A wheel unplugged during the apply leaves nothing to show or save.
+            if (renroTorSteeringWheel == null)
+            {
+                yield break;
+            }
             // Re-running panel enable refreshes the UI from the new profile and restarts status
             // polling if it had stopped. It also leaves readyToSave true, which the save below
             // needs.

@@ -39,7 +39,8 @@ namespace Mediators.LED
             
             UpdateUI();
 
-            // Runs after UpdateUI, so its panel choice overrides the one ShowBoth just applied.
+            // Runs after UpdateUI; with both devices' LEDs, its panel choice overrides the one
+            // ShowBoth just applied.
             ShowConnectedDevice(deviceChangedEventArgs);
         }
 
@@ -105,8 +106,11 @@ namespace Mediators.LED
             
             switch (deviceChangedEventArgs.deviceIdentifier.DeviceType)
             {
-                // Any wheelbase event, whether added or removed, switches to the pedal panel.
+                // Any wheelbase event, whether added or removed, switches to the pedal panel when
+                // the pedal has LEDs.
                 case QuavaVex.RenroTorDevices.SimDeviceType.Wheelbase:
+                    if (!pedalHasLEDs)
+                        break;
                     _toggleGroupHandler.SetToggleState(true, false);
                     pedalsObjects.SetActive(true);
                     wheelbaseObjects.SetActive(false);
@@ -114,7 +118,7 @@ namespace Mediators.LED
 
                     break;
                 case QuavaVex.RenroTorDevices.SimDeviceType.Pedal:
-                    if(deviceChangedEventArgs.eventType == DeviceChangedEventType.Removed) //Abort pedal render if pedal disconnected
+                    if(deviceChangedEventArgs.eventType == DeviceChangedEventType.Removed && wheelbaseHasLEDs) //Abort pedal render if pedal disconnected
                     {
                         _toggleGroupHandler.SetToggleState(false, false);
                         pedalsObjects.SetActive(false);

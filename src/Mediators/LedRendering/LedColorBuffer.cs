@@ -73,9 +73,10 @@ namespace Mediators.LedRendering
                     break;
                 }
 
-                // Copies references, not values, so afterwards both buffers share these LED
-                // objects, and any extra entries in the source are ignored.
-                _colors[i] = bufferColors[i];   
+                // Copies values into this buffer's own LED objects, so later writes to either
+                // buffer leave the other as it was; any extra entries in the source are ignored.
+                _colors[i].Color = bufferColors[i].Color;
+                _colors[i].ColorPriority = bufferColors[i].ColorPriority;
             }
         }
     }

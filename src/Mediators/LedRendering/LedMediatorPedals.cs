@@ -144,6 +144,9 @@ namespace Mediators.LedRendering
             Instance.SetStartColor();
 
             CameraRendererCamera cam = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals);
+            // The previous pedal's preview texture is released before it is replaced.
+            if (Instance._texture2D != null)
+                Destroy(Instance._texture2D);
             // One pixel per render texture column, one row high; Clamp keeps samples at the ends
             // from wrapping to the other side of the strip.
             Instance._texture2D =

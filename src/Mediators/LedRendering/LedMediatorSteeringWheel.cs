@@ -198,6 +198,9 @@ namespace Mediators.LedRendering {
             FillGameDataPrioritiesListWithMissingLeds();
             RenderTexture wheelRtt = CameraRenderer
                 .GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTWheel).renderTexture;
+            // The previous wheel's preview texture is released before it is replaced.
+            if (Instance._texture2D != null)
+                Destroy(Instance._texture2D);
             Instance._texture2D = new Texture2D(wheelRtt.width, wheelRtt.height, TextureFormat.RGBA32, false) {
                 filterMode = FilterMode.Point
             };
@@ -546,6 +549,7 @@ namespace Mediators.LedRendering {
                         // with the rev-light levels.
                         ledDataPriorities.Val[j] = CreateFlagLedLedPriorityHandler(flagColors[i],
                             gameDataIdentifier, priorityLevel + 150);
+                        ledDataPriorities.Val.Sort((x, y) => y.PriorityLevel.CompareTo(x.PriorityLevel));
                         replaced = true;
                         break;
                     }
@@ -556,6 +560,9 @@ namespace Mediators.LedRendering {
 
                 ledDataPriorities.Val.Add(CreateFlagLedLedPriorityHandler(flagColors[i], gameDataIdentifier,
                     priorityLevel + 150));
+                // Evaluation stops at the first active handler, so the list stays sorted by
+                // priority, highest first, as on deserialize.
+                ledDataPriorities.Val.Sort((x, y) => y.PriorityLevel.CompareTo(x.PriorityLevel));
             }
         }
 
@@ -668,7 +675,9 @@ namespace Mediators.LedRendering {
                 Instance.usingDebugWheel = true;
             }
 
-            if (wheel == null || !wheel.connected) {
+            // A wheel whose type has no LED map gets no frames, as SetUpForNewWheel sets up nothing
+            // to render for it.
+            if (wheel == null || !wheel.connected || Instance.currentWheelLedMaps == null) {
                 return;
             }
 
@@ -988,7 +997,10 @@ namespace Mediators.LedRendering {
                     if (useBaseLayerColor) {
                         areaInColor = Instance.LedLayerBase[j];
                     }
-                    Color32 temporaryColor = Instance._nativeArray[Instance.indexMap[j]];
+                    // Another wheel's map gives its own pixels (y * width + x, the preview texture
+                    // having the render texture's width); indexMap holds the current wheel's.
+                    Color32 temporaryColor = Instance._nativeArray[wheelMap == null ? Instance.indexMap[j]
+                        : ledMap.wheelLedMap[j].y * Instance._texture2D.width + ledMap.wheelLedMap[j].x];
 
                     // A fully transparent pixel in the effect falls back to the base-layer color,
                     // but only when the caller asks for that and the color is not black or clear.
