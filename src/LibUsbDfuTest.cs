@@ -46,22 +46,32 @@ public class LibUsbDfuTest : MonoBehaviour
         }
 
 
-        var fw = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
-        // Cancelling the dialog returns without closing the opened device.
-        if (fw == null || fw.Length == 0) return;
+        try
+        {
+            var fw = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
+            if (fw == null || fw.Length == 0) return;
 
-        var wbFw = File.ReadAllBytes(fw[0]);
-        // The whole binary is placed as a single segment at the wheelbase start address.
-        var segment = new Segment(StartAddressWheelbase, wbFw);
-        var memory = new RawMemory();
-        memory.TryAddSegment(segment);
-        device.DownloadProgressChanged += OnDownloadFileProgress;
-        device.DownloadFirmware(memory);
-        // Manifest follows the download so the device switches to the new firmware before the
-        // handle is closed.
-        device.Manifest();
-        device.Close();
-        device.Dispose();
+            var wbFw = File.ReadAllBytes(fw[0]);
+            // The whole binary is placed as a single segment at the wheelbase start address.
+            var segment = new Segment(StartAddressWheelbase, wbFw);
+            var memory = new RawMemory();
+            memory.TryAddSegment(segment);
+            device.DownloadProgressChanged += OnDownloadFileProgress;
+            device.DownloadFirmware(memory);
+            // Manifest follows the download so the device switches to the new firmware before the
+            // handle is closed.
+            device.Manifest();
+        }
+        catch (Exception e)
+        {
+            ErrorInformer.AddErrorMessage("Flashing the wheelbase failed");
+            ErrorInformer.AddException(e);
+        }
+        finally
+        {
+            device.Close();
+            device.Dispose();
+        }
     }
         
 

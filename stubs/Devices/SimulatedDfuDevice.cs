@@ -26,6 +26,8 @@ namespace SimulatedHardware
         public int Pid { get; }
         public string Path { get; }
         public volatile bool Present = true;
+        /// <summary>Set while a handle has it open; another open fails until that handle closes.</summary>
+        public volatile bool Claimed;
 
         public void Write(ulong address, byte[] block)
         {

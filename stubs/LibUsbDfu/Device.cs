@@ -1,5 +1,6 @@
-// Stand-in for the LibUsbDfu library: opens a device in DFU mode, downloads a firmware image to
-// it block by block with progress, and manifests it. The devices are the simulated ones.
+// Stand-in for the LibUsbDfu library: opens a device in DFU mode (one open handle at a time, as
+// its claimed interface allows), downloads a firmware image to it block by block with progress,
+// and manifests it. The devices are the simulated ones.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -30,6 +31,14 @@ namespace LibUsbDfu
             {
                 throw new InvalidOperationException($"No DFU device {vid:X4}:{pid:X4} found");
             }
+            lock (registry.Device)
+            {
+                if (registry.Device.Claimed)
+                {
+                    throw new InvalidOperationException($"The DFU device {vid:X4}:{pid:X4} is claimed by another handle");
+                }
+                registry.Device.Claimed = true;
+            }
             return new Device(registry.Device);
         }
 
@@ -58,7 +67,11 @@ namespace LibUsbDfu
 
         public void Close()
         {
-            _open = false;
+            if (_open)
+            {
+                _open = false;
+                _device.Claimed = false;
+            }
         }
 
         public void Dispose()
