@@ -7,7 +7,9 @@ using System.Text;
 using System.Threading;
 using Mediators;
 using Player;
+using QuavaVex.RenroTorDevices.Devices.BootloaderDevices;
 using QuavaVex.RenroTorDevices.Devices.Wheel;
+using QuavaVex.RenroTorDevices.Manager;
 using QuavaVex.Services;
 using QuavaVex.Services.SoftwareUpdate;
 using ServicesAndManagers;
@@ -24,6 +26,9 @@ namespace Tests
     {
         /// <summary>Holds the server's firmware images back until set, as a slow line would.</summary>
         private readonly ManualResetEventSlim _firmwareSent = new ManualResetEventSlim();
+
+        /// <summary>The end of the names of the files held back, and of a file missing from the server.</summary>
+        private string _heldBack = ".bin", _missing = "\n";
 
         /// <summary>Serves the update server's folder on the download base address until closed.</summary>
         private HttpListener ServeUpdateServer()
@@ -42,8 +47,8 @@ namespace Tests
                     {
                         HttpListenerContext context = listener.GetContext();
                         string file = root + Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
-                        bool found = File.Exists(file);
-                        if (file.EndsWith(".bin"))
+                        bool found = File.Exists(file) && !file.EndsWith(_missing);
+                        if (file.EndsWith(_heldBack))
                         {
                             _firmwareSent.Wait();
                         }
@@ -128,12 +133,16 @@ namespace Tests
             Assert.Single(SimulatedDevices.DfuDevices);
             var dfuTest = new GameObject("DFU test").AddComponent<LibUsbDfuTest>();
 
-            // Cancelling the file dialog leaves the wheelbase waiting in its bootloader.
+            // Cancelling the file dialog leaves the wheelbase waiting in its bootloader; a file that cannot be read fails, reported.
             dfuTest.doTest = true;
             RunFrames(1);
             Assert.False(dfuTest.doTest);
             System.Threading.Thread.Sleep(300);
             Assert.Single(SimulatedDevices.DfuDevices);
+            StandaloneFileBrowser.Answers.Enqueue(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"));
+            dfuTest.doTest = true;
+            RunFrames(1);
+            WaitFor(() => ErrorInformer.GetLog().Any(line => line.Contains("Flashing the wheelbase failed")));
 
             string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             File.WriteAllBytes(image, new byte[] { 1, 17, 2 }.Concat(new byte[5000]).ToArray());
@@ -145,6 +154,53 @@ namespace Tests
             Assert.Equal(new Version(1, 17, 2), wheelbase.Firmware);
             Assert.Contains(ErrorInformer.GetLog(), line => line.Contains("Download Progress: 100"));
             SimulatedDevices.Unplug(wheelbase);
+        }
+
+        [Fact]
+        public void APedalOnTheChipsBootloaderIsNotFlashedWhenItsSecondStageFailsAndTheLockerLifts()
+        {
+            HttpListener server = ServeUpdateServer();
+            MethodInfo check = typeof(SoftwareUpdateService).GetMethod("CheckForUpdatesToAppAndDevices", BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                _missing = "stm32f103vbi_bl_2nd_stage_dfu.bin";
+                _firmwareSent.Set();
+                Scene.Build();
+                RunFrames(2);
+                check.Invoke(null, null);
+                var pedal = SimulatedDevices.Plug(new SimulatedPedal(SimulatedPedal.Model.Forte));
+                pedal.SecondStageBootloader = false;
+                RunFramesUntil(() => MediatorPedalsMaster.CurrentPedal?.connected == true, 15);
+                GameObject locker = Field<GameObject>(InputLockerManager.Instance, "lockerObject");
+
+                // The server lacks the second stage: the pedal's firmware is not written through the chip's own bootloader.
+                Field<Button>(MediatorPedalsMaster.Instance, "infoMenuFirmwareVersionButton").onClick.Invoke();
+                RunFrames(1);
+                Assert.True(locker.activeSelf);
+                RunFramesUntil(() => !locker.activeSelf, 30);
+                Assert.Equal(new Version(2, 1, 0), pedal.Firmware);
+
+                // Flashed again from its bootloader, the pedal is pulled while the second stage downloads: the locker lifts.
+                _heldBack = _missing;
+                _missing = "\n";
+                _firmwareSent.Reset();
+                RenroTorBootloaderDevice inBootloader = null;
+                WaitFor(() => (inBootloader = GlobalDeviceManager.BootloaderRenroTorDevices.ToArray().FirstOrDefault(device => device.PidVidHolder.Pid == 0xDF11)) != null);
+                Func<int> secondStageAsked = () => ErrorInformer.GetLog().Count(line => line.Contains(_heldBack));
+                int asked = secondStageAsked();
+                inBootloader.UpdateFirmware();
+                WaitFor(() => secondStageAsked() > asked, 20);
+                SimulatedDevices.LeaveDfu(SimulatedDevices.DfuDevices.Single(device => device.Pid == 0xDF11));
+                _firmwareSent.Set();
+                RunFramesUntil(() => !locker.activeSelf, 10);
+                Assert.False(SoftwareUpdateService.IsUpdatingFirmware);
+            }
+            finally
+            {
+                _firmwareSent.Set();
+                server.Close();
+                check.Invoke(null, null);
+            }
         }
     }
 }

@@ -73,6 +73,9 @@ namespace QuavaVex.Services.SoftwareUpdate
         private static Dictionary<SimDeviceType, Version> _firmwareVersionsNewest;
 
         private static readonly AutoResetEvent AutoEvent = new AutoResetEvent(false);
+
+        /// <summary>Held here, so the periodic update check is not collected and keeps running.</summary>
+        private static readonly Timer UpdateCheckTimer;
         
         private static readonly Dictionary<SimDeviceType, RenroTorDeviceSupportedVersions> FirmwareVersionsSupported = new()
         {
@@ -169,7 +172,17 @@ namespace QuavaVex.Services.SoftwareUpdate
                 checkInterval = TimeSpan.FromMinutes(1);
             }
             
-            new Timer(e => CheckForUpdatesToAppAndDevices(), AutoEvent, checkInterval, checkInterval);
+            UpdateCheckTimer = new Timer(e =>
+                                         {
+                                             try
+                                             {
+                                                 CheckForUpdatesToAppAndDevices();
+                                             }
+                                             catch (Exception exception)
+                                             {
+                                                 ErrorInformer.AddException(exception);
+                                             }
+                                         }, AutoEvent, checkInterval, checkInterval);
         }
 
         public static DateTime GetIncluded_Pedal_FW_Date()
@@ -863,6 +876,16 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 openUsbDevice = TryOpenUsbDevice(bootloaderPidVid, out usbDevice);
             }
+            else
+            {
+                usbDevice.Close();
+
+                usbDevice.Dispose();
+
+                DisableFirmwareUpdateMode();
+
+                return false;
+            }
 
             if (!openUsbDevice || usbDevice == null)
             {
@@ -909,6 +932,10 @@ namespace QuavaVex.Services.SoftwareUpdate
             catch (Exception e)
             {
                 ErrorInformer.AddException(e);
+
+                usbDevice.Close();
+
+                usbDevice.Dispose();
 
                 return false;
             }
@@ -960,9 +987,20 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             usbDevice.DownloadProgressChanged += OnDownloadFileProgress;
 
-            usbDevice.DownloadFirmware(flashBootloaderMemory);
+            try
+            {
+                usbDevice.DownloadFirmware(flashBootloaderMemory);
 
-            usbDevice.Manifest();
+                usbDevice.Manifest();
+            }
+            catch (Exception ex)
+            {
+                ErrorInformer.AddException(ex);
+
+                DialogBoxHandler.AddToNotificationQueueError("Communication with the pedals failed during the bootloader update\nPlease reconnect the pedals and try again or contact support if the issue persists", 20f, false);
+
+                return false;
+            }
 
             usbDevice.Close();
 
@@ -1055,14 +1093,16 @@ namespace QuavaVex.Services.SoftwareUpdate
                 return;
             }
 
-            _requiredRaceHubVersionsForFirmwareUpdate = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
+            var requiredVersions = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
 
             using (WebClient client = new WebClient())
             {
                 client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
 
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
+                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", requiredVersions);
             }
+
+            _requiredRaceHubVersionsForFirmwareUpdate = requiredVersions;
         }
 
         /// <summary>
@@ -1075,14 +1115,16 @@ namespace QuavaVex.Services.SoftwareUpdate
                 return;
             }
 
-            _firmwareVersionsNewest = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
+            var newestVersions = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
 
             using (WebClient client = new WebClient())
             {
                 client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
 
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions - RaceHub " + CurrentVersion.ToString(3) + ".txt", _firmwareVersionsNewest);
+                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions - RaceHub " + CurrentVersion.ToString(3) + ".txt", newestVersions);
             }
+
+            _firmwareVersionsNewest = newestVersions;
         }
 
         /// <summary>
