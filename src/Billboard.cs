@@ -26,7 +26,7 @@ public class Billboard : MonoBehaviour {
 	private RaycastHit hit;
 
 	private void Start() {
-		if (cam == null) {
+		if (cam == null && Camera.main != null) {
 			cam = Camera.main.gameObject.transform;
 		}
 	}
@@ -55,11 +55,11 @@ public class Billboard : MonoBehaviour {
 			//Lock/maintain local rotation checked, we have more work to do...
 			if (UseLocalSpace) {
 				//Apply local rotation settings instead of global rotation settings...
-				tempEuler = transform.eulerAngles;
+				tempEuler = transform.localEulerAngles;
 			}
 			else {
 				//Use global rotation settings (as always)...
-				tempEuler = transform.localEulerAngles;
+				tempEuler = transform.eulerAngles;
 			}
 
 			// LookAt has to sit between the two reads. The first keeps the angles before turning,
@@ -92,9 +92,12 @@ public class Billboard : MonoBehaviour {
 
 			tempEulerNewPos.Set(tempEulerNewPosX, tempEulerNewPosY, tempEulerNewPosZ);
 
-			// All three angles are set together. For example, with lockY and a pre-turn y of 30, y
-			// stays 30 while x and z follow the camera.
-			transform.eulerAngles = tempEulerNewPos;
+			// All three angles are set together, in the space they were read in. For example, with
+			// lockY and a pre-turn y of 30, y stays 30 while x and z follow the camera.
+			if (UseLocalSpace)
+				transform.localEulerAngles = tempEulerNewPos;
+			else
+				transform.eulerAngles = tempEulerNewPos;
 		}
 	}
 }

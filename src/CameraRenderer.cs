@@ -67,7 +67,8 @@ public class CameraRenderer : SingletonMonoBehaviour<CameraRenderer> {
 			//Disable all camera rendering until manually started later
 			camera.EnableCameraState(false);
 
-			if (camera.renderMode == RenderMethod.SYNC) {
+			// A SYNC camera that may not render never post-renders, so it is not waited for.
+			if (camera.renderMode == RenderMethod.SYNC && camera.renderAllowed) {
 				syncCams++;
 			}
 			else if (camera.renderMode == RenderMethod.TICK && syncCount != 0) {
@@ -111,12 +112,12 @@ public class CameraRenderer : SingletonMonoBehaviour<CameraRenderer> {
 
 		// These counts come from SetRenderingCamAmounts and must be recomputed whenever camera
 		// modes or settings change, or done actions never fire.
-		if (camerasDoneRenderingSync.Count == syncCams) {
+		if (syncCams > 0 && camerasDoneRenderingSync.Count == syncCams) {
 			camerasDoneRenderingSync.Clear();
 			ActionUtil.RunActionList(renderDoneActionsSync);
 		}
 
-		if (camerasDoneRenderingTick.Count == tickCams) {
+		if (tickCams > 0 && camerasDoneRenderingTick.Count == tickCams) {
 			camerasDoneRenderingTick.Clear();
 			ActionUtil.RunActionList(renderDoneActionsTick);
 		}

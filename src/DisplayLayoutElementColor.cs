@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using UnityEngine;
 using UnityEngine.UI;
@@ -104,11 +105,10 @@ public class DisplayLayoutElementColor : DisplayLayoutElementBase
             break;
       }
 
-      if (convertToNumber)
+      // The game data writes its numbers with a dot whatever the culture; text that is no number
+      // leaves the colors as they are.
+      if (convertToNumber && float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatValue))
       {
-         // float.Parse throws on text that is not a number, and it reads the text by the current
-         // culture.
-         float floatValue = float.Parse(str);
          SetColorWithFloat(floatValue);
       }
    }
@@ -138,7 +138,7 @@ public class DisplayLayoutElementColor : DisplayLayoutElementBase
          case DisplayLayoutColorInterpType.COLORSTRINGMATCH:
             // The number is formatted with no decimals, so the matcher keys must be written that
             // way, for example 1,234 rather than 1234.5.
-            SetColors(stringMatcher.GetMatch(value.ToString("N0")));
+            SetColors(stringMatcher.GetMatch(value.ToString("N0", CultureInfo.InvariantCulture)));
             break;
       }
    }

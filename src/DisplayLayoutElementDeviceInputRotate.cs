@@ -61,10 +61,10 @@ public class DisplayLayoutElementDeviceInputRotate : DisplayLayoutElementDeviceI
             currentInput = -currentInput;
         }
 
-        // Axes not selected are set to 0 rather than kept at their original angle.
-        newRotX = 0;
-        newRotY = 0;
-        newRotZ = 0;
+        // Axes not selected keep their original angle.
+        newRotX = originalRotation.x;
+        newRotY = originalRotation.y;
+        newRotZ = originalRotation.z;
 
         if (rotX)
         {

@@ -230,5 +230,9 @@ public class DisplayLayoutElementPosition : DisplayLayoutElementBase
             gameObject.SetActive(false);
          }
       }
+
+      // Idle until the first matching string, so the object stays where it was placed.
+      moveTimeCurrent = moveTime;
+      moveDelayTimeCurrent = moveDelayTime;
    }
 }

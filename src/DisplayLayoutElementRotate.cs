@@ -22,7 +22,7 @@ public class DisplayLayoutElementRotate : DisplayLayoutElementBase
     
     /// <summary>
     /// Maps the normalized value onto the enabled axes, adding it to the rotation captured at
-    /// Setup. Axes left off are forced to 0, not kept.
+    /// Setup. Axes left off keep their angle from Setup.
     /// </summary>
     protected override void DataUpdated()
     {
@@ -33,9 +33,9 @@ public class DisplayLayoutElementRotate : DisplayLayoutElementBase
             // when inverted.
             val = -val;
         }
-        newRotX = 0;
-        newRotY = 0;
-        newRotZ = 0;
+        newRotX = originalRotation.x;
+        newRotY = originalRotation.y;
+        newRotZ = originalRotation.z;
 
         if (rotX)
         {

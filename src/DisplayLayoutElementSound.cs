@@ -56,7 +56,7 @@ public class DisplayLayoutElementSound : DisplayLayoutElementBase
             if (soundPlayAllowedAutoDisableTimeCurrent <= 0)
             {
                 // Once the timer runs out after a block, playback is allowed again.
-                soundPlayAllowed = true;
+                SoundPlayAllowed(true);
             }
         }
     }
@@ -117,7 +117,7 @@ public class DisplayLayoutElementSound : DisplayLayoutElementBase
 
     private void CheckStateAndPlay()
     {
-        if (stateChanged && state)
+        if ((stateChanged || playConstant) && state)
         {
             if (playConstant || sound.isPlaying)
             {
@@ -186,14 +186,19 @@ public class DisplayLayoutElementSound : DisplayLayoutElementBase
       else
       {
          soundPlayAllowedAutoDisableTimeCurrent = 0;
+         if (playConstant)
+         {
+            // The loop could not start while playback was blocked, or was stopped by the block.
+            PlaySound(0);
+         }
       }
    }
    //used for effects that need a few frames to self-initialize
    private void PlaySound(int framesToDefer)
    {
-      // Needs stringProgression to be set, or this check throws. It also advances the
-      // progression's index as a side effect.
-      if (!soundPlayAllowed || sound.isPlaying || !stringProgression.GetStringProgressionState())
+      // Without a stringProgression only the permission gates. The progression check also
+      // advances the progression's index as a side effect.
+      if (!soundPlayAllowed || sound.isPlaying || (stringProgression != null && !stringProgression.GetStringProgressionState()))
       {
          return;
       }
@@ -204,7 +209,8 @@ public class DisplayLayoutElementSound : DisplayLayoutElementBase
          StartCoroutine(PlaySoundInFrames(framesToDefer));
          return;
       }
-      sound.volume = originalVolume;
+      // A constant loop starts silent; its volume then follows the state.
+      sound.volume = playConstant ? 0 : originalVolume;
       sound.Play();
    }
 

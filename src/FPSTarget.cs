@@ -143,8 +143,9 @@ public class FPSTarget : SingletonMonoBehaviour<FPSTarget>
 
     public void UpdateDesiredGraphicsMode(GraphicsMode mode, bool force = false)
     {
-        // In the editor only forced changes take effect; normal requests are dropped entirely.
-        if (Application.isEditor && !force)
+        // In the editor without enableInEditor only forced changes take effect; normal requests
+        // are dropped entirely.
+        if (Application.isEditor && !enableInEditor && !force)
         {
             return;
         }

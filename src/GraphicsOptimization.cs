@@ -29,6 +29,7 @@ public class GraphicsOptimization : SingletonMonoBehaviour<GraphicsOptimization>
     public static bool forceOffscreenMode;
     private bool newFocus;
     private bool focusDesired;
+    private Coroutine inactiveFadeDisable;
     
     void Start()
     {
@@ -74,9 +75,11 @@ public class GraphicsOptimization : SingletonMonoBehaviour<GraphicsOptimization>
         if (hasFocus || forceOffscreenMode)
         {
             currentlyEnabling = true;
-            // A new IEnumerator instance is passed, so this does not stop an already running fade
-            // coroutine.
-            StopCoroutine(InactiveFadeDisable1Frame());
+            // Stops a disable fade that is already waiting for the end of the frame.
+            if (inactiveFadeDisable != null)
+            {
+                StopCoroutine(inactiveFadeDisable);
+            }
             if (forceOffscreenMode)
             {
                 fpsTargetScript.UpdateDesiredGraphicsMode(GraphicsMode.offscreen);
@@ -94,7 +97,7 @@ public class GraphicsOptimization : SingletonMonoBehaviour<GraphicsOptimization>
         {
             fpsTargetScript.UpdateDesiredGraphicsMode(GraphicsMode.lowImpact);
             VideoPlayerUtil.instance.VideoPause(false);
-            StartCoroutine(InactiveFadeDisable1Frame());
+            inactiveFadeDisable = StartCoroutine(InactiveFadeDisable1Frame());
         }
     }
 
@@ -125,16 +128,16 @@ public class GraphicsOptimization : SingletonMonoBehaviour<GraphicsOptimization>
             }
 
             // While unfocused, the UI is redrawn about once a second by briefly enabling then
-            // disabling the fade and canvas.
+            // disabling the fade and canvas; debug builds and forced offscreen mode stay enabled.
             yield return new  WaitForSeconds(1f);
             
-            if (!Application.isFocused)
+            if (!Application.isFocused && !Debug.isDebugBuild && !forceOffscreenMode)
             {
                 if (!currentlyEnabling)
                 {
                     StartCoroutine(InactiveFadeEnable1Frame());
                     yield return new WaitForEndOfFrame();
-                    StartCoroutine(InactiveFadeDisable1Frame());
+                    inactiveFadeDisable = StartCoroutine(InactiveFadeDisable1Frame());
                 }
             } 
         }

@@ -119,6 +119,26 @@ namespace Tests
         }
 
         [Fact]
+        public void BillboardUnderATurnedParentKeepsItsLockedAngleInTheSpaceItLocksIn()
+        {
+            Scene.Build();
+            Billboard label = Object.FindObjectOfType<Billboard>();
+            Transform stand = new GameObject("LabelStand").transform;
+            stand.eulerAngles = new Vector3(30, 90, 0);
+            label.transform.SetParent(stand);
+            label.transform.position = new Vector3(0, 1, 5);
+            label.lockY = true;
+            foreach (bool local in new[] { false, true })
+            {
+                label.UseLocalSpace = local;
+                label.transform.localEulerAngles = new Vector3(0, 20, 0);
+                float before = local ? label.transform.localEulerAngles.y : label.transform.eulerAngles.y;
+                RunFrames(1);
+                Assert.Equal(before, local ? label.transform.localEulerAngles.y : label.transform.eulerAngles.y, 2);
+            }
+        }
+
+        [Fact]
         public void PlayerWithDevicesQuitsAtTheEndOfInputAndWritesTheLog()
         {
             // As the README starts it, with the warning accepted so that the wheelbase's LEDs stream while it quits.

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,6 +13,7 @@ using Mediators.LedRendering;
 using Player;
 using QuavaVex.RenroTorDevices.Manager;
 using Race_Hub_Scripts.RenroTorDevices.XML;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using SFB;
 using ServicesAndManagers;
 using SimulatedHardware;
@@ -195,6 +198,74 @@ namespace Tests
         }
 
         [Fact]
+        public void DisplayElementsStartFromTheirPlacesAndReadTheTelemetryInAnyCulture()
+        {
+            Scene.Build();
+            // Placed and tilted as a scene sets them, before they start; a pedal needle beside the RPM needle.
+            Transform needle = Find("RpmNeedle").transform, marker = Find("GearMarker").transform;
+            Transform pedalNeedle = Scene.Add<DisplayLayoutElementDeviceInputRotate>("ThrottleNeedle", rotate =>
+            {
+                Scene.Set(rotate, "inputs", new List<DeviceInputType> { DeviceInputType.PedalThrottle });
+                Scene.Set(rotate, "rotZ", true);
+            }).transform;
+            needle.localEulerAngles = pedalNeedle.localEulerAngles = new Vector3(0, 30, 0);
+            marker.position = new Vector3(0, 2, 0);
+            // The RPM colour reads the lap time's text, which goes from green at 0 s to red at 60 s.
+            var rpmColor = Find<DisplayLayoutElementColor>("RpmColor");
+            Scene.Set(rpmColor, "dataType", DisplayLayoutColorDataType.String);
+            Scene.Set(rpmColor, "data", new List<GameDataIdentifier> { GameDataIdentifier.LapTime });
+            Scene.Set(rpmColor, "normalizationFactorMax", 60f);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                RunFrames(3);
+                Assert.True(marker.position == new Vector3(0, 2, 0));
+                SendTelemetry("Sim=AssettoCorsa;RpmMax=8000;Rpm=4000;LapTime=83.456");
+                RunFramesUntil(() => needle.localEulerAngles.z > 1);
+                Assert.DoesNotContain("FormatException", Log.ToString());
+                SendTelemetry("Sim=AssettoCorsa;LapTime=30");
+                RunFramesUntil(() => Find<Image>("RpmColorArea").color != new Color(0, 1, 0));
+                Assert.Equal(new Color(1, 1, 0), Find<Image>("RpmColorArea").color);
+                Assert.Equal((30, 30), (Mathf.RoundToInt(needle.localEulerAngles.y), Mathf.RoundToInt(pedalNeedle.localEulerAngles.y)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+        }
+
+        [Fact]
+        public void ConstantEffectSoundLoopsFromTheStartAndItsVolumeFollowsTheShiftPoint()
+        {
+            Scene.Build();
+            // A looping shift-point sound of the car-assist effects, with no gear progression.
+            var loopObject = new GameObject("OSPLoop");
+            loopObject.SetActive(false);
+            AudioSource loop = loopObject.AddComponent<AudioSource>();
+            DisplayLayoutElementSound sound = loopObject.AddComponent<DisplayLayoutElementSound>();
+            Scene.Set(sound, "sound", loop);
+            Scene.Set(sound, "playConstant", true);
+            Scene.Set(sound, "data", new List<GameDataIdentifier> { GameDataIdentifier.OptimalShiftPoint });
+            loopObject.SetActive(true);
+            try
+            {
+                // The idle mode at the start stops the effects a moment; then the loop runs until the end.
+                RunFramesUntil(() => loop.isPlaying);
+                SendTelemetry("Sim=AssettoCorsa;OptimalShiftPoint=1");
+                RunFramesUntil(() => loop.volume > 0.45f);
+                SendTelemetry("Sim=AssettoCorsa;OptimalShiftPoint=0");
+                RunFramesUntil(() => loop.volume < 0.05f);
+                Assert.True(loop.isPlaying);
+            }
+            finally
+            {
+                WaitFor(() => !GlobalData.IsASimRunning);
+            }
+        }
+
+        [Fact]
         public void RenderedPedalCameraPixelsReachThePedalLedsEachFrame()
         {
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
@@ -205,6 +276,8 @@ namespace Tests
             try
             {
                 RunFramesUntil(() => GlobalDeviceManager.ConnectedRenroTorDevices.Any(), 15);
+                // The wheel's camera alone may not render: the other cameras still render in step.
+                CameraRenderer.SetRenderAllowedStateForCamera(CameraRendererCameraIdentifier.RTTWheel, false);
                 Color32[] pixels = CameraRenderer.GetCameraRendererCamera(CameraRendererCameraIdentifier.RTTPedals).renderTexture.pixels;
                 foreach (var (color, channel) in new[] { (new Color32(255, 0, 0, 255), 0), (new Color32(0, 0, 255, 255), 2) })
                 {
@@ -241,6 +314,10 @@ namespace Tests
                 User32.SetForegroundWindow(User32.GetActiveWindow());
                 RunFrames(3);
                 Assert.Contains("Changing graphics mode to offscreen", Log.ToString());
+                // Forced offscreen, the canvas stays on while another program has the focus.
+                User32.SetForegroundWindow(IntPtr.Zero);
+                RunFrames(25);
+                Assert.True(Find<Canvas>("Canvas").enabled);
             }
             finally
             {
