@@ -254,9 +254,9 @@ namespace Tests
                 // The idle mode at the start stops the effects a moment; then the loop runs until the end.
                 RunFramesUntil(() => loop.isPlaying);
                 SendTelemetry("Sim=AssettoCorsa;OptimalShiftPoint=1");
-                RunFramesUntil(() => loop.volume > 0.45f);
+                RunFramesUntil(() => loop.volume > 0.9f * SettingsManager.GetFloatSetting(RaceHubSettingsFloat.OspAudioVolume));
                 SendTelemetry("Sim=AssettoCorsa;OptimalShiftPoint=0");
-                RunFramesUntil(() => loop.volume < 0.05f);
+                RunFramesUntil(() => loop.volume < 0.01f);
                 Assert.True(loop.isPlaying);
             }
             finally
