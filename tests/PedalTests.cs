@@ -34,6 +34,18 @@ namespace Tests
                 ((SafeFileHandleDAOExtended)pedal.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
                 Assert.Equal(10, simulated.DeadzoneMinPercent[(int)PedalPin.Brake]);
                 Assert.Equal(0, simulated.DeadzoneMaxPercent[(int)PedalPin.Brake]);
+
+                // Readbacks that get no answer leave the pin's values as they were.
+                int deadzoneMin = pedal.analogService.GetDeadzoneMin((int)PedalPin.Brake);
+                simulated.RepliesToDrop = 4;
+                pedal.analogService.GetCalibrationMax((int)PedalPin.Brake, true);
+                pedal.analogService.GetCalibrationMin((int)PedalPin.Brake, true);
+                pedal.analogService.GetDeadzoneMin((int)PedalPin.Brake, true);
+                pedal.analogService.GetCalibrationsAndDeadzones((int)PedalPin.Brake, true);
+                ((SafeFileHandleDAOExtended)pedal.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
+                Assert.Equal(60000, pedal.analogService.GetCalibrationMax((int)PedalPin.Brake));
+                Assert.Equal(2000, pedal.analogService.GetCalibrationMin((int)PedalPin.Brake));
+                Assert.True(deadzoneMin > 0 && deadzoneMin == pedal.analogService.GetDeadzoneMin((int)PedalPin.Brake));
             }
             finally
             {

@@ -32,6 +32,9 @@ namespace SimulatedHardware
         /// <summary>How often the device was plugged in.</summary>
         public volatile int Pluggings;
 
+        /// <summary>How many of its next replies the device leaves unsent, as a device that stops answering for a moment.</summary>
+        public volatile int RepliesToDrop;
+
         /// <summary>The HID paths of the collections, as Windows names them.</summary>
         public string[] Paths => new[] { _commandCollection }.Concat(_gamepadCollections).Distinct().Select(Path).ToArray();
 
@@ -56,7 +59,11 @@ namespace SimulatedHardware
             {
             }
             byte[] reply = HandleCommand(packet);
-            if (reply != null)
+            if (reply != null && RepliesToDrop > 0)
+            {
+                RepliesToDrop--;
+            }
+            else if (reply != null)
             {
                 _replies.Add(reply);
             }

@@ -51,9 +51,13 @@ namespace QuavaVex.Services.Analog
             // Runs later on the DAO worker loop, which is why the method can only return -1 now.
             void Action()
             {
-                // This reply is not checked for null or a failure code before bytes 2 and 3 are
-                // read.
+                // A missing or failed reply leaves the cached pin unchanged, as GetAnalogMode
+                // answers -1 for it.
                 var calMax = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetCalibrationMaxDataPackage(pinNum), 0);
+                if (calMax == null || calMax[0] != (byte)HIDCommunicationResult.OK)
+                {
+                    return;
+                }
                 // Big-endian 16-bit value: bytes 0x01, 0x2C give 300.
                 int actualValue = calMax[2] << 8 | calMax[3] & 0xFF;
                 // If the device value differs from expectedValue, the cached pin is left
@@ -88,6 +92,10 @@ namespace QuavaVex.Services.Analog
             void Action()
             {
                 var calMin = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetCalibrationMinDataPackage(pinNum), 0);
+                if (calMin == null || calMin[0] != (byte)HIDCommunicationResult.OK)
+                {
+                    return;
+                }
                 int actualValue = calMin[2] << 8 | calMin[3] & 0xFF;
                 if (expectedValue != -1)
                 {
@@ -157,6 +165,10 @@ namespace QuavaVex.Services.Analog
                 // Waits 20 ms before reading the deadzone back.
                 System.Threading.Thread.Sleep(20);
                 var deadMax = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetDeadzoneMaxDataPackage(pinNum), 0);
+                if (deadMax == null || deadMax[0] != (byte)HIDCommunicationResult.OK)
+                {
+                    return;
+                }
                 var val = deadMax[2] << 8 | deadMax[3] & 0xFF;
                 if (expectedValue != -1)
                 {
@@ -190,6 +202,10 @@ namespace QuavaVex.Services.Analog
             void Action()
             {
                 var deadMin = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetDeadzoneMinDataPackage(pinNum), 0);
+                if (deadMin == null || deadMin[0] != (byte)HIDCommunicationResult.OK)
+                {
+                    return;
+                }
                 var val = deadMin[2] << 8 | deadMin[3] & 0xFF;
                 if (expectedValue != -1)
                 {
@@ -281,6 +297,10 @@ namespace QuavaVex.Services.Analog
             void Action()
             {
                 var calibrationAndDeadzone = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetCalibrationsAndDeadzonesDataPackage(pinNum), 0);
+                if (calibrationAndDeadzone == null || calibrationAndDeadzone[0] != (byte)HIDCommunicationResult.OK)
+                {
+                    return;
+                }
                 var calibrationMax = calibrationAndDeadzone[2] << 8 | calibrationAndDeadzone[3] & 0xFF;
                 var calibrationMin = calibrationAndDeadzone[4] << 8 | calibrationAndDeadzone[5] & 0xFF;
                 var deadzoneMax = calibrationAndDeadzone[6] << 8 | calibrationAndDeadzone[7] & 0xFF;
@@ -415,6 +435,10 @@ namespace QuavaVex.Services.Analog
             void Action()
             {
                 var responseCurveActiveState = DAO.SendDataWithReturn(AnalogUtilPIC.CreateGetResponseCurveActiveStateDataPackage(pinNum), 0);
+                if (responseCurveActiveState == null)
+                {
+                    return;
+                }
                 var responseCurveActive = System.Convert.ToBoolean(responseCurveActiveState[2]);
 
                 // Cached only when byte 0 equals 2 and the value equals the expected state.
