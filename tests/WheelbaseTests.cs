@@ -18,9 +18,9 @@ namespace Tests
             ((SafeFileHandleDAOExtended)wheelbase.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
         }
 
-        private static string ProfileNames(SimulatedWheelbase simulated)
+        private static string ProfileNames(SimulatedWheelbase.State state)
         {
-            return string.Join(",", simulated.Current.Profiles.Select(p => System.Text.Encoding.ASCII.GetString(p, 1, 16).TrimEnd('\0')));
+            return string.Join(",", state.Profiles.Select(p => System.Text.Encoding.ASCII.GetString(p, 1, 16).TrimEnd('\0')));
         }
 
         [Fact]
@@ -44,8 +44,14 @@ namespace Tests
                 wheelbase.communicationService.AddProfileWithAction(new WheelbaseProfile { Name = "New" });
                 wheelbase.communicationService.DeleteProfileWithAction(2);
                 Drain(wheelbase);
-                Assert.Equal("Default,Comfort,New", ProfileNames(simulated));
+                Assert.Equal("Default,Comfort,New", ProfileNames(simulated.Current));
                 Assert.Equal(2, wheelbase.CurrentProfile);
+
+                // A pass that misses a profile is read again whole, without duplicates.
+                simulated.RepliesToDrop = 3;
+                wheelbase.communicationService.GetAllProfilesWithAction();
+                Drain(wheelbase);
+                Assert.Equal(new[] { "Default", "Comfort", "New" }, wheelbase.Profiles.Select(p => p.Name));
 
                 wheelbase.HandsOffDetectionLevel = 2;
                 wheelbase.TorqueSaturationSoundEnabled = true;
@@ -60,6 +66,23 @@ namespace Tests
                 wheelbase.communicationService.DisableHighTorqueModeWithAction();
                 Drain(wheelbase);
                 Assert.False(wheelbase.HighTorqueModeOn);
+
+                // A save pending behind more than five commands when the wheelbase is disposed
+                // still stores the profile edited before it.
+                wheelbase.SetProfileSetting(2, WheelbaseProfileSettings.addr_max_angle, 720);
+                wheelbase.communicationService.RequestStatusUpdateWithAction();
+                Drain(wheelbase);
+                ((SafeFileHandleDAOExtended)wheelbase.SafeFileHandleDAO).HaltQueueExecutionForTime(1);
+                System.Threading.Thread.Sleep(50);
+                wheelbase.SetProfileSetting(2, WheelbaseProfileSettings.addr_max_angle, 360);
+                for (int i = 0; i < 5; i++)
+                {
+                    wheelbase.communicationService.RequestStatusUpdateWithAction();
+                }
+                wheelbase.SaveSettings();
+                wheelbase.PrepareForDispose();
+                WaitFor(() => wheelbase.ReadyToDispose, 10);
+                Assert.Equal(360, System.BitConverter.ToInt32(simulated.Flash.Profiles[2], 17));
             }
             finally
             {

@@ -624,10 +624,13 @@ namespace Assets.Race_Hub_Scripts.RenroTorDevices
 		public override void PrepareForDispose() {
 			Task.Run((() => {
 				// If a save is pending behind more than 5 queued commands, the queue is dropped
-				// and the save is issued again so it is not lost. Without a pending save, queued
-				// commands are simply discarded.
+				// and the save is issued again so it is not lost. The dropped queue held the
+				// profile sends whose Dirty flags were already cleared, so every profile is flagged
+				// again for the new save to send. Without a pending save, queued commands are
+				// simply discarded.
 				if (SaveCommandInQueue && safeFileHandleDAO.queue.Count > 5) {
 					safeFileHandleDAO.queue.Clear();
+					Profiles.ForEach(profile => profile.Dirty = true);
 					// This must be reset before calling SaveSettings, which returns at once while
 					// the flag is set.
 					SaveCommandInQueue = false;

@@ -363,6 +363,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             _wheelbase.Profiles.Clear();
             while (ProfilesCountTooLow() && retries < 3)
             {
+                // Each pass reads every profile again, so a short pass's profiles are not kept twice.
+                _wheelbase.Profiles.Clear();
                 // Get all available profiles stored on the device
                 for (ushort i = 0; i < maxProfiles; i++)
                 {
@@ -610,14 +612,14 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             for (var i = 0; i < 5; i++)
             {
                 buffer = DAO.SendDataWithReturn(StructUtil.Serialize(verifyCommand, bufferSize), WheelbaseReportIDs.incoming);
-                if (buffer[1] == (byte)WheelbaseReportIDs.incoming && buffer[2] == (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+                if (buffer != null && buffer[1] == (byte)WheelbaseReportIDs.incoming && buffer[2] == (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
                 {
                     break;
                 }
             }
-            if (buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+            if (buffer == null || buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
             {
-                ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Activate High Torque command failed during read of parameters" + $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer[2]}", null);
+                ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Activate High Torque command failed during read of parameters" + $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer?[2]}", null);
                 return;
             }
 
@@ -723,7 +725,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             };
 
             var buffer = DAO.SendDataWithReturn(StructUtil.Serialize(usbCommand, bufferSize), WheelbaseReportIDs.incoming, retries);
-            var success = (CommunicationResult)buffer[0];
+            var success = buffer == null ? CommunicationResult.DeviceNotConnected : (CommunicationResult)buffer[0];
             if (success != CommunicationResult.Success)
             {
                 ErrorInformer.AddErrorWithTrace($"Getting profile store header for wheelbase failed. Com result: {success}", null);
@@ -896,7 +898,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // change refresh rate if this is the last packet
             if (packet.ledLightSequence.refreshLeds == 1)
             {
-                var success = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming)[0];
+                var success = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming)?[0] ?? (byte)CommunicationResult.DeviceNotConnected;
                 if (success == (byte)CommunicationResult.Success)
                 {
                     return true;
@@ -1109,6 +1111,10 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 Thread.Sleep(5);
 
                 buffer = DAO.SendDataWithReturn(verifyBuffer, WheelbaseReportIDs.incoming);
+                if (buffer == null)
+                {
+                    continue;
+                }
                
                 packet = StructUtil.Deserialize<WheelbaseSetSettingsDataPacket>(buffer, 1);
                 var registersCorrect = ValidateReturnedSmpRegisters(registersToReadList, packet.addrs);
@@ -1120,12 +1126,13 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                     break;
                 }
             }
-            // Only the report ID and command are rechecked here. A packet whose addresses never
-            // matched can still be returned after the last attempt.
-            if (buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200)
+            // The last attempt's reply is checked as each attempt is, so a packet whose addresses
+            // never matched is not returned.
+            if (buffer == null || buffer[1] != (byte)WheelbaseReportIDs.incoming || buffer[2] != (byte)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200 ||
+                !ValidateReturnedSmpRegisters(registersToReadList, packet.addrs))
             {
                 ErrorInformer.AddErrorWithTrace($"WheelbaseCommunicationService.GetSMPRegisters - Get SMP Registers command failed during read of parameters" +
-                                                $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer[2]}", null);
+                                                $"\nExpected {(int)WheelbaseUsbCommand.success_start_read_drive_parameters_spec_ver200} but got {buffer?[2]}", null);
                 return null;
             }
             return packet;
