@@ -34,12 +34,14 @@ public class LEDService
             }
 
             var response = DAO.SendDataWithReturn(LEDUtilPIC.CreateSetRGBDataPackage(color));
-            // Bytes 2..4 of the reply hold R, G and B.
+            // Bytes 2..4 of the reply hold R, G and B; only a colour the device confirms is
+            // stored.
             var resultColor = Color.FromArgb(response[2],
                 response[3], response[4]);
-            resultColor.Equals(color);
-
-            device.RGB = color;
+            if (resultColor.Equals(color))
+            {
+                device.RGB = color;
+            }
         };
 
         DAO.queue.Enqueue(aTask);
@@ -98,7 +100,7 @@ public class LEDService
             // Header layout: byte 2 is the count, bytes 3 and 4 are the start offset, high byte
             // first.
             data[2] = (byte) ((byte) count & byte.MaxValue);
-            data[3] = (byte) ((byte) offset >> 8);
+            data[3] = (byte) (offset >> 8);
             data[4] = (byte) ((byte) offset & (uint) byte.MaxValue);
 
             for (var i = 0; i < count; i++)

@@ -78,10 +78,12 @@ public partial class PedalGeneralFunctionsService
             }
 
             var result = DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(b));
-            // A reply code other than 2 is only logged, so the pedal still records the new serial
-            // afterwards.
+            // A reply code other than 2 is logged and the pedal keeps its old serial.
             if (result[0] != 2)
+            {
                 ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
+                return;
+            }
 
             pedal.SetSerialNumber(serial);
         });
@@ -290,12 +292,15 @@ public partial class PedalGeneralFunctionsService
         }, 64);
 
         var result = DAO.SendDataWithReturn(getData);
-        // The reply is deserialized and AbsActive is set even when the status is not 2.
+        // The reply is deserialized first, but AbsActive is set only when the status is 2.
         var structValue = StructUtil.Deserialize<PedalUSBAbsCommand>(result);
 
         if (result[0] != 2)
+        {
             ErrorInformer.AddErrorWithTrace(
                 $"Error when setting ABS on Pedals: {(CommunicationResult) result[0]}");
+            return;
+        }
 
         pedal.AbsActive = structValue.GameAbs;
     }
