@@ -432,12 +432,13 @@ namespace QuavaVex.Services.SteeringWheel
         }
 
         /// <summary>
-        /// Only the event subscribers are cleared. The subscription to
-        /// GlobalData.SimRunningChangedEvent made in the constructor stays attached.
+        /// Clears the event subscribers and detaches from GlobalData.SimRunningChangedEvent, so a
+        /// disposed holder no longer follows the running sim.
         /// </summary>
         public void Dispose()
         {
             RpmModeChangedEvent = null;
+            GlobalData.SimRunningChangedEvent -= OnSimRunningChangedEvent;
         }
     }
 }

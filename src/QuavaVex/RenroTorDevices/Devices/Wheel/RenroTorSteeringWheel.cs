@@ -86,14 +86,15 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
 
         public override void Initialize()
         {
-            // A second call while the first initialization is still running returns at once, so
-            // only one init task reads from the wheel at a time.
+            // The flag is raised before the task starts, so a second call while the first
+            // initialization is pending or running returns at once and only one init task reads
+            // from the wheel at a time.
             if (initializingCurrently) return;
+            initializingCurrently = true;
             Task.Run(() =>
             {
                 try
                 {
-                    initializingCurrently = true;
                     // Polls every 5 ms. Nothing is read from the wheel while a firmware update
                     // runs or before the update service is ready.
                     while (SoftwareUpdateService.IsUpdatingFirmware || !ServicesAndManagers.SoftwareUpdateManager.SoftwareUpdateServiceInitialized)
