@@ -91,6 +91,29 @@ namespace Tests
         }
 
         [Fact]
+        public void WheelbaseWithBuiltInJoystickReportsGivesItsInputAndIsReadyToDispose()
+        {
+            Scene.Build();
+            RunFrames(2);
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
+            var simulated = SimulatedDevices.Plug(new SimulatedWheelbase { JoystickReportId = 2, X = 40000 });
+            try
+            {
+                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10);
+                RenroTorWheelbase wheelbase = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+                RunFramesUntil(() => wheelbase.latestInputReport.report.X == 40000);
+                // Its input reads end, so the quit finds the wheelbase ready to dispose.
+                wheelbase.PrepareForDispose();
+                WaitFor(() => wheelbase.ReadyToDispose);
+            }
+            finally
+            {
+                SimulatedDevices.Unplug(simulated);
+            }
+        }
+
+        [Fact]
         public void RenderedFramesReachTheWheelbaseLedsInSequences()
         {
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);

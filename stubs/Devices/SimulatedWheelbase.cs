@@ -12,7 +12,7 @@ namespace SimulatedHardware
 {
     public class SimulatedWheelbase : SimulatedHidDevice
     {
-        private const byte Joystick = 1, Incoming = 0x6A;
+        private const byte Incoming = 0x6A;
         private const int ProfileSize = 52, SettingsCount = 8, RegisterCount = 8, HighTorqueRegister = 0x2A1;
         private const uint HighTorqueBit = 1, UnsavedBit = 2;
 
@@ -34,6 +34,8 @@ namespace SimulatedHardware
         }
 
         public string Serial = "WB00000001";
+        /// <summary>The report id of its joystick reports: 1, or 2 for a built-in joystick.</summary>
+        public byte JoystickReportId = 1;
         public Version Firmware = new Version(1, 15, 230);
         public byte SystemStatus = 1;
         public byte DefaultProfilesCount = 2;
@@ -225,7 +227,7 @@ namespace SimulatedHardware
         {
             lock (this)
             {
-                return Report(Joystick, BitConverter.GetBytes(X).Concat(BitConverter.GetBytes(Buttons)).ToArray());
+                return Report(JoystickReportId, BitConverter.GetBytes(X).Concat(BitConverter.GetBytes(Buttons)).ToArray());
             }
         }
     }

@@ -38,12 +38,6 @@ namespace QuavaVex.Services.DAO
         /// is empty.
         /// </summary>
         public readonly ConcurrentUniqueReplacementQueue<UniqueReplacementQueueCommand, Action> _uniqueReplacementQueue = new ConcurrentUniqueReplacementQueue<UniqueReplacementQueueCommand, Action>();
-        /// <summary>
-        /// Used only by ReadTask; stopwatch below is used only by Send_with_timeOut, so a read and
-        /// a send can time themselves without resetting each other.
-        /// </summary>
-        private readonly Stopwatch _stopwatch = new Stopwatch();
-        private readonly Stopwatch stopwatch = new Stopwatch();
 
         public uint HIDReportId => _HIDReportId;
         
@@ -383,15 +377,16 @@ namespace QuavaVex.Services.DAO
         private void ReadTask(uint expectedIncomingReportId, byte[] inBuffer, SafeFileHandle readHandleActual, out uint bytesRead, int timeout) {
             bytesRead = 0;
             try {
-                _stopwatch.Restart();
+                // Each read times itself, so a timed-out read still running cannot reset the
+                // timeout of the next one.
+                var stopwatch = Stopwatch.StartNew();
                 inBuffer[0] = (byte)EnumUtil.EnumToInt(HIDCommunicationResult.WAIT_READ);
                 // Reads until byte 1 equals the expected report id, so reports with other ids are
                 // read and overwritten within the timeout.
-                while (_device.connected && inBuffer[1] != expectedIncomingReportId && _stopwatch.ElapsedMilliseconds < timeout) {
+                while (_device.connected && inBuffer[1] != expectedIncomingReportId && stopwatch.ElapsedMilliseconds < timeout) {
                     var readFileSuccess = Win32Native.ReadFileManagedBuffer(readHandleActual, inBuffer, bufferSize, ref bytesRead, IntPtr.Zero);
                     if (readFileSuccess) {
                         inBuffer[0] = (byte)EnumUtil.EnumToInt(HIDCommunicationResult.OK);
-                        _stopwatch.Stop();
                     } else {
                         var lastWin32ErrorRead = (uint)Marshal.GetLastWin32Error();
                         var message = ParseAndReactToWin32Error(lastWin32ErrorRead);
@@ -399,7 +394,7 @@ namespace QuavaVex.Services.DAO
                                                       "Read error from " + usbPath +
                                                       " with error Code: " +
                                                       lastWin32ErrorRead + " " + message);
-                        _stopwatch.Stop();
+                        stopwatch.Stop();
                         break;
                     }
                 }
@@ -456,7 +451,7 @@ namespace QuavaVex.Services.DAO
             sendAndReceiveTask = Task.Run(() => {
                 uint bytesOut = 0;
                 uint bytesRead = 0;
-                stopwatch.Restart();
+                var stopwatch = Stopwatch.StartNew();
                 try {
                     inBuffer[0] = (byte) EnumUtil.EnumToInt(HIDCommunicationResult.WAIT_WRITE);
                     // Always writes bufferSize bytes, so outBuffer has to be at least that long.
