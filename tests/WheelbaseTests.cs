@@ -18,6 +18,18 @@ namespace Tests
             ((SafeFileHandleDAOExtended)wheelbase.SafeFileHandleDAO).WaitForQueueToEmptyAndTasksToFinish();
         }
 
+        /// <summary>The scene with the wheelbase plugged in, once the app has read it.</summary>
+        private static RenroTorWheelbase Connect(SimulatedWheelbase simulated)
+        {
+            Scene.Build();
+            RunFrames(2);
+            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
+            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
+            SimulatedDevices.Plug(simulated);
+            WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10);
+            return GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+        }
+
         private static string ProfileNames(SimulatedWheelbase.State state)
         {
             return string.Join(",", state.Profiles.Select(p => System.Text.Encoding.ASCII.GetString(p, 1, 16).TrimEnd('\0')));
@@ -26,15 +38,10 @@ namespace Tests
         [Fact]
         public void WheelbaseIsReadAtConnectAndItsProfilesSettingsAndHighTorqueReachTheDevice()
         {
-            Scene.Build();
-            RunFrames(2);
-            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
-            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
-            var simulated = SimulatedDevices.Plug(new SimulatedWheelbase());
+            var simulated = new SimulatedWheelbase();
             try
             {
-                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10);
-                RenroTorWheelbase wheelbase = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+                RenroTorWheelbase wheelbase = Connect(simulated);
                 Assert.Equal("WB00000001", wheelbase.SerialNumber);
                 Assert.Equal(new[] { "Default", "Comfort", "Race" }, wheelbase.Profiles.Select(p => p.Name));
                 Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.systemStatus);
@@ -93,15 +100,10 @@ namespace Tests
         [Fact]
         public void WheelbaseWithBuiltInJoystickReportsGivesItsInputAndIsReadyToDispose()
         {
-            Scene.Build();
-            RunFrames(2);
-            SoftwareUpdateManager.SoftwareUpdateServiceInitialized = true;
-            WaitFor(() => !GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any());
-            var simulated = SimulatedDevices.Plug(new SimulatedWheelbase { JoystickReportId = 2, X = 40000 });
+            var simulated = new SimulatedWheelbase { JoystickReportId = 2, X = 40000 };
             try
             {
-                WaitFor(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10);
-                RenroTorWheelbase wheelbase = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+                RenroTorWheelbase wheelbase = Connect(simulated);
                 RunFramesUntil(() => wheelbase.latestInputReport.report.X == 40000);
                 // Its input reads end, so the quit finds the wheelbase ready to dispose.
                 wheelbase.PrepareForDispose();
