@@ -80,7 +80,7 @@ namespace UnityEngine
             }
             if (V == 0)
             {
-                return new Color(0, 0, 0, 1);
+                return black;
             }
             float hToFloor = H * 6f;
             int sector = (int)Math.Floor(hToFloor);
@@ -105,7 +105,7 @@ namespace UnityEngine
                 case -1:
                     return new Color(V, var1, var2);
                 default:
-                    return new Color(0, 0, 0, 1);
+                    return black;
             }
         }
 
