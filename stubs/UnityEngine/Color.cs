@@ -85,25 +85,25 @@ namespace UnityEngine
             float hToFloor = H * 6f;
             int sector = (int)Math.Floor(hToFloor);
             float t = hToFloor - sector;
-            float var1 = V * (1 - S);
-            float var2 = V * (1 - S * t);
-            float var3 = V * (1 - S * (1 - t));
+            float lowest = V * (1 - S);
+            float falling = V * (1 - S * t);
+            float rising = V * (1 - S * (1 - t));
             switch (sector)
             {
                 case 0:
                 case 6:
-                    return new Color(V, var3, var1);
+                    return new Color(V, rising, lowest);
                 case 1:
-                    return new Color(var2, V, var1);
+                    return new Color(falling, V, lowest);
                 case 2:
-                    return new Color(var1, V, var3);
+                    return new Color(lowest, V, rising);
                 case 3:
-                    return new Color(var1, var2, V);
+                    return new Color(lowest, falling, V);
                 case 4:
-                    return new Color(var3, var1, V);
+                    return new Color(rising, lowest, V);
                 case 5:
                 case -1:
-                    return new Color(V, var1, var2);
+                    return new Color(V, lowest, falling);
                 default:
                     return black;
             }
