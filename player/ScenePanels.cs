@@ -308,7 +308,7 @@ namespace Player
         /// </summary>
         private static List<PedalDefaultProfileXmlContainer> PedalDefaultProfiles()
         {
-            var kinds = new[]
+            var kinds = new (SimDeviceClass Class, bool IsSingles, RenroTorPedalHardwareId HardwareId)[]
             {
                 (SimDeviceClass.Forte, false, RenroTorPedalHardwareId.Forte), (SimDeviceClass.Forte, true, RenroTorPedalHardwareId.ForteS),
                 (SimDeviceClass.Invicta, false, RenroTorPedalHardwareId.Invicta), (SimDeviceClass.Invicta, true, RenroTorPedalHardwareId.InvictaS)
@@ -316,7 +316,7 @@ namespace Player
             return kinds.Select((kind, i) =>
             {
                 var container = new PedalDefaultProfileXmlContainer { guidStr = "5e1f0000-0000-4000-8000-00000000000" + i };
-                Set(container, "identifier", new RenroTorPedalIdentifier(SimDeviceType.Pedal, kind.Item1, SimDeviceManufacturer.Calvelin, kind.Item2, kind.Item3));
+                Set(container, "identifier", new RenroTorPedalIdentifier(SimDeviceType.Pedal, kind.Class, SimDeviceManufacturer.Calvelin, kind.IsSingles, kind.HardwareId));
                 Set(container, "profileXML", new RenroTorPedalProfileXML { brakeCalibrationMax = 60000 });
                 return container;
             }).ToList();
