@@ -53,7 +53,6 @@ namespace Tests
             }
         }
 
-        /// <summary>Runs a frame and goes on waiting: for a WaitFor whose condition needs frames.</summary>
         [Fact]
         public void LedStateFollowsIdleEffectFocusMenuSimAndQuitAndRenderingFollowsIt()
         {

@@ -34,9 +34,9 @@ namespace Tests
     {
         private static readonly Color Red = new Color(1, 0, 0), Green = new Color(0, 1, 0), Blue = new Color(0, 0, 1), White = new Color(1, 1, 1);
 
-        /// <summary>The simulated wheel, counting the status requests it answers.</summary>
         private static int _wheels;
 
+        /// <summary>The simulated wheel, counting the status requests it answers.</summary>
         private class Wheel : SimulatedSteeringWheel
         {
             public volatile int StatusRequests;
