@@ -149,7 +149,7 @@ namespace Tests
 
             ParticleSystem flash = Find<ParticleSystem>("YellowFlagFlash");
             Transform needle = Find("RpmNeedle").transform, bar = Find("RpmBar").transform, marker = Find("GearMarker").transform;
-            var gearUps = new System.Collections.Generic.List<bool>();
+            var gearUps = new List<bool>();
             Find<DisplayLayoutElementStringProgression>("GearProgression").AddStringIndexChangedAction(gearUps.Add);
             (Vector3, Vector3, Vector3) Moved()
             {

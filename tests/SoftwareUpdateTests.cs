@@ -137,7 +137,7 @@ namespace Tests
             dfuTest.doTest = true;
             RunFrames(1);
             Assert.False(dfuTest.doTest);
-            System.Threading.Thread.Sleep(300);
+            Thread.Sleep(300);
             Assert.Single(SimulatedDevices.DfuDevices);
             StandaloneFileBrowser.Answers.Enqueue(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"));
             dfuTest.doTest = true;
