@@ -5,6 +5,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Assets.Race_Hub_Scripts.RenroTorDevices.Devices.Wheelbase;
 using Mediators;
 using Player;
 using QuavaVex.RenroTorDevices.Devices.BootloaderDevices;
@@ -127,8 +128,8 @@ namespace Tests
         {
             var wheelbase = new SimulatedWheelbase();
             var reboot = new byte[64];
-            reboot[0] = 0x6B;
-            reboot[1] = 1;
+            reboot[0] = (byte)WheelbaseReportIDs.toDevice;
+            reboot[1] = (byte)WheelbaseUsbCommand.reboot;
             wheelbase.Write(1, reboot);
             Assert.Single(SimulatedDevices.DfuDevices);
             var dfuTest = new GameObject("DFU test").AddComponent<LibUsbDfuTest>();
