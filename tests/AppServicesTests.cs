@@ -71,7 +71,7 @@ namespace Tests
             RaceHubWindowHandler.ResetWindow();
         }
 
-        private static void ReadVolumeAfterRestart()
+        private static void ReadSettingsAfterRestart()
         {
             AppDomain.CurrentDomain.SetData("volume", SettingsManager.GetFloatSetting(RaceHubSettingsFloat.OspAudioVolume));
             AppDomain.CurrentDomain.SetData("idle", SettingsManager.GetEnumSetting<DayOfWeek>(RaceHubSettingsEnum.LedIdleMode));
@@ -91,7 +91,7 @@ namespace Tests
             Assert.Equal(new object[] { 0.25f, DayOfWeek.Friday }, changes.Select(c => c.Value));
 
             AppDomain restarted = AppDomain.CreateDomain("restarted", null, AppDomain.CurrentDomain.SetupInformation);
-            restarted.DoCallBack(ReadVolumeAfterRestart);
+            restarted.DoCallBack(ReadSettingsAfterRestart);
             Assert.Equal(0.25f, restarted.GetData("volume"));
             Assert.Equal(DayOfWeek.Friday, restarted.GetData("idle"));
             AppDomain.Unload(restarted);
