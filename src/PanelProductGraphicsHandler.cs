@@ -70,22 +70,22 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         }
     }
 
-    private void SetupDataHandlers(ProductGraphicsImageTargets graphicsDataHandler, List<ProductGraphicsDataHandler> dataHandlers, SimDeviceType deviceType)
+    private void SetupDataHandlers(ProductGraphicsImageTargets imageTargets, List<ProductGraphicsDataHandler> dataHandlers, SimDeviceType deviceType)
     {
-        graphicsDataHandler.ClearAllGraphics();
+        imageTargets.ClearAllGraphics();
         foreach (var productGraphicsDataHandler in dataHandlers)
         {
-            productGraphicsDataHandler.SetImageLists(graphicsDataHandler.productImages, graphicsDataHandler.ProductLEDImages, graphicsDataHandler.productBackgroundImages, graphicsDataHandler.productLogoImages, graphicsDataHandler.productLogoBottomImages);
+            productGraphicsDataHandler.SetImageLists(imageTargets.productImages, imageTargets.ProductLEDImages, imageTargets.productBackgroundImages, imageTargets.productLogoImages, imageTargets.productLogoBottomImages);
             productGraphicsDataHandler.SetDeviceType(deviceType);
         }
     }
 
-    private static void UpdateProductGraphicsToFitDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, List<ProductGraphicsDataHandler> dataHandler, bool deviceExpansionEnabled = false, bool deviceVariant = false)
+    private static void UpdateProductGraphicsToFitDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, List<ProductGraphicsDataHandler> dataHandlers, bool deviceExpansionEnabled = false, bool deviceVariant = false)
     {
         // First() throws on an empty handler list. The type of the first handler decides which
         // renderers are switched off.
-        DisableAllRenderersForType(dataHandler.First().deviceType);
-        foreach (var productGraphicsDataHandler in dataHandler)
+        DisableAllRenderersForType(dataHandlers.First().deviceType);
+        foreach (var productGraphicsDataHandler in dataHandlers)
         {
             var modelVariant = false;
             var handlerVariant = false;
@@ -112,10 +112,10 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         Debug.LogWarning("Couldn't find graphics data handler fitting current device. This needs to be set up in the ProductGraphicsHandler in the editor.");
     }
 
-    private static void UpdateProductGraphicsToFitWheelDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, SimDeviceWheelType wheelType, List<ProductGraphicsDataHandler> dataHandler)
+    private static void UpdateProductGraphicsToFitWheelDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, SimDeviceWheelType wheelType, List<ProductGraphicsDataHandler> dataHandlers)
     {
         DisableAllRenderersForType(SimDeviceType.SteeringWheel);
-        foreach (var productGraphicsDataHandler in dataHandler)
+        foreach (var productGraphicsDataHandler in dataHandlers)
         {
             if (productGraphicsDataHandler.deviceClass.Equals(deviceClass) && productGraphicsDataHandler.deviceManufacturer.Equals(deviceManufacturer) && productGraphicsDataHandler.deviceWheelType.Equals(wheelType))
             {
@@ -137,10 +137,10 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         switch (deviceType)
         {
             case SimDeviceType.SteeringWheel:
-                var wheelbaseDataMediator = MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
+                var steeringWheel = MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
                 // A missing current wheel also clears the graphics, unlike the wheelbase and pedal
                 // cases, which need a serial match.
-                if (wheelbaseDataMediator == null || serialNumber == wheelbaseDataMediator.SerialNumber)
+                if (steeringWheel == null || serialNumber == steeringWheel.SerialNumber)
                 {
                     ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.steeringWheelImageTargets.ClearAllGraphics();
                 }
@@ -190,9 +190,9 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
     /// Assumes the current device of the given type exists. The mediators' results are dereferenced
     /// without a null check.
     /// </summary>
-    public static void ActivateCurrentDevice(SimDeviceType identifier)
+    public static void ActivateCurrentDevice(SimDeviceType deviceType)
     {
-        switch (identifier)
+        switch (deviceType)
         {
             case SimDeviceType.Pedal:
                 var pedal = MediatorPedalsMaster.CurrentPedal;
