@@ -46,9 +46,9 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         switch (deviceType)
         {
             case SimDeviceType.Pedal:
-                return ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalImageTargets.ProductLEDImages;
+                return Instance.pedalImageTargets.ProductLEDImages;
             case SimDeviceType.Wheelbase:
-                return ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseImageTargets.ProductLEDImages;
+                return Instance.wheelbaseImageTargets.ProductLEDImages;
             default:
                 // Steering wheels and other types get a new empty list, not a shared one.
                 return new List<Image>();
@@ -142,14 +142,14 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
                 // cases, which need a serial match.
                 if (steeringWheel == null || serialNumber == steeringWheel.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.steeringWheelImageTargets.ClearAllGraphics();
+                    Instance.steeringWheelImageTargets.ClearAllGraphics();
                 }
                 break;
             case SimDeviceType.Wheelbase:
                 var wheelbase = WheelbaseDataMediator.GetCurrentRenroTorWheelbase();
                 if (serialNumber == wheelbase?.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseImageTargets.ClearAllGraphics();
+                    Instance.wheelbaseImageTargets.ClearAllGraphics();
                 }
 
                 break;
@@ -157,7 +157,7 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
                 var pedal = MediatorPedalsMaster.CurrentPedal;
                 if (serialNumber == pedal?.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalImageTargets.ClearAllGraphics();
+                    Instance.pedalImageTargets.ClearAllGraphics();
                 }
 
                 break;
@@ -169,7 +169,7 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         // Only pedal handlers have 3D models switched off; other types pass through unchanged.
         if (deviceType == SimDeviceType.Pedal)
         {
-            foreach (var productGraphicsDataHandler in ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalProductGraphicsDataHandlers)
+            foreach (var productGraphicsDataHandler in Instance.pedalProductGraphicsDataHandlers)
             {
                 if (productGraphicsDataHandler.Use3DModel)
                 {
@@ -239,14 +239,14 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         }
 
         // IsSingles is passed as the variant flag, and clutch presence as the expansion state.
-        UpdateProductGraphicsToFitDevice(deviceClass, deviceManufacturer, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalProductGraphicsDataHandlers, deviceExpansionEnabled, pedalIdentifier.IsSingles);
+        UpdateProductGraphicsToFitDevice(deviceClass, deviceManufacturer, Instance.pedalProductGraphicsDataHandlers, deviceExpansionEnabled, pedalIdentifier.IsSingles);
     }
 
     private static void ActivateWheelbaseDevice(RenroTorDeviceIdentifier identifier)
     {
         // Wheelbases never use expansion or variants, so only class and manufacturer have to
         // match.
-        UpdateProductGraphicsToFitDevice(identifier.DeviceClass, identifier.DeviceManufacturer, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseProductGraphicsDataHandlers, false, false);
+        UpdateProductGraphicsToFitDevice(identifier.DeviceClass, identifier.DeviceManufacturer, Instance.wheelbaseProductGraphicsDataHandlers, false, false);
     }
 
     private static void ActivateWheelDevice(RenroTorDeviceIdentifier identifier)
@@ -257,6 +257,6 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
             return;
         }
 
-        UpdateProductGraphicsToFitWheelDevice(wheelIdentifier.DeviceClass, wheelIdentifier.DeviceManufacturer, wheelIdentifier.SteeringWheelType, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.SteeringWheelProductGraphicsDataHandlers);
+        UpdateProductGraphicsToFitWheelDevice(wheelIdentifier.DeviceClass, wheelIdentifier.DeviceManufacturer, wheelIdentifier.SteeringWheelType, Instance.SteeringWheelProductGraphicsDataHandlers);
     }
 }
