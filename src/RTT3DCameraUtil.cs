@@ -97,16 +97,16 @@ public class RTT3DCameraUtil : MonoBehaviour {
     }
 
     static bool _alreadyRenderingAFrame;
-    static float _timeRenderCorotineStarted;
+    static float _timeRenderCoroutineStarted;
     public static IEnumerator Render1Frame()
     {
         // Only one single-frame render runs at a time, but after 0.1 seconds the guard is treated
         // as stale and a new render may start, in case an earlier coroutine never reached the
         // reset.
-        if(!_alreadyRenderingAFrame || (Time.time - _timeRenderCorotineStarted > 0.1f))
+        if(!_alreadyRenderingAFrame || (Time.time - _timeRenderCoroutineStarted > 0.1f))
         {
             _alreadyRenderingAFrame = true;
-            _timeRenderCorotineStarted = Time.time;
+            _timeRenderCoroutineStarted = Time.time;
         }
         else
         {
