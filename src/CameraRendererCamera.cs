@@ -50,7 +50,7 @@ public class CameraRendererCamera {
 	}
 
 	public void RenderToTexture2DAsync() {
-		void Action(int index) {
+		void RunAsyncRenderActions(int index) {
 			lastBufferIndex = index;
 			asyncRenderActions.RunActionListWithArguments(this, index);
 		}
@@ -61,7 +61,7 @@ public class CameraRendererCamera {
 		
 		if (renderAllowed) {
 			camera.Render();
-			renderCoroutine = CoroutineHandler.StartCoroutineExternal(GetTextureFromGPU(Action));
+			renderCoroutine = CoroutineHandler.StartCoroutineExternal(GetTextureFromGPU(RunAsyncRenderActions));
 		}
 		else {
 			// While rendering is not allowed, a pending readback coroutine is stopped, busy flags
@@ -71,7 +71,7 @@ public class CameraRendererCamera {
 				CoroutineHandler.StopCoroutineExternal(renderCoroutine);
 			}
 			buffer.ClearBusyFlags();
-			Action(lastBufferIndex);
+			RunAsyncRenderActions(lastBufferIndex);
 		}
 	}
 
