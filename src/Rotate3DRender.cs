@@ -50,7 +50,7 @@ public class Rotate3DRender : MonoBehaviour {
 	/// </summary>
 	public void PointerRotationCheck() {
 		if (Input.GetMouseButton(0)) {
-			var offsetDrag = (Vector3)Input.mousePosition - PressPoint;
+			var offsetDrag = Input.mousePosition - PressPoint;
 			// A drag across the full screen width turns the model 360 degrees. For example, 480 px
 			// on a 1920 px screen gives 90 degrees, and dragging right gives a negative angle.
 			offsetRotation = offsetDrag.x / ScreenWidth * 360;
