@@ -28,12 +28,10 @@ public class DisplayLayoutElementColor : DisplayLayoutElementBase
             break;
          case DisplayLayoutColorDataType.Float:
             // Float and String read only data[0]; any further identifiers are ignored here.
-            float floatVal = GameDataMediator.GetGameDataFloat(this.data[0]);
-            SetColorWithFloat(floatVal);
+            SetColorWithFloat(GameDataMediator.GetGameDataFloat(this.data[0]));
             break;
          case DisplayLayoutColorDataType.String:
-            string stringVal = GameDataMediator.GetGameDataString(this.data[0]);
-            SetColorWithString(stringVal);
+            SetColorWithString(GameDataMediator.GetGameDataString(this.data[0]));
             break;
       }
    }

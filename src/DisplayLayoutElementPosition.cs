@@ -59,8 +59,7 @@ public class DisplayLayoutElementPosition : DisplayLayoutElementBase
                   // Inverting runs the curve backwards, from newPos toward oldPos.
                   tweenTime = 1 - tweenTime;
                }
-               Vector3 newPosition = GetTweenPosition(tweenTime);
-               positionObject.transform.position = newPosition;
+               positionObject.transform.position = GetTweenPosition(tweenTime);
             }
          }
       }

@@ -225,9 +225,7 @@ public class DisplayLayoutElementSound : DisplayLayoutElementBase
 
    public override string GenerateName()
    {
-      string name = sound.clip.name;
-      
-      return name; 
+      return sound.clip.name;
    }
 
    protected override void StopEffect()

@@ -178,9 +178,8 @@ public class FPSTarget : SingletonMonoBehaviour<FPSTarget>
                     GraphicsOptimization.graphicsUpdateNotNeeded = true;
                     break;
                 case GraphicsMode.normal:
-                    var vsyncType = 0;
                     Application.targetFrameRate = target;
-                    QualitySettings.vSyncCount = vsyncType;
+                    QualitySettings.vSyncCount = 0;
                     GraphicsOptimization.graphicsUpdateNotNeeded = false;
                     break;
                 case GraphicsMode.offscreen:
