@@ -46,9 +46,9 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         switch (deviceType)
         {
             case SimDeviceType.Pedal:
-                return ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalImageTargets.ProductLEDImages;
+                return Instance.pedalImageTargets.ProductLEDImages;
             case SimDeviceType.Wheelbase:
-                return ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseImageTargets.ProductLEDImages;
+                return Instance.wheelbaseImageTargets.ProductLEDImages;
             default:
                 // Steering wheels and other types get a new empty list, not a shared one.
                 return new List<Image>();
@@ -70,22 +70,22 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         }
     }
 
-    private void SetupDataHandlers(ProductGraphicsImageTargets graphicsDataHandler, List<ProductGraphicsDataHandler> dataHandlers, SimDeviceType deviceType)
+    private void SetupDataHandlers(ProductGraphicsImageTargets imageTargets, List<ProductGraphicsDataHandler> dataHandlers, SimDeviceType deviceType)
     {
-        graphicsDataHandler.ClearAllGraphics();
+        imageTargets.ClearAllGraphics();
         foreach (var productGraphicsDataHandler in dataHandlers)
         {
-            productGraphicsDataHandler.SetImageLists(graphicsDataHandler.productImages, graphicsDataHandler.ProductLEDImages, graphicsDataHandler.productBackgroundImages, graphicsDataHandler.productLogoImages, graphicsDataHandler.productLogoBottomImages);
+            productGraphicsDataHandler.SetImageLists(imageTargets.productImages, imageTargets.ProductLEDImages, imageTargets.productBackgroundImages, imageTargets.productLogoImages, imageTargets.productLogoBottomImages);
             productGraphicsDataHandler.SetDeviceType(deviceType);
         }
     }
 
-    private static void UpdateProductGraphicsToFitDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, List<ProductGraphicsDataHandler> dataHandler, bool deviceExpansionEnabled = false, bool deviceVariant = false)
+    private static void UpdateProductGraphicsToFitDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, List<ProductGraphicsDataHandler> dataHandlers, bool deviceExpansionEnabled = false, bool deviceVariant = false)
     {
         // First() throws on an empty handler list. The type of the first handler decides which
         // renderers are switched off.
-        DisableAllRenderersForType(dataHandler.First().deviceType);
-        foreach (var productGraphicsDataHandler in dataHandler)
+        DisableAllRenderersForType(dataHandlers.First().deviceType);
+        foreach (var productGraphicsDataHandler in dataHandlers)
         {
             var modelVariant = false;
             var handlerVariant = false;
@@ -112,10 +112,10 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         Debug.LogWarning("Couldn't find graphics data handler fitting current device. This needs to be set up in the ProductGraphicsHandler in the editor.");
     }
 
-    private static void UpdateProductGraphicsToFitWheelDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, SimDeviceWheelType wheelType, List<ProductGraphicsDataHandler> dataHandler)
+    private static void UpdateProductGraphicsToFitWheelDevice(SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, SimDeviceWheelType wheelType, List<ProductGraphicsDataHandler> dataHandlers)
     {
         DisableAllRenderersForType(SimDeviceType.SteeringWheel);
-        foreach (var productGraphicsDataHandler in dataHandler)
+        foreach (var productGraphicsDataHandler in dataHandlers)
         {
             if (productGraphicsDataHandler.deviceClass.Equals(deviceClass) && productGraphicsDataHandler.deviceManufacturer.Equals(deviceManufacturer) && productGraphicsDataHandler.deviceWheelType.Equals(wheelType))
             {
@@ -137,19 +137,19 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         switch (deviceType)
         {
             case SimDeviceType.SteeringWheel:
-                var wheelbaseDataMediator = MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
+                var steeringWheel = MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
                 // A missing current wheel also clears the graphics, unlike the wheelbase and pedal
                 // cases, which need a serial match.
-                if (wheelbaseDataMediator == null || serialNumber == wheelbaseDataMediator.SerialNumber)
+                if (steeringWheel == null || serialNumber == steeringWheel.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.steeringWheelImageTargets.ClearAllGraphics();
+                    Instance.steeringWheelImageTargets.ClearAllGraphics();
                 }
                 break;
             case SimDeviceType.Wheelbase:
                 var wheelbase = WheelbaseDataMediator.GetCurrentRenroTorWheelbase();
                 if (serialNumber == wheelbase?.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseImageTargets.ClearAllGraphics();
+                    Instance.wheelbaseImageTargets.ClearAllGraphics();
                 }
 
                 break;
@@ -157,7 +157,7 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
                 var pedal = MediatorPedalsMaster.CurrentPedal;
                 if (serialNumber == pedal?.SerialNumber)
                 {
-                    ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalImageTargets.ClearAllGraphics();
+                    Instance.pedalImageTargets.ClearAllGraphics();
                 }
 
                 break;
@@ -169,7 +169,7 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         // Only pedal handlers have 3D models switched off; other types pass through unchanged.
         if (deviceType == SimDeviceType.Pedal)
         {
-            foreach (var productGraphicsDataHandler in ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalProductGraphicsDataHandlers)
+            foreach (var productGraphicsDataHandler in Instance.pedalProductGraphicsDataHandlers)
             {
                 if (productGraphicsDataHandler.Use3DModel)
                 {
@@ -190,9 +190,9 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
     /// Assumes the current device of the given type exists. The mediators' results are dereferenced
     /// without a null check.
     /// </summary>
-    public static void ActivateCurrentDevice(SimDeviceType identifier)
+    public static void ActivateCurrentDevice(SimDeviceType deviceType)
     {
-        switch (identifier)
+        switch (deviceType)
         {
             case SimDeviceType.Pedal:
                 var pedal = MediatorPedalsMaster.CurrentPedal;
@@ -239,14 +239,14 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
         }
 
         // IsSingles is passed as the variant flag, and clutch presence as the expansion state.
-        UpdateProductGraphicsToFitDevice(deviceClass, deviceManufacturer, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.pedalProductGraphicsDataHandlers, deviceExpansionEnabled, pedalIdentifier.IsSingles);
+        UpdateProductGraphicsToFitDevice(deviceClass, deviceManufacturer, Instance.pedalProductGraphicsDataHandlers, deviceExpansionEnabled, pedalIdentifier.IsSingles);
     }
 
     private static void ActivateWheelbaseDevice(RenroTorDeviceIdentifier identifier)
     {
         // Wheelbases never use expansion or variants, so only class and manufacturer have to
         // match.
-        UpdateProductGraphicsToFitDevice(identifier.DeviceClass, identifier.DeviceManufacturer, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.wheelbaseProductGraphicsDataHandlers, false, false);
+        UpdateProductGraphicsToFitDevice(identifier.DeviceClass, identifier.DeviceManufacturer, Instance.wheelbaseProductGraphicsDataHandlers, false, false);
     }
 
     private static void ActivateWheelDevice(RenroTorDeviceIdentifier identifier)
@@ -257,6 +257,6 @@ public class PanelProductGraphicsHandler : ServicesAndManagers.SingletonMonoBeha
             return;
         }
 
-        UpdateProductGraphicsToFitWheelDevice(wheelIdentifier.DeviceClass, wheelIdentifier.DeviceManufacturer, wheelIdentifier.SteeringWheelType, ServicesAndManagers.SingletonMonoBehaviour<PanelProductGraphicsHandler>.Instance.SteeringWheelProductGraphicsDataHandlers);
+        UpdateProductGraphicsToFitWheelDevice(wheelIdentifier.DeviceClass, wheelIdentifier.DeviceManufacturer, wheelIdentifier.SteeringWheelType, Instance.SteeringWheelProductGraphicsDataHandlers);
     }
 }
