@@ -109,20 +109,20 @@ public static class NotifyIconWrapper
     public static void EnableContextMenuStrip()
     {
         // Items are appended on each call; calling twice duplicates the menu.
-        var nav = notifyIcon.ContextMenuStrip;
+        var contextMenu = notifyIcon.ContextMenuStrip;
 
         var showButton = new System.Windows.ContextMenuStrip.MenuItem();
         showButton.Text = "Show RaceHub";
         showButton.Visible = true;
         showButton.Click += RunClickActions;
-        nav.Items.Add(showButton);
+        contextMenu.Items.Add(showButton);
             
         
         var centerButton = new System.Windows.ContextMenuStrip.MenuItem();
         centerButton.Text = "Center RaceHub (Ctrl+Alt+R)";
         centerButton.Visible = true;
         centerButton.Click += ((obj, e) => {RaceHubWindowHandler.ResetWindow(); });
-        nav.Items.Add(centerButton);
+        contextMenu.Items.Add(centerButton);
             
             
         var settingsButton = new System.Windows.ContextMenuStrip.MenuItem();
@@ -135,25 +135,25 @@ public static class NotifyIconWrapper
             // that panel.
             RunClickActions(obj, e);
         });
-        nav.Items.Add(settingsButton);
+        contextMenu.Items.Add(settingsButton);
             
         var supportButton = new System.Windows.ContextMenuStrip.MenuItem();
         supportButton.Text = "Support";
         supportButton.Visible = true;
         supportButton.Click += ((obj, e) => {LaunchURLUtil.LaunchURL(LaunchURLUtil.websiteSupport);});
-        nav.Items.Add(supportButton);
+        contextMenu.Items.Add(supportButton);
             
         var storeButton = new System.Windows.ContextMenuStrip.MenuItem();
         storeButton.Text = "Store";
         storeButton.Visible = true;
         storeButton.Click += ((obj, e) => {LaunchURLUtil.LaunchURL(LaunchURLUtil.websiteStore);});
-        nav.Items.Add(storeButton);
+        contextMenu.Items.Add(storeButton);
             
         var exitButton = new System.Windows.ContextMenuStrip.MenuItem();
         exitButton.Text = "Exit RaceHub";
         exitButton.Visible = true;
-        exitButton.Click += RunexitActions;
-        nav.Items.Add(exitButton);
+        exitButton.Click += RunExitActions;
+        contextMenu.Items.Add(exitButton);
     }
 
     public static void DisposeNotifyIcon()
@@ -167,7 +167,7 @@ public static class NotifyIconWrapper
         notifyIcon.Dispose();
     }
 
-    private static void RunexitActions(object sender, EventArgs args)
+    private static void RunExitActions(object sender, EventArgs args)
     {
         ActionUtil.RunActionList(contextMenuExitActions);
     }
