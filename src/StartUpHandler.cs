@@ -62,7 +62,7 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
         }
 
         // Executable is expected beside the Data folder, named after the product.
-        string ProgramName = @Path.GetFullPath(Application.dataPath + "/../" + Application.productName + ".exe");
+        string programPath = Path.GetFullPath(Application.dataPath + "/../" + Application.productName + ".exe");
         // Codes shown to the user: -1 failure before the try branch chose an action; 1 and 2 are
         // set only after a successful write, so on failure they stay -1.
         var newErrorCode = -1;
@@ -71,7 +71,7 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
         {
             if (state)
             {
-                key.SetValue("RaceHub", ProgramName, RegistryValueKind.String);
+                key.SetValue("RaceHub", programPath, RegistryValueKind.String);
                 newErrorCode = 1;
             }
             else
@@ -110,7 +110,7 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
 
     private IEnumerator StartSettingHandler()
     {
-        var hideWhenMinimizedInit = SettingsManager.GetBoolSetting(RaceHubSettingsBool.StartMinimized);
+        var startMinimizedInit = SettingsManager.GetBoolSetting(RaceHubSettingsBool.StartMinimized);
         var startWithWindowsInit = SettingsManager.GetBoolSetting(RaceHubSettingsBool.StartWithWindows);
         // Waits out any resolution change so minimizing does not race the window resize.
         while (ResolutionChangeUtil.resolutionChangeHappening)
@@ -118,7 +118,7 @@ public class StartUpHandler : SingletonMonoBehaviour<StartUpHandler>
             yield return new WaitForEndOfFrame();
         }
 
-        StartMinimized(hideWhenMinimizedInit);
+        StartMinimized(startMinimizedInit);
         // One frame between minimizing and the registry write lets the window state settle first.
         yield return new WaitForEndOfFrame();
         StartWithWindowsState(startWithWindowsInit);
