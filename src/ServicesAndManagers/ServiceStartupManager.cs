@@ -54,7 +54,7 @@ namespace ServicesAndManagers
             }
 
             ServicesStarted = false;
-            var runClassConstructorExceptions = new List<string>();
+            var failedServices = new List<string>();
             Debug.Log("Starting services");
             foreach (Type service in _staticConstructorServicesToCall)
             {
@@ -68,7 +68,7 @@ namespace ServicesAndManagers
                 {
                     // A failure is logged and startup moves on to the next service; the failed
                     // names are listed together at the end.
-                    runClassConstructorExceptions.Add(service.Name);
+                    failedServices.Add(service.Name);
                     Debug.LogException(e);
                 }
             }
@@ -76,15 +76,15 @@ namespace ServicesAndManagers
             ServicesStarted = true;
             Debug.Log("Services Initialized");
 
-            if (runClassConstructorExceptions.Count <= 0)
+            if (failedServices.Count <= 0)
             {
                 return;
             }
 
             Debug.Log("Following services failed during static initialization:");
-            foreach (string exception in runClassConstructorExceptions)
+            foreach (string failedService in failedServices)
             {
-                Debug.Log(exception);
+                Debug.Log(failedService);
             }
         }
 
