@@ -149,7 +149,6 @@ namespace ServicesAndManagers
                 case DeviceInputType.WheelbaseTorque:
                     //Normalized between 0 and 1
                     int currentTorque = Math.Abs(_renroTorWheelbase.CurrentTorque);
-                    uint motorCurrent = _renroTorWheelbase[Wheelbase.WheelbaseHardwareSettings.addr_max_motor_current];
                     // Values at or below 20 and at or above 4000 mark the ends of the range; the
                     // sigmoid flattens the response near both ends.
                     return NormalizationUtil.GetNormalizedValue(currentTorque, 20, 4000, useSigmoidScaling: true);
