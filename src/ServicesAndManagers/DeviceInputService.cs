@@ -34,7 +34,7 @@ namespace ServicesAndManagers
         {
             // GetNames and GetValues list members in the same order, so index picks the value that
             // matches the name found.
-            var devices = Enum.GetNames(typeof(RenroTorDevices.SimDeviceType));
+            var deviceTypeNames = Enum.GetNames(typeof(RenroTorDevices.SimDeviceType));
             Array deviceTypes = Enum.GetValues(typeof(RenroTorDevices.SimDeviceType));
             _dictDeviceInputTypeToDeviceTypeMap = new Dictionary<DeviceInputType, RenroTorDevices.SimDeviceType>();
             // The device type is found by substring: an input type whose name contains a device
@@ -43,10 +43,10 @@ namespace ServicesAndManagers
             foreach (DeviceInputType item in Enum.GetValues(typeof(DeviceInputType)))
             {
                 bool foundMatch = false;
-                for (int index = 0; index < devices.Length; index++)
+                for (int index = 0; index < deviceTypeNames.Length; index++)
                 {
-                    string device = devices[index];
-                    if (item.ToString().Contains(device))
+                    string deviceTypeName = deviceTypeNames[index];
+                    if (item.ToString().Contains(deviceTypeName))
                     {
                         _dictDeviceInputTypeToDeviceTypeMap[item] =
                             (RenroTorDevices.SimDeviceType) deviceTypes.GetValue(index);
