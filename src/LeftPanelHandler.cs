@@ -76,27 +76,27 @@ public class LeftPanelHandler : MonoBehaviour
 
         foreach (var btn in leftPanelButtons)
         {
-            var newState = true;
+            var deactivate = true;
             
             // Buttons tagged with SimDeviceType.None are never deactivated here, which keeps
             // device-independent buttons enabled.
             if (!btn.deviceType.Contains(SimDeviceType.None))
             {
-                foreach (var btntype in btn.deviceType)
+                foreach (var buttonType in btn.deviceType)
                 {
-                    foreach (var activetype in activeTypesEnumerable)
+                    foreach (var activeType in activeTypesEnumerable)
                     {
                         // A matching contentType keeps the button enabled only when at least one
                         // device is connected, since the check sits inside the active-types loop.
-                        if (btntype == activetype || 
+                        if (buttonType == activeType || 
                             btn.panelType == contentType)
                         {
-                            newState = false;
+                            deactivate = false;
                         }
                     }
                 }
                 
-                if (newState)
+                if (deactivate)
                 {
                     btn.ButtonDeactivate();
                 }
