@@ -40,7 +40,7 @@ public static class ActionUtil
     }
 
     /// <summary>A listener that throws is logged, and the others still run.</summary>
-    public static void TryRunActionListWithT<T>(this List<Action<T>> actions, T argument)
+    public static void TryRunActionListWithArguments<T>(this List<Action<T>> actions, T argument)
     {
         foreach (Action<T> action in actions.ToArray())
         {

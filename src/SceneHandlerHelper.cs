@@ -65,7 +65,7 @@ public class SceneHandlerHelper : SingletonMonoBehaviour<SceneHandlerHelper>
 
         // Listeners are notified even when no association matched; the method then returns null.
         currentPanel = panelType;
-        panelChangedActions.TryRunActionListWithT<PanelTypes>(panelType);
+        panelChangedActions.TryRunActionListWithArguments<PanelTypes>(panelType);
         return panel;
     }
 
