@@ -72,9 +72,9 @@ public class SceneHandlerHelper : SingletonMonoBehaviour<SceneHandlerHelper>
     /// <summary>
     /// Sets provided panel as active
     /// </summary>
-    public static void ChangePanel(PanelTypes panelTypes)
+    public static void ChangePanel(PanelTypes panelType)
     {
-        Instance.SetPanelStateOn(panelTypes);
+        Instance.SetPanelStateOn(panelType);
     }
 
     public static void AddPanelChangedAction(Action<PanelTypes> action)
