@@ -65,16 +65,16 @@ public class SceneHandlerHelper : SingletonMonoBehaviour<SceneHandlerHelper>
 
         // Listeners are notified even when no association matched; the method then returns null.
         currentPanel = panelType;
-        panelChangedActions.TryRunActionListWithT<PanelTypes>(panelType);
+        panelChangedActions.TryRunActionListWithArguments<PanelTypes>(panelType);
         return panel;
     }
 
     /// <summary>
     /// Sets provided panel as active
     /// </summary>
-    public static void ChangePanel(PanelTypes panelTypes)
+    public static void ChangePanel(PanelTypes panelType)
     {
-        Instance.SetPanelStateOn(panelTypes);
+        Instance.SetPanelStateOn(panelType);
     }
 
     public static void AddPanelChangedAction(Action<PanelTypes> action)
