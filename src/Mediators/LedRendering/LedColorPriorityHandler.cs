@@ -30,7 +30,7 @@ namespace Mediators.LedRendering
 				color = ColorStyleUtil.GetDisplayColorFromStyle(colorStyle);
 			}
 
-			if (_tweenDataHandler.tweenType == WheelbaseLedTweenType.None)
+			if (_tweenDataHandler.tweenType == TweenType.NONE)
 			{
 				return color;
 			}
