@@ -393,7 +393,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         float activeLimit = NormalizationUtil.GetRawValue(value, 0, 100, true);
         // 255 is the raw blink limit that stands for "no flash". It is used whenever the OSP radio
         // is set to off.
-        float blinkLimit = 255;
+        float blinkLimit = SteeringWheelRpmLed.BlinkOff;
         if (_radioButtonGroupOSP.GetCurrentIndex() != 0)
         {
             blinkLimit = NormalizationUtil.GetRawValue(blinkLimitValidatedLast, 0, 100, true);
@@ -675,7 +675,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         }
         else
         {
-            steeringWheel.LedDataHolder.SetRpmBlinkLimits(255);
+            steeringWheel.LedDataHolder.SetRpmBlinkLimits(SteeringWheelRpmLed.BlinkOff);
         }
 
         CheckBlinkSliderActiveState();

@@ -10,6 +10,7 @@ using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.RenroTorDevices;
 using Display.Profile;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
+using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
@@ -527,7 +528,7 @@ namespace Mediators.LedRendering
 
                 // Fills exactly 6 colours by cycling ItemColor. For example, colours [R, G] give
                 // R, G, R, G, R, G. An empty ItemColor would throw on index 0.
-                while (sampledLedList.Count < 6)
+                while (sampledLedList.Count < SteeringWheelFlagLedGroup.FlagLedCount)
                 {
                     Color sampledColor = attributes.ItemColor[colorIndex];
                     sampledLedList.Add(sampledColor);

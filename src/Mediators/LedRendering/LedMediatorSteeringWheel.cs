@@ -530,7 +530,7 @@ namespace Mediators.LedRendering {
 
             // Flag colors are given per flag LED, and exactly six are required. When the count is
             // wrong, nothing is changed.
-            if (flagColors.Count != 6)
+            if (flagColors.Count != SteeringWheelFlagLedGroup.FlagLedCount)
             {
                 ErrorInformer.AddErrorMessage("amount of colors is not corresponding to the amount of LEDS");
                 return;

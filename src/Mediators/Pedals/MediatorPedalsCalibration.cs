@@ -202,7 +202,7 @@ namespace Mediators.Pedals
 
             if (deadzoneTooHigh)
             {
-                value = 45;
+                value = RenroTorPedal.DeadzoneMaxValue;
             }
 
             if (deadzoneTooHigh)
@@ -237,7 +237,7 @@ namespace Mediators.Pedals
 
         private bool CheckIfDeadzoneValueTooHigh(ushort value)
         {
-            return value > 45;
+            return value > RenroTorPedal.DeadzoneMaxValue;
         }
         
         private void OnNewPedalInputEvent(PedalInputHolder[] inputHolders)
