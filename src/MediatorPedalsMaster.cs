@@ -137,7 +137,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         }
     }
 
-    private void UpdatePedalTitle(PedalInputHolder[] devicePropertyEventArgs)
+    private void UpdatePedalTitle(PedalInputHolder[] inputHolders)
     {
         pedalTitle.text = CurrentPedal.GetDeviceUiName();
 
@@ -317,12 +317,12 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
         if (alreadyGettingPedal)
             yield break;
         alreadyGettingPedal = true;
-        List<RenroTorPedal> RenroTorPedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>();
+        List<RenroTorPedal> pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>();
 
 
         // With no pedals, the old pedal is unsubscribed and cleared right away, so the UI stops
         // using a removed device while it waits.
-        if (RenroTorPedals.Count == 0)
+        if (pedals.Count == 0)
         {
             UnsubscribeFromDevice();
             CurrentPedal = null;
@@ -331,9 +331,9 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
 
         // Polls once per frame for up to getActivePedalTimeout seconds (5 by default), then gives
         // up and leaves CurrentPedal null until the next device change.
-        while (RenroTorPedals.Count == 0)
+        while (pedals.Count == 0)
         {
-            RenroTorPedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>();
+            pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>();
 
             if (Time.time - getActivePedalTimeout > timeOutStart)
             {
@@ -353,7 +353,7 @@ public class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedalsMaster>
             CurrentPedal.PropertyChangedEvent -= OnPedalPropertyChangedEvent;
 
         // Only the first pedal found is used when several are connected.
-        CurrentPedal = RenroTorPedals[0];
+        CurrentPedal = pedals[0];
         CurrentPedal.PropertyChangedEvent += OnPedalPropertyChangedEvent;
         alreadyGettingPedal = false;
         pedalFound = true;
