@@ -42,7 +42,7 @@ public class PedalDefaultProfileXmlContainer {
     /// The file name comes only from the device name passed in, for example "Base X Profile.xml"
     /// for a device named X.
     /// </summary>
-    public string GetDefaultFileName(RenroTorPedal steeringWheel) {
-        return "Base " + steeringWheel.GetDeviceName() + " Profile.xml";
+    public string GetDefaultFileName(RenroTorPedal pedal) {
+        return "Base " + pedal.GetDeviceName() + " Profile.xml";
     }
 }
