@@ -329,10 +329,10 @@ namespace Handlers.Pedals
 
             float value = NormalizationUtil.GetNormalizedValue(target,
                 _normalizedCalibrationDict[PedalCalibration.MinCalibration], _calibrationRangeMax, true);
-            float denormalized = NormalizationUtil.GetNormalizedValue(_normalizedCalibrationDict[PedalCalibration.MaxCalibration],
+            float normalizedMax = NormalizationUtil.GetNormalizedValue(_normalizedCalibrationDict[PedalCalibration.MaxCalibration],
                 _normalizedCalibrationDict[PedalCalibration.MinCalibration], _calibrationRangeMax);
 
-            calibrationBarHandler.SetArea(dictInputAreaIndex[PedalInputArea.Primary], 0f, denormalized);
+            calibrationBarHandler.SetArea(dictInputAreaIndex[PedalInputArea.Primary], 0f, normalizedMax);
             // Deadzone areas are hidden while calibrating.
             calibrationBarHandler.SetArea(dictInputAreaIndex[PedalInputArea.DeadzoneLow], 0f, 0f);
             calibrationBarHandler.SetArea(dictInputAreaIndex[PedalInputArea.DeadzoneHigh], 0f, 0f);
@@ -414,11 +414,11 @@ namespace Handlers.Pedals
         /// Shows the warning when an active response curve ends below full scale (65535). Last
         /// throws if the curve is empty.
         /// </summary>
-        public void CheckPedalMapWarning(int pedalPin)
+        public void CheckPedalMapWarning(int pinIndex)
         {
-            bool active = MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pedalPin].ResponseCurveActive;
+            bool active = MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pinIndex].ResponseCurveActive;
             ushort endValue = 
-                MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pedalPin].ResponseCurve.Last();
+                MediatorPedalsMaster.CurrentPedal.AnalogSettings.AnalogPins[pinIndex].ResponseCurve.Last();
 
             if (active && endValue < 65535)
             {
