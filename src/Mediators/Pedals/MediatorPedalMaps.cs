@@ -154,12 +154,12 @@ namespace Mediators.Pedals
                 return;
             }
 
-            SetLineCharEntriesFromXmlData(PedalPin.Throttle, profile.throttleMapData);
-            SetLineCharEntriesFromXmlData(PedalPin.Brake, profile.brakeMapData);
-            SetLineCharEntriesFromXmlData(PedalPin.Clutch, profile.clutchMapData);
+            SetLineChartEntriesFromXmlData(PedalPin.Throttle, profile.throttleMapData);
+            SetLineChartEntriesFromXmlData(PedalPin.Brake, profile.brakeMapData);
+            SetLineChartEntriesFromXmlData(PedalPin.Clutch, profile.clutchMapData);
         }
 
-        private void SetLineCharEntriesFromXmlData(PedalPin pin, PedalMapDataXML axisXMLData)
+        private void SetLineChartEntriesFromXmlData(PedalPin pin, PedalMapDataXML axisXMLData)
         {
             List<LineEntry> entries = axisXMLData.GetLineEntries();
             SetLineChartEntries(pin, entries);
