@@ -332,9 +332,9 @@ namespace Mediators.LedRendering
 	        // The debug preview is cleared first so pixels past the LED count do not keep stale
 	        // colours.
 	        Instance._texture2D.SetPixels(Instance.clearTextureColorArr);
-            var ledz = Instance._ledColorBuffer.GetBuffer();
-            for (int i = 0; i < ledz.Count; i++)
-	            Instance._texture2D.SetPixel(i, 0, ledz[i].Color);
+            var leds = Instance._ledColorBuffer.GetBuffer();
+            for (int i = 0; i < leds.Count; i++)
+	            Instance._texture2D.SetPixel(i, 0, leds[i].Color);
             Instance._texture2D.Apply();
 
         }
@@ -416,12 +416,12 @@ namespace Mediators.LedRendering
 
         private void SetColorsFromProgrammedEffectInputFullStrip()
         {
-            float input = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalThrottle,  -1, SelectorIndicatorIdentifierInput.BUTTON);
+            float throttle = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalThrottle,  -1, SelectorIndicatorIdentifierInput.BUTTON);
             float brake = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake, -1, SelectorIndicatorIdentifierInput.BUTTON);
             float clutch = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalClutch, -1, SelectorIndicatorIdentifierInput.BUTTON);
             // With all three inputs at zero nothing is written, so the strip keeps the colours
             // from the earlier step.
-            if (input == 0 && brake == 0 && clutch == 0) return;
+            if (throttle == 0 && brake == 0 && clutch == 0) return;
 
             int  rLedCount = pedal.ClutchConnected ? pedal.Leds.Count : pedal.Leds.Count - pedal.LedStripLenghtClutch;
             int offset   = pedal.ClutchConnected ? 0 : pedal.LedStripLenghtClutch;
@@ -431,7 +431,7 @@ namespace Mediators.LedRendering
             // Each input becomes one channel: brake red, throttle green, clutch blue, so pressing
             // several pedals mixes the colours.
             colorEffectInputFullStrip.r = brake;
-            colorEffectInputFullStrip.g = input;
+            colorEffectInputFullStrip.g = throttle;
             colorEffectInputFullStrip.b = clutch;
             for (int i = offset; i < (rLedCount+offset); i++)
             {
@@ -446,10 +446,10 @@ namespace Mediators.LedRendering
 
         private void SetColorsFromProgrammedEffectInputPerPedal()
         {
-	        float input = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalThrottle, -1, SelectorIndicatorIdentifierInput.BUTTON);
+	        float throttle = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalThrottle, -1, SelectorIndicatorIdentifierInput.BUTTON);
             float brake = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalBrake, -1, SelectorIndicatorIdentifierInput.BUTTON);
             float clutch = ServicesAndManagers.DeviceInputService.GetDeviceInput(DeviceInputType.PedalClutch, -1, SelectorIndicatorIdentifierInput.BUTTON);
-            if (input == 0 && brake == 0 && clutch == 0) return;
+            if (throttle == 0 && brake == 0 && clutch == 0) return;
 
             int  rLedCount = pedal.ClutchConnected ? pedal.Leds.Count : pedal.Leds.Count - pedal.LedStripLenghtClutch;
             int offset   = pedal.ClutchConnected ? 0 : pedal.LedStripLenghtClutch;
@@ -457,7 +457,7 @@ namespace Mediators.LedRendering
             List<SimDeviceLed> leds = _ledColorBuffer.GetBuffer();
             // Each colour sets only its own channel; the other channels stay at the black they
             // were created with.
-            colorEffectInputPerPedalThrottle.g = input;
+            colorEffectInputPerPedalThrottle.g = throttle;
             colorEffectInputPerPedalBrake.r = brake;
             colorEffectInputPerPedalClutch.b = clutch;
             for (int i = offset; i < (rLedCount+offset); i++)
