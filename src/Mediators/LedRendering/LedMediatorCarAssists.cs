@@ -149,12 +149,12 @@ namespace Mediators.LedRendering
         {
             // First throws if no LEDFLAGLIGHTS identifier has FlagGreen as its first game data
             // identifier. GameDataIdentifiers must hold at least one entry.
-            LedMenuItemAttributes greenFlaggata = CreateNewLedMenuItemAttributes(LEDEffectService.GetLEDEffectIdentifiers().First(x => 
+            LedMenuItemAttributes greenFlagAttributes = CreateNewLedMenuItemAttributes(LEDEffectService.GetLEDEffectIdentifiers().First(x => 
             x.Serializables.DisplayLayoutElementType == DisplayLayoutElementType.LEDFLAGLIGHTS &&
             x.Serializables.GameDataIdentifiers[0] == GameDataWrapper.GameDataIdentifier.FlagGreen));
 
-            greenFlaggata.showDemoFlagLights = OnShowDemoFlagLights;
-            greenFlaggata.showDemoFlagLights.Invoke(GameDataWrapper.GameDataMediator.GetFiaFlagsFromGameDataIdentifier(greenFlaggata.gameDataIdentifier));
+            greenFlagAttributes.showDemoFlagLights = OnShowDemoFlagLights;
+            greenFlagAttributes.showDemoFlagLights.Invoke(GameDataWrapper.GameDataMediator.GetFiaFlagsFromGameDataIdentifier(greenFlagAttributes.gameDataIdentifier));
         }
 
         public void SetGreenFlagState(bool state)
@@ -177,17 +177,17 @@ namespace Mediators.LedRendering
         /// <returns></returns>
         private GameDataWrapper.GameDataIdentifier FindFirstEnabledSteeringWheelEffectIdentifier()
         {
-            GameDataWrapper.GameDataIdentifier gameDateIdentifier = GameDataWrapper.GameDataIdentifier.None;
+            GameDataWrapper.GameDataIdentifier gameDataIdentifier = GameDataWrapper.GameDataIdentifier.None;
             foreach (LedMenuItemAttributes item in ledMenuItemAttributesListFlagEffect)
             {
                 // The None check keeps the first match. Later matching items are scanned but
                 // ignored.
-                if (gameDateIdentifier == GameDataWrapper.GameDataIdentifier.None && item.SimDeviceType == SimDeviceType.SteeringWheel && item.State == true)
+                if (gameDataIdentifier == GameDataWrapper.GameDataIdentifier.None && item.SimDeviceType == SimDeviceType.SteeringWheel && item.State == true)
                 {
-                    gameDateIdentifier = item.gameDataIdentifier;
+                    gameDataIdentifier = item.gameDataIdentifier;
                 }
             }
-            return gameDateIdentifier;
+            return gameDataIdentifier;
         }
 
         /// <summary>
@@ -440,20 +440,20 @@ namespace Mediators.LedRendering
             ledPrefabDataHandler.CheckLEDUIState(ledMenuItemAttributesListFlagEffect);
         }
 
-        private void CheckDeviceLedAllowedState(RenroTorDevice deviceIdentifier, bool stateOverride = true)
+        private void CheckDeviceLedAllowedState(RenroTorDevice device, bool stateOverride = true)
         {
             bool connectState = stateOverride;
             foreach (SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>> item in ledPrefabDataHandler.LedMenuItemsList)
             {
                 foreach (LedMenuItemHandler menuItem in item.Val)
                 {
-                    CheckDeviceLedAllowedStateOnAllMenuItems(menuItem, deviceIdentifier, connectState);
+                    CheckDeviceLedAllowedStateOnAllMenuItems(menuItem, device, connectState);
                 }
             }
 
             foreach (SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler> item in ledPrefabDataHandler.LedMenuItemHandlerMaster)
             {
-                CheckDeviceLedAllowedStateOnAllMenuItems(item.Val, deviceIdentifier, connectState);
+                CheckDeviceLedAllowedStateOnAllMenuItems(item.Val, device, connectState);
             }
         }
 
