@@ -531,23 +531,23 @@ namespace Mediators.LedRendering
 				{
 					// Idle mode passes false, so transparent texels stay black instead of taking
 					// the base colour.
-					Color32 ledLayerBase = Color.black;
+					Color32 baseLayerColor = Color.black;
 						
 					if (useBaseLayerColor)
 					{
 						// Indexed by strip position i, not LED j; every base entry holds the same
 						// colour, so the result is the same.
-						ledLayerBase = Instance.ledLayerBase[i];
+						baseLayerColor = Instance.ledLayerBase[i];
 					}
 						
 					var color = nativeArray[indexMap[iStripLength + j]];
 
 					// Transparent texels show the base colour, unless the base is black or
 					// transparent.
-					if ((Color)color == Color.clear && (Color)ledLayerBase != Color.black &&
-					    (Color)ledLayerBase != Color.clear)
+					if ((Color)color == Color.clear && (Color)baseLayerColor != Color.black &&
+					    (Color)baseLayerColor != Color.clear)
 					{
-						color = ledLayerBase;
+						color = baseLayerColor;
 					}
 
 					var colorNormalized = (Color)color;
