@@ -67,7 +67,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
     [SerializeField] private bool autoRpmReset = false;
     private bool stopAutoRpm = false;
     [SerializeField] private bool newColorSelected = false;
-    private float timeTogglePitLitmiterOnLast;
+    private float timeTogglePitLimiterOnLast;
 
 
     private RenroTorSteeringWheel steeringWheel;
@@ -630,14 +630,14 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         Debug.Log("Color changed on REV LED with index " + index + ". Color is: " + color);
     }
 
-    private void OnRpmLedBlinkColorChanged(Color Blinkcolor, int index)
+    private void OnRpmLedBlinkColorChanged(Color blinkColor, int index)
     {
         if (steeringWheel == null)
         {
             return;
         }
 
-        steeringWheel.LedDataHolder.SetRpmLedBlinkColor(index, Blinkcolor);
+        steeringWheel.LedDataHolder.SetRpmLedBlinkColor(index, blinkColor);
         LedMediatorSteeringWheel.SetRpmLed(index);
         SaveToCurrentProfile();
     }
@@ -717,7 +717,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         }
 
         steeringWheel.LedDataHolder.pitLimiterEnabled = state;
-        timeTogglePitLitmiterOnLast = Time.time;
+        timeTogglePitLimiterOnLast = Time.time;
         LedMediatorSteeringWheel.PitLimiterEnabled = state;
         SaveToCurrentProfile();
     }
@@ -769,21 +769,21 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
     /// </summary>
     private string HandleBlinkValueSliderChanged(float blinkValue, float maxActiveValue, bool forceUpdate = false)
     {
-        float temp = ValidateBlinkLimitIsNotLowerThanMax(blinkValue, maxActiveValue);
+        float validatedBlinkValue = ValidateBlinkLimitIsNotLowerThanMax(blinkValue, maxActiveValue);
         bool limitChangedTooMuchToSkip = false;
-        float temp2 = (float)Math.Round(temp, 2);
-        if (Math.Abs(temp2 - blinkLimitValidatedLast) > 0.001f)
+        float roundedBlinkValue = (float)Math.Round(validatedBlinkValue, 2);
+        if (Math.Abs(roundedBlinkValue - blinkLimitValidatedLast) > 0.001f)
         {
             limitChangedTooMuchToSkip = true;
 
-            blinkLimitValidatedLast = temp2;
+            blinkLimitValidatedLast = roundedBlinkValue;
         }
 
         // The slider is moved back only if validation changed the value, which avoids feedback
         // loops.
-        if (Math.Abs(temp - blinkValue) > 0.001)
+        if (Math.Abs(validatedBlinkValue - blinkValue) > 0.001)
         {
-            blinkValueSliderHandler.SetSliderValue(temp, false, true);
+            blinkValueSliderHandler.SetSliderValue(validatedBlinkValue, false, true);
         }
 
         // Limits are never written while the OSP radio is off, so the 255 "no flash" limit stays.
@@ -914,11 +914,11 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
         }
 
         autoRpmRunning = true;
-        int lowestBlinkingLed = revLightSliderGroup.GetSliderWithLowestValueIndex();
+        int lowestLedIndex = revLightSliderGroup.GetSliderWithLowestValueIndex();
         List<float> profileSliderValues = revLightSliderGroup.GetSliderValuesAsList();
         // This start value is soon overwritten, because the first pass always resets rpmVal to 0
         // (wasRunningLastFrame is still false).
-        float rpmVal = profileSliderValues[lowestBlinkingLed] - 0.01f;
+        float rpmVal = profileSliderValues[lowestLedIndex] - 0.01f;
         float rpmDelta = 0;
         bool wasBlinking = false;
         bool waitedForMax = false;
@@ -975,7 +975,7 @@ public class MediatorSteeringWheelShiftLights : Mediators.SubPanelMediatorBase
             // The pit-limiter pattern is previewed only for pitLimiterBlinkTime seconds after the
             // toggle was switched on.
             if (steeringWheel.LedDataHolder.pitLimiterEnabled &&
-                Time.time - timeTogglePitLitmiterOnLast < pitLimiterBlinkTime)
+                Time.time - timeTogglePitLimiterOnLast < pitLimiterBlinkTime)
             {
                 enablePitlimiter = true;
                 LedMediatorSteeringWheel.RpmLedDemoPitLimiter = true;
