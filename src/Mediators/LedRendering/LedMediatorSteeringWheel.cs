@@ -385,12 +385,12 @@ namespace Mediators.LedRendering {
         }
 
         public static void SetRpmLed(int rpmIndex) {
-            int steeringWheelLed = Instance.currentWheelLedMaps.rpmLedIndexes[rpmIndex];
+            int ledIndex = Instance.currentWheelLedMaps.rpmLedIndexes[rpmIndex];
             
             SteeringWheelRpmLed steeringWheelRpmLed = (SteeringWheelRpmLed)Instance.steeringWheel.LedDataHolder.GetRpmLedGroup().Leds[rpmIndex];
 
             RpmLedColorPriorityHandler rpmLedColorPriorityHandler =
-                Instance.CreateRpmLedColorPriorityHandler(steeringWheelRpmLed, rpmIndex, steeringWheelLed);
+                Instance.CreateRpmLedColorPriorityHandler(steeringWheelRpmLed, rpmIndex, ledIndex);
 
             Instance._rpmLedPriorities[rpmIndex] = rpmLedColorPriorityHandler;
 
@@ -465,8 +465,8 @@ namespace Mediators.LedRendering {
             }
         }
 
-        public static (float actvieMin, float activeMax) GetRpmLedActiveMinMaxValues() {
-            return (actvieMin: GetLowestRpmLedActiveValue(), activeMax: GetHighestRpmLedActiveValue());
+        public static (float activeMin, float activeMax) GetRpmLedActiveMinMaxValues() {
+            return (activeMin: GetLowestRpmLedActiveValue(), activeMax: GetHighestRpmLedActiveValue());
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace Mediators.LedRendering {
                         // An existing handler for the same flag is replaced in place, so repeat
                         // calls do not stack up duplicates. The level is offset by 150 to compete
                         // with the rev-light levels.
-                        ledDataPriorities.Val[j] = CreateFlagLedLedPriorityHandler(flagColors[i],
+                        ledDataPriorities.Val[j] = CreateFlagLedPriorityHandler(flagColors[i],
                             gameDataIdentifier, priorityLevel + 150);
                         ledDataPriorities.Val.Sort((x, y) => y.PriorityLevel.CompareTo(x.PriorityLevel));
                         replaced = true;
@@ -558,7 +558,7 @@ namespace Mediators.LedRendering {
 
                 if (replaced) continue;
 
-                ledDataPriorities.Val.Add(CreateFlagLedLedPriorityHandler(flagColors[i], gameDataIdentifier,
+                ledDataPriorities.Val.Add(CreateFlagLedPriorityHandler(flagColors[i], gameDataIdentifier,
                     priorityLevel + 150));
                 // Evaluation stops at the first active handler, so the list stays sorted by
                 // priority, highest first, as on deserialize.
@@ -566,7 +566,7 @@ namespace Mediators.LedRendering {
             }
         }
 
-        private static LedColorPriorityHandler CreateFlagLedLedPriorityHandler(Color color,
+        private static LedColorPriorityHandler CreateFlagLedPriorityHandler(Color color,
             GameDataWrapper.GameDataIdentifier dataId, int priorityLevel) {
             PrioritizedTweenDataHandler tweenHandler = new PrioritizedTweenDataHandler {
                 dataPriorityType     = DataPriorityType.GameData,
@@ -760,9 +760,9 @@ namespace Mediators.LedRendering {
             // The preview reads the buffer returned after the swap, which is the one the next
             // frame writes into.
             for (int j = 0; j < colorList.Count; j++) {
-                Vector2Int[] vec2intArr = Instance.currentWheelLedMaps.wheelLedMap;
-                Instance._texture2D.SetPixel((int)(vec2intArr[j].x * Instance.scalerWheelMapX),
-                    (int)(vec2intArr[j].y * Instance.scalerWheelMapY), colorList[j].Color);
+                Vector2Int[] wheelLedMap = Instance.currentWheelLedMaps.wheelLedMap;
+                Instance._texture2D.SetPixel((int)(wheelLedMap[j].x * Instance.scalerWheelMapX),
+                    (int)(wheelLedMap[j].y * Instance.scalerWheelMapY), colorList[j].Color);
             }
 
             Instance._texture2D.Apply();
@@ -788,11 +788,11 @@ namespace Mediators.LedRendering {
             // Every wheel of the same type then gets identical colors.
             foreach (SimDeviceWheelType wheelType in WheelTypes) {
                 if (!dictDoubleBuffersRenderOnly.ContainsKey(wheelType)) {
-                    RenroTorSteeringWheel temp =
+                    RenroTorSteeringWheel wheelOfType =
                         allWheels.FirstOrDefault(x => x.GetSteeringWheelIdentifier().SteeringWheelType == wheelType);
-                    if (temp == null)
+                    if (wheelOfType == null)
                         continue;
-                    dictDoubleBuffersRenderOnly[wheelType] = new LedColorDoubleBuffer(temp.Leds);
+                    dictDoubleBuffersRenderOnly[wheelType] = new LedColorDoubleBuffer(wheelOfType.Leds);
                 }
 
                 // Assumes dictWheelMaps has a map for every type that reaches here. A null map
@@ -807,26 +807,26 @@ namespace Mediators.LedRendering {
                 }
             }
 
-            foreach (RenroTorSteeringWheel temp in allWheels) {
-                if (temp.LedOverallState != LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL) {
-                    temp.CommunicationService.SetLedOverallStateWithAction(
+            foreach (RenroTorSteeringWheel wheel in allWheels) {
+                if (wheel.LedOverallState != LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL) {
+                    wheel.CommunicationService.SetLedOverallStateWithAction(
                         LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL);
                 }
 
-                int hashID = temp.GetDeviceHashId();
+                int hashID = wheel.GetDeviceHashId();
 
                 if (!dictDoubleBuffers.ContainsKey(hashID)) {
-                    dictDoubleBuffers[hashID] = new LedColorDoubleBuffer(temp.Leds);
+                    dictDoubleBuffers[hashID] = new LedColorDoubleBuffer(wheel.Leds);
                 }
 
-                RenroTorSteeringWheelIdentifier wheelIdentifier = temp.GetSteeringWheelIdentifier();
+                RenroTorSteeringWheelIdentifier wheelIdentifier = wheel.GetSteeringWheelIdentifier();
                 // Assumes a render-only buffer exists for this wheel's type. The loop above
                 // creates one for every type found in allWheels.
                 dictDoubleBuffers[hashID].SetBuffer(dictDoubleBuffersRenderOnly[wheelIdentifier.SteeringWheelType]
                     .GetBuffer());
                 dictDoubleBuffers[hashID].SwapBuffer();
 
-                temp.CommunicationService.SetAllLedsWithAction();
+                wheel.CommunicationService.SetAllLedsWithAction();
             }
         }
 
@@ -864,7 +864,7 @@ namespace Mediators.LedRendering {
             float rpmNormCurrent  = 0.0f;
             // The pit-limiter pattern needs both the game flag and the PitLimiterEnabled switch.
             // The demo flag still forces it below.
-            bool  isShiftPoint    = GameDataMediator.GetGameDataBool(GameDataWrapper.GameDataIdentifier.PitLimiter) && PitLimiterEnabled;
+            bool  pitLimiterActive = GameDataMediator.GetGameDataBool(GameDataWrapper.GameDataIdentifier.PitLimiter) && PitLimiterEnabled;
             Instance.rpmControlIsAuto = false;
 
             bool overRideRpmForMenu = false;
@@ -917,7 +917,7 @@ namespace Mediators.LedRendering {
                 float activeValue = rpmLedColor.activeValue;
                 float blinkValue = rpmLedColor.blinkValue;
                 
-                if (isShiftPoint || RpmLedDemoPitLimiter) {
+                if (pitLimiterActive || RpmLedDemoPitLimiter) {
                     handler = rpmLedColor.ledPriorities[RpmLedDataPriorityIndex.PitLimiter];
                     tweenValue = Instance.tweenTimeCurrent;
                 }
@@ -993,29 +993,29 @@ namespace Mediators.LedRendering {
                 // Idle mode paints every LED. Otherwise rev and flag LEDs are left to their own
                 // layers.
                 if (idleMode || (!ledMap.rpmLedIndexes.Contains(j) && !ledMap.flagLedIndexes.Contains(j))) {
-                    Color areaInColor = Color.black;
+                    Color baseLayerColor = Color.black;
                     if (useBaseLayerColor) {
-                        areaInColor = Instance.LedLayerBase[j];
+                        baseLayerColor = Instance.LedLayerBase[j];
                     }
                     // Another wheel's map gives its own pixels (y * width + x, the preview texture
                     // having the render texture's width); indexMap holds the current wheel's.
-                    Color32 temporaryColor = Instance._nativeArray[wheelMap == null ? Instance.indexMap[j]
+                    Color32 pixelColor = Instance._nativeArray[wheelMap == null ? Instance.indexMap[j]
                         : ledMap.wheelLedMap[j].y * Instance._texture2D.width + ledMap.wheelLedMap[j].x];
 
                     // A fully transparent pixel in the effect falls back to the base-layer color,
                     // but only when the caller asks for that and the color is not black or clear.
-                    if (temporaryColor == Color.clear && areaInColor != Color.black && areaInColor != Color.clear) {
-                        temporaryColor = areaInColor;
+                    if (pixelColor == Color.clear && baseLayerColor != Color.black && baseLayerColor != Color.clear) {
+                        pixelColor = baseLayerColor;
                     }
                     
                     // A pixel darker than clearColor on all three channels counts as off. This
                     // removes dim residue from the render texture.
-                    if (temporaryColor.r < Instance.clearColor.r * 255 && temporaryColor.g < Instance.clearColor.g * 255 &&
-                        temporaryColor.b < Instance.clearColor.b * 255) {
-                        temporaryColor = Color.black;
+                    if (pixelColor.r < Instance.clearColor.r * 255 && pixelColor.g < Instance.clearColor.g * 255 &&
+                        pixelColor.b < Instance.clearColor.b * 255) {
+                        pixelColor = Color.black;
                     }
 
-                    buffer.SetColorInfo(j, temporaryColor, 100);
+                    buffer.SetColorInfo(j, pixelColor, 100);
                 }
             }
         }
