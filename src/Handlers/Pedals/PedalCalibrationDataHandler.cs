@@ -222,7 +222,7 @@ namespace Handlers.Pedals
         {
             if (_isCalibrating)
             {
-                SetCalibrationData((ushort)pedalInputHolder.raw);
+                SetCalibrationData(pedalInputHolder.raw);
             }
             else
             {

@@ -387,7 +387,7 @@ namespace Mediators.LedRendering {
         public static void SetRpmLed(int rpmIndex) {
             int ledIndex = Instance.currentWheelLedMaps.rpmLedIndexes[rpmIndex];
             
-            SteeringWheelRpmLed steeringWheelRpmLed = (SteeringWheelRpmLed)Instance.steeringWheel.LedDataHolder.GetRpmLedGroup().Leds[rpmIndex];
+            SteeringWheelRpmLed steeringWheelRpmLed = Instance.steeringWheel.LedDataHolder.GetRpmLedGroup().Leds[rpmIndex];
 
             RpmLedColorPriorityHandler rpmLedColorPriorityHandler =
                 Instance.CreateRpmLedColorPriorityHandler(steeringWheelRpmLed, rpmIndex, ledIndex);

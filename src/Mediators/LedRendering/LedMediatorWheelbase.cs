@@ -343,7 +343,7 @@ namespace Mediators.LedRendering
 
 			for (var i = 0; i < Instance.ledLayerBase.Count; ++i)
 			{
-				Instance.ledLayerBase[i] = (Color32)color;
+				Instance.ledLayerBase[i] = color;
 			}
 
 			// Brightness is applied only to the UI overlays here; device colours get it later in
@@ -544,8 +544,8 @@ namespace Mediators.LedRendering
 
 					// Transparent texels show the base colour, unless the base is black or
 					// transparent.
-					if ((Color)color == Color.clear && (Color)baseLayerColor != Color.black &&
-					    (Color)baseLayerColor != Color.clear)
+					if (color == Color.clear && baseLayerColor != Color.black &&
+					    baseLayerColor != Color.clear)
 					{
 						color = baseLayerColor;
 					}
