@@ -359,9 +359,7 @@ namespace Handlers.Pedals
             }
 
             int percent = GetNormalizedPressureOfMax(pedal, max); 
-            string maxText = $"{percent}" + (pedal.UsesBar() ? " bar" : "");
-
-            calibrationBarHandler.subTitleInputText.text = maxText;
+            calibrationBarHandler.subTitleInputText.text = $"{percent}" + (pedal.UsesBar() ? " bar" : "");
         }
 
         /// <summary>

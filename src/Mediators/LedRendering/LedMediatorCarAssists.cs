@@ -440,9 +440,8 @@ namespace Mediators.LedRendering
             ledPrefabDataHandler.CheckLEDUIState(ledMenuItemAttributesListFlagEffect);
         }
 
-        private void CheckDeviceLedAllowedState(RenroTorDevice device, bool stateOverride = true)
+        private void CheckDeviceLedAllowedState(RenroTorDevice device, bool connectState = true)
         {
-            bool connectState = stateOverride;
             foreach (SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>> item in ledPrefabDataHandler.LedMenuItemsList)
             {
                 foreach (LedMenuItemHandler menuItem in item.Val)

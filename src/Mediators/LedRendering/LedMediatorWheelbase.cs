@@ -353,9 +353,7 @@ namespace Mediators.LedRendering
 
 		private static void SetAllLEDOverlaysColor(Color color)
 		{
-			var foundImageComponents = PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Wheelbase);
-
-			foreach (var image in foundImageComponents)
+			foreach (var image in PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Wheelbase))
 			{
 				image.color = color;
 			}

@@ -161,8 +161,7 @@ namespace Mediators.Pedals
 
         private void SetLineChartEntriesFromXmlData(PedalPin pin, PedalMapDataXML axisXMLData)
         {
-            List<LineEntry> entries = axisXMLData.GetLineEntries();
-            SetLineChartEntries(pin, entries);
+            SetLineChartEntries(pin, axisXMLData.GetLineEntries());
         }
 
         public ushort[] GetPedalMapDataFromUiData(List<LineEntry> lineEntries, int pedalMapDataCount)
