@@ -10,6 +10,7 @@ using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.RenroTorDevices;
 using Display.Profile;
 using Race_Hub_Scripts.RenroTorDevices.DataObjects.DeviceLeds;
+using Race_Hub_Scripts.RenroTorDevices.Devices.Wheel;
 using Race_Hub_Scripts.RenroTorDevices.XML;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
@@ -148,12 +149,12 @@ namespace Mediators.LedRendering
         {
             // First throws if no LEDFLAGLIGHTS identifier has FlagGreen as its first game data
             // identifier. GameDataIdentifiers must hold at least one entry.
-            LedMenuItemAttributes greenFlaggata = CreateNewLedMenuItemAttributes(LEDEffectService.GetLEDEffectIdentifiers().First(x => 
+            LedMenuItemAttributes greenFlagAttributes = CreateNewLedMenuItemAttributes(LEDEffectService.GetLEDEffectIdentifiers().First(x => 
             x.Serializables.DisplayLayoutElementType == DisplayLayoutElementType.LEDFLAGLIGHTS &&
             x.Serializables.GameDataIdentifiers[0] == GameDataWrapper.GameDataIdentifier.FlagGreen));
 
-            greenFlaggata.showDemoFlagLights = OnShowDemoFlagLights;
-            greenFlaggata.showDemoFlagLights.Invoke(GameDataWrapper.GameDataMediator.GetFiaFlagsFromGameDataIdentifier(greenFlaggata.gameDataIdentifier));
+            greenFlagAttributes.showDemoFlagLights = OnShowDemoFlagLights;
+            greenFlagAttributes.showDemoFlagLights.Invoke(GameDataWrapper.GameDataMediator.GetFiaFlagsFromGameDataIdentifier(greenFlagAttributes.gameDataIdentifier));
         }
 
         public void SetGreenFlagState(bool state)
@@ -176,17 +177,17 @@ namespace Mediators.LedRendering
         /// <returns></returns>
         private GameDataWrapper.GameDataIdentifier FindFirstEnabledSteeringWheelEffectIdentifier()
         {
-            GameDataWrapper.GameDataIdentifier gameDateIdentifier = GameDataWrapper.GameDataIdentifier.None;
+            GameDataWrapper.GameDataIdentifier gameDataIdentifier = GameDataWrapper.GameDataIdentifier.None;
             foreach (LedMenuItemAttributes item in ledMenuItemAttributesListFlagEffect)
             {
                 // The None check keeps the first match. Later matching items are scanned but
                 // ignored.
-                if (gameDateIdentifier == GameDataWrapper.GameDataIdentifier.None && item.SimDeviceType == SimDeviceType.SteeringWheel && item.State == true)
+                if (gameDataIdentifier == GameDataWrapper.GameDataIdentifier.None && item.SimDeviceType == SimDeviceType.SteeringWheel && item.State == true)
                 {
-                    gameDateIdentifier = item.gameDataIdentifier;
+                    gameDataIdentifier = item.gameDataIdentifier;
                 }
             }
-            return gameDateIdentifier;
+            return gameDataIdentifier;
         }
 
         /// <summary>
@@ -439,20 +440,19 @@ namespace Mediators.LedRendering
             ledPrefabDataHandler.CheckLEDUIState(ledMenuItemAttributesListFlagEffect);
         }
 
-        private void CheckDeviceLedAllowedState(RenroTorDevice deviceIdentifier, bool stateOverride = true)
+        private void CheckDeviceLedAllowedState(RenroTorDevice device, bool connectState = true)
         {
-            bool connectState = stateOverride;
             foreach (SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>> item in ledPrefabDataHandler.LedMenuItemsList)
             {
                 foreach (LedMenuItemHandler menuItem in item.Val)
                 {
-                    CheckDeviceLedAllowedStateOnAllMenuItems(menuItem, deviceIdentifier, connectState);
+                    CheckDeviceLedAllowedStateOnAllMenuItems(menuItem, device, connectState);
                 }
             }
 
             foreach (SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler> item in ledPrefabDataHandler.LedMenuItemHandlerMaster)
             {
-                CheckDeviceLedAllowedStateOnAllMenuItems(item.Val, deviceIdentifier, connectState);
+                CheckDeviceLedAllowedStateOnAllMenuItems(item.Val, device, connectState);
             }
         }
 
@@ -527,7 +527,7 @@ namespace Mediators.LedRendering
 
                 // Fills exactly 6 colours by cycling ItemColor. For example, colours [R, G] give
                 // R, G, R, G, R, G. An empty ItemColor would throw on index 0.
-                while (sampledLedList.Count < 6)
+                while (sampledLedList.Count < SteeringWheelFlagLedGroup.FlagLedCount)
                 {
                     Color sampledColor = attributes.ItemColor[colorIndex];
                     sampledLedList.Add(sampledColor);

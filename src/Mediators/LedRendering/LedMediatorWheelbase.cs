@@ -343,7 +343,7 @@ namespace Mediators.LedRendering
 
 			for (var i = 0; i < Instance.ledLayerBase.Count; ++i)
 			{
-				Instance.ledLayerBase[i] = (Color32)color;
+				Instance.ledLayerBase[i] = color;
 			}
 
 			// Brightness is applied only to the UI overlays here; device colours get it later in
@@ -353,9 +353,7 @@ namespace Mediators.LedRendering
 
 		private static void SetAllLEDOverlaysColor(Color color)
 		{
-			var foundImageComponents = PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Wheelbase);
-
-			foreach (var image in foundImageComponents)
+			foreach (var image in PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Wheelbase))
 			{
 				image.color = color;
 			}
@@ -531,23 +529,23 @@ namespace Mediators.LedRendering
 				{
 					// Idle mode passes false, so transparent texels stay black instead of taking
 					// the base colour.
-					Color32 ledLayerBase = Color.black;
+					Color32 baseLayerColor = Color.black;
 						
 					if (useBaseLayerColor)
 					{
 						// Indexed by strip position i, not LED j; every base entry holds the same
 						// colour, so the result is the same.
-						ledLayerBase = Instance.ledLayerBase[i];
+						baseLayerColor = Instance.ledLayerBase[i];
 					}
 						
 					var color = nativeArray[indexMap[iStripLength + j]];
 
 					// Transparent texels show the base colour, unless the base is black or
 					// transparent.
-					if ((Color)color == Color.clear && (Color)ledLayerBase != Color.black &&
-					    (Color)ledLayerBase != Color.clear)
+					if (color == Color.clear && baseLayerColor != Color.black &&
+					    baseLayerColor != Color.clear)
 					{
-						color = ledLayerBase;
+						color = baseLayerColor;
 					}
 
 					var colorNormalized = (Color)color;
