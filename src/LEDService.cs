@@ -75,7 +75,7 @@ public class LEDService
         var ledCount = device.Leds.Count;
         var offset = 0;
         var data = new byte[64];
-        data[0] = 2;
+        data[0] = (byte) DeviceCollection.General;
         data[1] = (byte) RenroTorDeviceCommand.USB_COMMAND_WHEEL;
 
         // The buffer's entries are copied onto device.Leds by index, so the buffer must not hold

@@ -1,5 +1,6 @@
 using QuavaVex.Services.DAO;
 using QuavaVex.RenroTorDevices.DataObjects;
+using QuavaVex.RenroTorDevices.Devices.Pedals;
 using QuavaVex.Utils;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using MenuHandling.DialogBoxes;
@@ -229,7 +230,7 @@ namespace QuavaVex.Services.Analog
         {
             GetAnalogPin(pinNum);
             // Anything above 45 is rejected with a notification and never sent to the device.
-            if (Value > 45)
+            if (Value > RenroTorPedal.DeadzoneMaxValue)
             {
                 DialogBoxHandler.AddToNotificationQueueError($"Deadzone min for {(PedalPin)pinNum} too high: {Value}");
                 return;
@@ -252,7 +253,7 @@ namespace QuavaVex.Services.Analog
         public void SetDeadzoneMax(int pinNum, ushort Value)
         {
             GetAnalogPin(pinNum);
-            if (Value > 45)
+            if (Value > RenroTorPedal.DeadzoneMaxValue)
             {
                 DialogBoxHandler.AddToNotificationQueueError($"Deadzone max for {(PedalPin)pinNum} too high: {Value}");
                 return;
@@ -485,8 +486,8 @@ namespace QuavaVex.Services.Analog
         public bool SetBootLoaderMode() {
             bool sendSuccess = false;
             byte[] outBuffer = new byte[64];
-            outBuffer[0] = 2;
-            outBuffer[1] = 4;
+            outBuffer[0] = (byte)DeviceCollection.General;
+            outBuffer[1] = (byte)SubFunctions.Enter_Bootloader;
             if (DAO.SendDataNoRead(outBuffer, 5)) {
                 sendSuccess = true;
             }

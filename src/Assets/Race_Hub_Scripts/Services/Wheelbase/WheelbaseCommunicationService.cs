@@ -28,7 +28,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         private readonly ConcurrentDictionary<WheelbaseHardwareSettings, uint> _hardwareSettingsDict;
         private System.Drawing.Color[] colors;
         
-        private readonly uint bufferSize = 61;
+        private readonly uint bufferSize = RenroTorWheelbase.BufferSize;
         private ushort[] colors555 = new ushort[168];
         private int totalWaitTime;
         private long totalElapsedTransmissionTime;

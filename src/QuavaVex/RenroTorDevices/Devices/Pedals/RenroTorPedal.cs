@@ -85,7 +85,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             // One holder per pin is created up front. SetAnalogInputs(byte[]) writes into these
             // holders in place and does not allocate them.
-            latestInput = new PedalInputHolder[3];
+            latestInput = new PedalInputHolder[NUMBER_OF_ANALOG_PINS];
             for (var x = 0; x < latestInput.Length; x++)
             {
                 latestInput[x] = new PedalInputHolder();
@@ -185,7 +185,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
                 if (clutchConnected != value)
                 {
                     clutchConnected = value;
-                    OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.ClutchConnection, 2, clutchConnected));
+                    OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.ClutchConnection, PedalPin.Clutch.EnumToInt(), clutchConnected));
                 }
             }
         }
@@ -448,7 +448,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             if (GetDeviceIdentifier().DeviceClass == profileXML.DeviceClass)
             {
-                analogService.SetCalibrationMax(1, profileXML.brakeCalibrationMax);
+                analogService.SetCalibrationMax(PedalPin.Brake.EnumToInt(), profileXML.brakeCalibrationMax);
             }
 
             var toggleState = (bool)profileXML.pedalMapToggleState;

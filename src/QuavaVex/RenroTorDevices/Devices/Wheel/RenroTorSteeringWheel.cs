@@ -405,7 +405,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (GetDeviceIdentifier().DeviceClass != SimDeviceClass.LaPrima)
             {
                 //LaPrima does not have these commands
-                for (var i = 0; i < 12; i++)
+                for (var i = 0; i < SteeringWheelButtonLedGroup.PushButtonCount; i++)
                 {
                     CommunicationService.SetPushButtonModeWithAction(i, profileXML.pushButtonInfos[i].mode);
                 }
