@@ -79,7 +79,7 @@ public partial class PedalGeneralFunctionsService
 
             var result = DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(b));
             // A reply code other than 2 is logged and the pedal keeps its old serial.
-            if (result[0] != 2)
+            if (result[0] != (byte)HIDCommunicationResult.OK)
             {
                 ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
                 return;
@@ -96,7 +96,7 @@ public partial class PedalGeneralFunctionsService
             // This sends through the analog service's DAO rather than this service's DAO, though
             // the work still runs from this queue.
             var serialResult = pedal.analogService.DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.GetProductSerial());
-            if (serialResult[0] == 2)
+            if (serialResult[0] == (byte)HIDCommunicationResult.OK)
             {
                 // Bytes 2..11 hold the 10-character serial, matching the length SetProductSerial
                 // enforces.
@@ -121,7 +121,7 @@ public partial class PedalGeneralFunctionsService
             // The reply is read at index 30, so it must be at least 30 bytes long.
             var data = DAO.SendDataWithReturn(getFirmwareVersionCommand, 5);
 
-            if (data[0] == 2)
+            if (data[0] == (byte)HIDCommunicationResult.OK)
             {
                 // Bytes after the versioning struct up to index 30 are zero in the struct-based
                 // reply; any non-zero byte there marks the older date-string format.
@@ -160,7 +160,7 @@ public partial class PedalGeneralFunctionsService
             var result = DAO.SendDataWithReturn(getHardwareIDCommand, 5);
             // A hardware id is taken only when both status bytes are 2; it is the fourth byte of
             // the factory-defaults reply.
-            if (result[0] == 2 && result[1] == 2)
+            if (result[0] == (byte)HIDCommunicationResult.OK && result[1] == 2)
                 pedal.MechOverridesContainer.HwIdActual = (RenroTorPedalHardwareId) result[3];
         });
     }
@@ -193,7 +193,7 @@ public partial class PedalGeneralFunctionsService
                 64);
 
             var result = DAO.SendDataWithReturn(data);
-            if (result[0] != 2)
+            if (result[0] != (byte)HIDCommunicationResult.OK)
                 ErrorInformer.AddMessageWithTrace("Error while sending Mech Override");
         });
     }
@@ -210,7 +210,7 @@ public partial class PedalGeneralFunctionsService
                 64);
 
             var result = DAO.SendDataWithReturn(getData);
-            if (result[0] != 2)
+            if (result[0] != (byte)HIDCommunicationResult.OK)
             {
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
                 return;
@@ -243,7 +243,7 @@ public partial class PedalGeneralFunctionsService
                 64);
 
             var result = DAO.SendDataWithReturn(getData);
-            if (result[0] != 2)
+            if (result[0] != (byte)HIDCommunicationResult.OK)
             {
                 // The message says "Override" even though this is the layout request.
                 ErrorInformer.AddMessageWithTrace("Error while getting Mech Override");
@@ -273,7 +273,7 @@ public partial class PedalGeneralFunctionsService
 
         var result = DAO.SendDataWithReturn(setData);
 
-        if (result[0] != 2)
+        if (result[0] != (byte)HIDCommunicationResult.OK)
             ErrorInformer.AddErrorWithTrace(
                 $"Error when setting ABS on Pedals: {(CommunicationResult) result[0]}");
     }
@@ -295,7 +295,7 @@ public partial class PedalGeneralFunctionsService
         // The reply is deserialized first, but AbsActive is set only when the status is 2.
         var structValue = StructUtil.Deserialize<PedalUSBAbsCommand>(result);
 
-        if (result[0] != 2)
+        if (result[0] != (byte)HIDCommunicationResult.OK)
         {
             ErrorInformer.AddErrorWithTrace(
                 $"Error when setting ABS on Pedals: {(CommunicationResult) result[0]}");
@@ -322,7 +322,7 @@ public partial class PedalGeneralFunctionsService
 
         var result = DAO.SendDataWithReturn(getGameProfileData);
         // A null reply is skipped here, unlike the other getters, which index result[0] directly.
-        if (result != null && result[0] == 2)
+        if (result != null && result[0] == (byte)HIDCommunicationResult.OK)
         {
             // The profile GUID is the 16 bytes after the two header bytes.
             var guidFromData = result.SubArray(2, 16);

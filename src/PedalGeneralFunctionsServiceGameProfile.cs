@@ -15,7 +15,7 @@ public partial class PedalGeneralFunctionsService
         profileID.ToByteArray().CopyTo(data, 3);
 
         var result = DAO.SendDataWithReturn(data);
-        if (result == null || result[0] != 2 || new Guid(result.Skip(2).Take(16).ToArray()) != profileID)
+        if (result == null || result[0] != (byte)HIDCommunicationResult.OK || new Guid(result.Skip(2).Take(16).ToArray()) != profileID)
         {
             ErrorInformer.AddErrorWithTrace($"Setting the game profile id {profileID} on the pedals failed");
             return;

@@ -443,7 +443,7 @@ namespace QuavaVex.Services.Analog
                 var responseCurveActive = System.Convert.ToBoolean(responseCurveActiveState[2]);
 
                 // Cached only when byte 0 equals 2 and the value equals the expected state.
-                if (responseCurveActiveState[0] == 2 && responseCurveActive == expected)
+                if (responseCurveActiveState[0] == (byte)HIDCommunicationResult.OK && responseCurveActive == expected)
                 {
                     pin.ResponseCurveActive = responseCurveActive;
                 }

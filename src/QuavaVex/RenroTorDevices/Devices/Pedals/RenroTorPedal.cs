@@ -532,7 +532,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             byte[] returnedData = safeFileHandleDAO.ReadDataWithLoopAndRetries(DeviceCollection.GamepadPrimary, GamepadCollectionHandles[_gamepadCollectionNumbers[0]], 0);
 
-            if (returnedData[0] != 2)
+            if (returnedData[0] != (byte)HIDCommunicationResult.OK)
             {
                 return; //should not
             }

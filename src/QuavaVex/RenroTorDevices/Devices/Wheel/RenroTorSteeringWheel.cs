@@ -445,7 +445,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol1, GamepadCollectionHandles[_gamepadCollectionNumbers[0]]);
             // A first byte other than 2 means the report is not ready; the frame is dropped
             // without touching input state.
-            if (data[0] != 2) return;
+            if (data[0] != (byte)HIDCommunicationResult.OK) return;
 
             // The single report is split into the three collection structs. Each parser then sees
             // a non-zero id and skips its own read.
@@ -480,7 +480,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol1, GamepadCollectionHandles[_gamepadCollectionNumbers[0]]); //read as array and convert to struct
-                if (data[0] != 2) return; //This byte indicates data not ready
+                if (data[0] != (byte)HIDCommunicationResult.OK) return; //This byte indicates data not ready
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid1>(data, 1);
                 // Stores the raw report from offset 2, one byte longer than the struct, leaving
                 // out the leading ready byte.
@@ -559,7 +559,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol2, GamepadCollectionHandles[_gamepadCollectionNumbers[1]]);
-                if (data[0] != 2) return;
+                if (data[0] != (byte)HIDCommunicationResult.OK) return;
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid2>(data, 1);
 
                 _inputHolder.latestPackets[1] = data.SubArray(2, sizeof(SteeringWheelGamepadHid2) + 1);
@@ -612,7 +612,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol3, GamepadCollectionHandles[_gamepadCollectionNumbers[2]]);
-                if (data[0] != 2) return;
+                if (data[0] != (byte)HIDCommunicationResult.OK) return;
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid3>(data, 1);
                 _inputHolder.latestPackets[2] = data.SubArray(2, sizeof(SteeringWheelGamepadHid3) + 1);
             }
