@@ -99,9 +99,9 @@ public class LEDService
 
             // Header layout: byte 2 is the count, bytes 3 and 4 are the start offset, high byte
             // first.
-            data[2] = (byte) ((byte) count & byte.MaxValue);
+            data[2] = (byte) (count & byte.MaxValue);
             data[3] = (byte) (offset >> 8);
-            data[4] = (byte) ((byte) offset & (uint) byte.MaxValue);
+            data[4] = (byte) (offset & byte.MaxValue);
 
             for (var i = 0; i < count; i++)
             {

@@ -105,7 +105,7 @@ namespace QuavaVex.Services.SteeringWheel
         /// </summary>
         public void SetRpmLedValues(int index, float activeValue, float blinkLimit)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -125,7 +125,7 @@ namespace QuavaVex.Services.SteeringWheel
         {
             // A blink limit of 100 or below counts as blinking on. Higher values, such as 255,
             // mean the LED never blinks.
-            return ((SteeringWheelRpmLed[])_ledGroupRpm.Leds).Any(led => led.RpmBlinkLimit <= 100);
+            return _ledGroupRpm.Leds.Any(led => led.RpmBlinkLimit <= 100);
         }
         
         public void SetRpmBlinkLimits(float blinkLimit)
@@ -217,7 +217,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         private void SetRpmLedValuesForSimControlMode()
         {
-            var autoControlArray = (SteeringWheelRpmLed[])_ledGroupRpmAutoControl.Leds;
+            var autoControlArray = _ledGroupRpmAutoControl.Leds;
 
             // Thresholds are spread evenly across 0–100 percent. For example, with 10 LEDs the
             // increment is 10, giving limits of 10, 20, …, 100, so the last LED lights at full
@@ -233,7 +233,7 @@ namespace QuavaVex.Services.SteeringWheel
             {
                 // The user LED group is indexed with the auto-control length, so both groups must
                 // hold at least as many LEDs as the auto-control group, or this throws.
-                var led = (SteeringWheelRpmLed)_ledGroupRpm.Leds[i];
+                var led = _ledGroupRpm.Leds[i];
 
                 // A new LED object replaces each slot, so references to the old auto-control LEDs
                 // held elsewhere keep their previous values. Colours and pit-limiter settings are
@@ -273,16 +273,16 @@ namespace QuavaVex.Services.SteeringWheel
             var profileXml = SteeringWheelProfileManager.GetProfile(guid);
             for (int i = 0; i < _ledGroupRpm.Leds.Length; i++)
             {
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).RpmActiveLimit = profileXml.rpmLeds[i].activeLimit;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).RpmBlinkLimit = profileXml.rpmLeds[i].blinkLimit;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).ActiveColor = profileXml.rpmLeds[i].activeColor;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).BlinkActiveColor = profileXml.rpmLeds[i].blinkColor;
+                    _ledGroupRpm.Leds[i].RpmActiveLimit = profileXml.rpmLeds[i].activeLimit;
+                    _ledGroupRpm.Leds[i].RpmBlinkLimit = profileXml.rpmLeds[i].blinkLimit;
+                    _ledGroupRpm.Leds[i].ActiveColor = profileXml.rpmLeds[i].activeColor;
+                    _ledGroupRpm.Leds[i].BlinkActiveColor = profileXml.rpmLeds[i].blinkColor;
             }
         }
 
         private void SetRpmLedValuesFromPreset()
         {
-            var autoControlArray = (SteeringWheelRpmLed[])_ledGroupRpmAutoControl.Leds;
+            var autoControlArray = _ledGroupRpmAutoControl.Leds;
             var blinkEnabled = IsRpmBlinkEnabled();
 
             // The variable holds the running sim ID, which selects that game's linear preset.
@@ -296,7 +296,7 @@ namespace QuavaVex.Services.SteeringWheel
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                var ledRef = (SteeringWheelRpmLed)_ledGroupRpm.Leds[i];
+                var ledRef = _ledGroupRpm.Leds[i];
 
                 autoControlArray[i] = new SteeringWheelRpmLed
                 {
@@ -333,7 +333,7 @@ namespace QuavaVex.Services.SteeringWheel
         {
             foreach (var led in _ledGroupRpm.Leds)
             {
-            ((SteeringWheelRpmLed)led).RpmBlinkLimit = blinkLimit;
+            led.RpmBlinkLimit = blinkLimit;
             }
 
             SetRpmLedValuesForControlMode();
@@ -341,7 +341,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetRpmLedColor(int index, Color activeColor)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -361,7 +361,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetRpmLedBlinkColor(int index, Color blinkColor)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -374,7 +374,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetPushButtonLedColor(int index, Color activeColor, Color inactiveColor)
         {
-            var leds = (SteeringWheelButtonLed[])_ledGroupPush.Leds;
+            var leds = _ledGroupPush.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;

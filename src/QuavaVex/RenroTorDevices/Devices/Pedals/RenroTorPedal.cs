@@ -451,7 +451,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
                 analogService.SetCalibrationMax(PedalPin.Brake.EnumToInt(), profileXML.brakeCalibrationMax);
             }
 
-            var toggleState = (bool)profileXML.pedalMapToggleState;
+            var toggleState = profileXML.pedalMapToggleState;
             foreach (PedalPin value in Enum.GetValues(typeof(PedalPin)))
             {
                 analogService.SetResponseCurveActiveState(value.EnumToInt(), toggleState);

@@ -370,7 +370,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // or indexing throws partway through applying.
             for (var index = 0; index < rpmLedGroup.LedCount; index++)
             {
-                var steeringWheelRpmLed = (SteeringWheelRpmLed) rpmLedGroup.Leds[index];
+                var steeringWheelRpmLed = rpmLedGroup.Leds[index];
                 steeringWheelRpmLed.RpmActiveLimit = profileXML.rpmLeds[index].activeLimit;
                 steeringWheelRpmLed.RpmBlinkLimit = profileXML.rpmLeds[0].blinkLimit;
                 
@@ -396,7 +396,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // pushButtonLeds must be at least as long as the push button LED group.
             for (var index = 0; index < pushButtonLedGroup.LedCount; index++)
             {
-                var pushButton = (SteeringWheelButtonLed) pushButtonLedGroup.Leds[index];
+                var pushButton = pushButtonLedGroup.Leds[index];
                 pushButton.activeColor = profileXML.pushButtonLeds[index].activeColor;
                 pushButton.inactiveColor = profileXML.pushButtonLeds[index].inactiveColor;
             }
@@ -418,12 +418,12 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             for (var index = 0; index < switchLedGroups[0].LedCount; index++)
             {
                 //Left
-                var switchLed0 = (SteeringWheelSwitchLed) switchLedGroups[0].Leds[index];
+                var switchLed0 = switchLedGroups[0].Leds[index];
                 switchLed0.activeColor = profileXML.switchLedsLeft[index].activeColor;
                 switchLed0.inactiveColor = profileXML.switchLedsLeft[index].inactiveColor;
 
                 //Right
-                var switchLed1 = (SteeringWheelSwitchLed) switchLedGroups[1].Leds[index];
+                var switchLed1 = switchLedGroups[1].Leds[index];
                 switchLed1.activeColor = profileXML.switchLedsRight[index].activeColor;
                 switchLed1.inactiveColor = profileXML.switchLedsRight[index].inactiveColor;
             }
