@@ -314,9 +314,9 @@ public partial class PedalGeneralFunctionsService
     {
         var getGameProfileData = StructUtil.Serialize(new GetGameProfileIDPackage()
             {
-                DeviceCollection = (byte)RenroTorDeviceCollection.Advanced,
-                SubFunctions = (byte)RenroTorDeviceSubCommand.USB_GROUP_PEDAL,
-                GetAnalogOptions = (byte)PedalsApplicationSettings.USB_GROUP_GAME_PROFILE_ID
+                UsbCollection = (byte)RenroTorDeviceCollection.Advanced,
+                UsbGroupCommand = (byte)RenroTorDeviceSubCommand.USB_GROUP_PEDAL,
+                ApplicationSetting = (byte)PedalsApplicationSettings.USB_GROUP_GAME_PROFILE_ID
             },
             DAO.BufferSize);
 

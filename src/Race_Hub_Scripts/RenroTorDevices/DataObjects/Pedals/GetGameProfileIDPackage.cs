@@ -8,8 +8,8 @@ namespace Race_Hub_Scripts.RenroTorDevices.DataObjects.Pedals
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct GetGameProfileIDPackage
     {
-        public byte DeviceCollection;
-        public byte SubFunctions;
-        public byte GetAnalogOptions;
+        public byte UsbCollection;
+        public byte UsbGroupCommand;
+        public byte ApplicationSetting;
     }
 }
