@@ -550,8 +550,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                     SendProfile(profileToSend, i);
                     if (_wheelbase.latestPacket.Item1.defaultProfileIndex == profileToSend)
                     {
-                        bool SWResult = SetDefaultProfile(i);//Keep track of default profiles
-                        if (!SWResult)
+                        bool defaultProfileSet = SetDefaultProfile(i);//Keep track of default profiles
+                        if (!defaultProfileSet)
                         {
                             ErrorInformer.AddErrorMessage("WheelbaseCommunicationService.DeleteProfile - Failed to set default profile. Disposing device");
                             _wheelbase.Dispose();
@@ -692,9 +692,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             return C;
         }
 
-        public void SetLedColorWithAction(Color color, bool UseReplacementQueue = false)
+        public void SetLedColorWithAction(Color color, bool useReplacementQueue = false)
         {
-            if (UseReplacementQueue)
+            if (useReplacementQueue)
             {
                 DAO.AddToUniqueReplacementQueue(UniqueReplacementQueueCommand.SetAllLeds, () => { SetAllLeds(color); });
             }
@@ -881,7 +881,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         }
 
         private bool BuildAndSendLedSequencePacket(IReadOnlyList<System.Drawing.Color> colors, int ledCountTotal, int i, WheelbaseLed firstWheelbaseLed, int deviceStripLength,
-            int packagesToBeSent, ref int deviceLedIndex, ref int currentStripIndex)
+            int packagesToBeSent, ref int currentStripIndex, ref int deviceLedIndex)
         {
             var packet = new WheelbaseSetLedSequencePacket()
             {
@@ -918,7 +918,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             
         }
         private bool BuildAndSendLedSequencePacket16Bit(ushort[] colorsShifted, int ledCountTotal, int i, WheelbaseLed firstWheelbaseLed, int deviceStripLength,
-            int packagesToBeSent, ref int deviceLedIndex, ref int currentStripIndex)
+            int packagesToBeSent, ref int currentStripIndex, ref int deviceLedIndex)
         {
             // Reuses a single packet field across frames, so every field set here overwrites the
             // previous frame's values.
