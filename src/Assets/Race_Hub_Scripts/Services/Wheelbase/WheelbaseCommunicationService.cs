@@ -291,7 +291,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             if (_wheelbase.systemStatus != WheelbaseSystemStatus.operational)
             {
                 // Update hid input report to starting positions since sometimes telemetry values are left running in the white world.
-                if (_wheelbase.latestInputReport.Item1.X == report.X)
+                if (_wheelbase.latestInputReport.report.X == report.X)
                 {
                     return;
                 }
@@ -350,14 +350,14 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 {
                     // The count is too low if it is below either the requested count or the number
                     // of read-only default profiles.
-                    return _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.numberofprofiles ||
-                           _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.defaultProfilesCount;
+                    return _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.numberofprofiles ||
+                           _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.defaultProfilesCount;
                 }
                 return _wheelbase.Profiles.Count < profileCountOverride ||
-                       _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.defaultProfilesCount;
+                       _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.defaultProfilesCount;
             }
         
-            var maxProfiles = profileCountOverride < 0 ? _wheelbase.latestPacket.Item1.numberofprofiles : (ushort) profileCountOverride;
+            var maxProfiles = profileCountOverride < 0 ? _wheelbase.latestPacket.packet.numberofprofiles : (ushort) profileCountOverride;
             int retries = 0;
             ErrorInformer.AddMessage("Getting all wheelbase profiles");
             _wheelbase.Profiles.Clear();
@@ -385,7 +385,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
                 if (ProfilesCountTooLow())
                 {
-                    ErrorInformer.AddErrorWithTrace($"Getting wheelbase profiles returned the incorrect amount of profiles | count: {_wheelbase.Profiles.Count}, should be {_wheelbase.latestPacket.Item1.numberofprofiles}", null);
+                    ErrorInformer.AddErrorWithTrace($"Getting wheelbase profiles returned the incorrect amount of profiles | count: {_wheelbase.Profiles.Count}, should be {_wheelbase.latestPacket.packet.numberofprofiles}", null);
                     retries++;
                 }
             }
@@ -531,9 +531,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             }
 
             // Profiles below the default-profile count are read-only and cannot be deleted.
-            if (profileIndex < _wheelbase.latestPacket.Item1.defaultProfilesCount)
+            if (profileIndex < _wheelbase.latestPacket.packet.defaultProfilesCount)
             {
-                ErrorInformer.AddMessageWithTrace($"Index points to read-only profile. Received index = {profileIndex} | Read-only profiles are located below index {_wheelbase.latestPacket.Item1.defaultProfilesCount}", Environment.StackTrace);
+                ErrorInformer.AddMessageWithTrace($"Index points to read-only profile. Received index = {profileIndex} | Read-only profiles are located below index {_wheelbase.latestPacket.packet.defaultProfilesCount}", Environment.StackTrace);
                 return false;
             }
             // -1 in the desired profile index because profile count is not indexed. e.g. count = 3 -> only index [0,1,2] are valid
@@ -548,7 +548,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                     //need to move up all profiles higher than "profileToDelete" variable down to fill that profile spot
                     int profileToSend = i + 1;
                     SendProfile(profileToSend, i);
-                    if (_wheelbase.latestPacket.Item1.defaultProfileIndex == profileToSend)
+                    if (_wheelbase.latestPacket.packet.defaultProfileIndex == profileToSend)
                     {
                         bool defaultProfileSet = SetDefaultProfile(i);//Keep track of default profiles
                         if (!defaultProfileSet)
