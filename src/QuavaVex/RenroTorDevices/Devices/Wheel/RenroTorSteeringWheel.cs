@@ -449,25 +449,25 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
 
             // The single report is split into the three collection structs. Each parser then sees
             // a non-zero id and skips its own read.
-            var data1 = StructUtil.Deserialize<SteeringWheelGamepadHidSingle>(data, 1);
+            var singleReport = StructUtil.Deserialize<SteeringWheelGamepadHidSingle>(data, 1);
 
             ReadAndParseGamepadCollection1(new SteeringWheelGamepadHid1()
             {
-                id = data1.id,
-                buttons = data1.buttons,
-                analogX = data1.analogX,
-                analogY = data1.analogY
+                id = singleReport.id,
+                buttons = singleReport.buttons,
+                analogX = singleReport.analogX,
+                analogY = singleReport.analogY
             });
             ReadAndParseGamepadCollection2(new SteeringWheelGamepadHid2()
             {
-                id = data1.id,
-                buttons = data1.buttons3
+                id = singleReport.id,
+                buttons = singleReport.buttons3
             });
             ReadAndParseGamepadCollection3(new SteeringWheelGamepadHid3()
             {
-                id = data1.id,
-                buttons = data1.buttons4,
-                hats = data1.hats
+                id = singleReport.id,
+                buttons = singleReport.buttons4,
+                hats = singleReport.hats
             });
         }
 
@@ -500,53 +500,53 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             var analogX = rawHidData.analogX;
             var analogY = rawHidData.analogY;
 
-            var bools1 = bools.SubArray(0, 6);
-            var bools2 = bools.SubArray(8, 6);
+            var buttons0To5 = bools.SubArray(0, 6);
+            var buttons6To11 = bools.SubArray(8, 6);
             // The non-short-circuit | makes sure both button ranges are written even when the
             // first one changed.
-            var inputHolderChanged = _inputHolder.SetRangeOfButtons(bools1, 0) |
-                                     _inputHolder.SetRangeOfButtons(bools2, 6);
+            var buttonsChanged = _inputHolder.SetRangeOfButtons(buttons0To5, 0) |
+                                 _inputHolder.SetRangeOfButtons(buttons6To11, 6);
 
-            var inputHolderChanged1 =
+            var rocker1Changed =
                 _inputHolder.SetRockerSwitchInput(1, bools.SubArray(6, 2));
 
-            var inputHolderChanged2 =
+            var rocker0Changed =
                _inputHolder.SetRockerSwitchInput(0, bools.SubArray(14, 2));
             
-            var inputHolderChanged3 = _inputHolder.SetClutchValue(0, analogX);
-            var inputHolderChanged4 = _inputHolder.SetClutchValue(1, analogY);
+            var clutch0Changed = _inputHolder.SetClutchValue(0, analogX);
+            var clutch1Changed = _inputHolder.SetClutchValue(1, analogY);
            
-            var inputHolderChanged5 = _inputHolder.SetIncrementalEncoderValues(0, bools.SubArray(16, 2));
-            var inputHolderChanged6 = _inputHolder.SetIncrementalEncoderValues(1, bools.SubArray(18, 2));
-            var inputHolderChanged7 = _inputHolder.SetIncrementalEncoderValues(2, bools.SubArray(20, 2));
-            var inputHolderChanged8 = _inputHolder.SetIncrementalEncoderValues(3, bools.SubArray(22, 2));
-            var inputHolderChanged9 = _inputHolder.SetIncrementalEncoderValues(4, bools.SubArray(24, 2));
-            var inputHolderChanged10 = _inputHolder.SetIncrementalEncoderValues(5, bools.SubArray(26, 2));
+            var encoder0Changed = _inputHolder.SetIncrementalEncoderValues(0, bools.SubArray(16, 2));
+            var encoder1Changed = _inputHolder.SetIncrementalEncoderValues(1, bools.SubArray(18, 2));
+            var encoder2Changed = _inputHolder.SetIncrementalEncoderValues(2, bools.SubArray(20, 2));
+            var encoder3Changed = _inputHolder.SetIncrementalEncoderValues(3, bools.SubArray(22, 2));
+            var encoder4Changed = _inputHolder.SetIncrementalEncoderValues(4, bools.SubArray(24, 2));
+            var encoder5Changed = _inputHolder.SetIncrementalEncoderValues(5, bools.SubArray(26, 2));
 
-            var bools3 = bools.SubArray(28, 2); //is called switches in the gamepad
-            var bools4 = bools.SubArray(30, 2);
+            var buttons12To13 = bools.SubArray(28, 2); //is called switches in the gamepad
+            var buttons14To15 = bools.SubArray(30, 2);
             
-            var inputHolderChanged11 =
-                _inputHolder.SetRangeOfButtons(bools3, 12);
-            var inputHolderChanged12 =
-                _inputHolder.SetRangeOfButtons(bools4, 14);
+            var buttons12To13Changed =
+                _inputHolder.SetRangeOfButtons(buttons12To13, 12);
+            var buttons14To15Changed =
+                _inputHolder.SetRangeOfButtons(buttons14To15, 14);
 
             // At most one change event per report, however many inputs changed.
             if (BoolUtil.IsAnyTrue(new[]
                 {
-                    inputHolderChanged,
-                    inputHolderChanged3,
-                    inputHolderChanged4,
-                    inputHolderChanged5,
-                    inputHolderChanged6,
-                    inputHolderChanged7,
-                    inputHolderChanged8,
-                    inputHolderChanged9,
-                    inputHolderChanged10,
-                    inputHolderChanged11,
-                    inputHolderChanged12,
-                    inputHolderChanged1,
-                    inputHolderChanged2
+                    buttonsChanged,
+                    clutch0Changed,
+                    clutch1Changed,
+                    encoder0Changed,
+                    encoder1Changed,
+                    encoder2Changed,
+                    encoder3Changed,
+                    encoder4Changed,
+                    encoder5Changed,
+                    buttons12To13Changed,
+                    buttons14To15Changed,
+                    rocker1Changed,
+                    rocker0Changed
                 }))
             {
                 OnInputHolderChangedEvent(_inputHolder);
@@ -574,32 +574,32 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // flags. Bits 14-25 and 26-27 do the same for encoder 1. Bits 28 and 29 are the left
             // and right clutch paddle buttons.
             var source = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = source.SubArray(0, 12);
-            var range2 = source.SubArray(14, 12);
+            var encoder0Positions = source.SubArray(0, 12);
+            var encoder1Positions = source.SubArray(14, 12);
 
-            var bool12 = source[12];
-            var bool13 = source[13];
-            var bool26 = source[26];
-            var bool27 = source[27];
+            var encoder0PulseMinus = source[12];
+            var encoder0PulsePlus = source[13];
+            var encoder1PulseMinus = source[26];
+            var encoder1PulsePlus = source[27];
 
             // Tells whether any position bit is set for the encoder; all false means no position
             // reported.
-            var range1Result = range1.Any(x => x);
-            var range2Result = range2.Any(x => x);
+            var encoder0HasPosition = encoder0Positions.Any(x => x);
+            var encoder1HasPosition = encoder1Positions.Any(x => x);
 
-            var inputHolderChanged1 = _inputHolder.SetAbsoluteEncoderValues(0, range1, bool12, bool13, range1Result);
-            var inputHolderChanged2 = _inputHolder.SetAbsoluteEncoderValues(1, range2, bool26, bool27, range2Result);
+            var encoder0Changed = _inputHolder.SetAbsoluteEncoderValues(0, encoder0Positions, encoder0PulseMinus, encoder0PulsePlus, encoder0HasPosition);
+            var encoder1Changed = _inputHolder.SetAbsoluteEncoderValues(1, encoder1Positions, encoder1PulseMinus, encoder1PulsePlus, encoder1HasPosition);
 
             //Clutch buttons on 4
             var clutchPaddles = _inputHolder.GetClutchPaddles();
-            var inputHolderChanged3 = clutchPaddles[0].SetButtonPressed(source[28]);
-            var inputHolderChanged4 = clutchPaddles[1].SetButtonPressed(source[29]);
+            var clutch0Changed = clutchPaddles[0].SetButtonPressed(source[28]);
+            var clutch1Changed = clutchPaddles[1].SetButtonPressed(source[29]);
 
             if (
-                inputHolderChanged1 ||
-                inputHolderChanged2 ||
-                inputHolderChanged3 ||
-                inputHolderChanged4
+                encoder0Changed ||
+                encoder1Changed ||
+                clutch0Changed ||
+                clutch1Changed
             )
             {
                 OnInputHolderChangedEvent(_inputHolder);
@@ -625,34 +625,34 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // Bits 0-13 are absolute encoder 2 in the collection 2 layout. Bits 14-20 are kinky
             // switch 0 and 21-27 are kinky switch 1.
             var bools = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = bools.SubArray(0, 12);
-            var range2 = bools.SubArray(14, 7);
-            var range3 = bools.SubArray(21, 7);
+            var encoder2Positions = bools.SubArray(0, 12);
+            var kinkySwitch0Bits = bools.SubArray(14, 7);
+            var kinkySwitch1Bits = bools.SubArray(21, 7);
 
-            var bool12 = bools[12];
-            var bool13 = bools[13];
+            var encoder2PulseMinus = bools[12];
+            var encoder2PulsePlus = bools[13];
 
-            var range1Result = range1.Any(x => x);
+            var encoder2HasPosition = encoder2Positions.Any(x => x);
 
-            var inputHolderChanged7  = _inputHolder.SetAbsoluteEncoderValues(2, range1, bool12, bool13, range1Result);
+            var encoder2Changed  = _inputHolder.SetAbsoluteEncoderValues(2, encoder2Positions, encoder2PulseMinus, encoder2PulsePlus, encoder2HasPosition);
 
-            var kinkyBtn1Bools = range2.ToList();
+            var kinkyBtn1Bools = kinkySwitch0Bits.ToList();
 
-            var inputHolderChanged5 = _inputHolder.SetKinkySwitchValues(0, kinkyBtn1Bools);
+            var kinkySwitch0Changed = _inputHolder.SetKinkySwitchValues(0, kinkyBtn1Bools);
 
             var kinkyBtn2Bools = new List<bool>();
-            kinkyBtn2Bools.AddRange(range3);
+            kinkyBtn2Bools.AddRange(kinkySwitch1Bits);
             // Only the low nibble carries the hat direction. For example, 0x23 & 15 gives 3.
             var hatSwitchInput = (HatSwitchInput) (rawHidData.hats & 15);
 
-            var inputHolderChanged6 = _inputHolder.SetKinkySwitchValues(1, kinkyBtn2Bools);
-            var inputHolderChanged8 = _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchInput);
+            var kinkySwitch1Changed = _inputHolder.SetKinkySwitchValues(1, kinkyBtn2Bools);
+            var hatChanged = _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchInput);
 
             if (
-                inputHolderChanged5 ||
-                inputHolderChanged6 ||
-                inputHolderChanged7 ||
-                inputHolderChanged8
+                kinkySwitch0Changed ||
+                kinkySwitch1Changed ||
+                encoder2Changed ||
+                hatChanged
             )
             {
                 OnInputHolderChangedEvent(_inputHolder);
