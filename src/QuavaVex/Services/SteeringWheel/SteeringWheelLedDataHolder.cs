@@ -253,14 +253,14 @@ namespace QuavaVex.Services.SteeringWheel
 
             
             var rule = SliderGroupRuleset.GetRulesetFromShiftLightSetting(ShiftLightDropdownSetting);
-            var microLeds = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
+            var activeLimits = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
             // The linear thresholds are reordered or reshaped by the ruleset for the current
             // shift-light dropdown setting. The result is expected to contain one value per LED.
-            microLeds = rule.ConvertValuesFromLeftToRightToRuleset(microLeds);
+            activeLimits = rule.ConvertValuesFromLeftToRightToRuleset(activeLimits);
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                autoControlArray[i].RpmActiveLimit = microLeds[i];
+                autoControlArray[i].RpmActiveLimit = activeLimits[i];
             }
         }
 
@@ -286,8 +286,8 @@ namespace QuavaVex.Services.SteeringWheel
             var blinkEnabled = IsRpmBlinkEnabled();
 
             // The variable holds the running sim ID, which selects that game's linear preset.
-            var led = GlobalData.SimRunning;
-            var preset = ShiftLightPresetService.GetLinearPreset(led);
+            var simId = GlobalData.SimRunning;
+            var preset = ShiftLightPresetService.GetLinearPreset(simId);
 
             // The preset is sampled once per auto-control LED. When blinking is enabled, all LEDs
             // share the preset's blink value.
@@ -311,12 +311,12 @@ namespace QuavaVex.Services.SteeringWheel
             }
             
             var rule = SliderGroupRuleset.GetRulesetFromShiftLightSetting(ShiftLightDropdownSetting);
-            var microLeds = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
-            microLeds = rule.ConvertValuesFromLeftToRightToRuleset(microLeds);
+            var activeLimits = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
+            activeLimits = rule.ConvertValuesFromLeftToRightToRuleset(activeLimits);
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                autoControlArray[i].RpmActiveLimit = microLeds[i];
+                autoControlArray[i].RpmActiveLimit = activeLimits[i];
             }
 
 

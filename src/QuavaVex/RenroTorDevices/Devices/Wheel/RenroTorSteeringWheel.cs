@@ -278,11 +278,11 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
         {
             // 10 sleeps of 100 ms give about one status request per second. Checking connected
             // every 100 ms lets Dispose's 500 ms Join normally finish without an abort.
-            var seconds = 10;
+            var sleepsPerRequest = 10;
             while (connected)
             {
                 CommunicationService.GetStatusPacketWithAction();
-                for (var i = 0; i < seconds; i++)
+                for (var i = 0; i < sleepsPerRequest; i++)
                 {
                     if (!connected)
                     {
