@@ -357,13 +357,13 @@ namespace QuavaVex.Services.SoftwareUpdate
                 Directory.CreateDirectory(DownloadFolder);
             }
 
-            string _verionFile = DownloadFolder + "onlineswversion.txt";
+            string versionFile = DownloadFolder + "onlineswversion.txt";
 
             try
             {
-                if (File.Exists(_verionFile))
+                if (File.Exists(versionFile))
                 {
-                    File.Delete(_verionFile);
+                    File.Delete(versionFile);
                 }
             }
             catch
@@ -375,23 +375,23 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             string baseAddress = DOWNLOAD_URL_BASE;
 
-            string VersionLink = string.Empty;
+            string versionLink = string.Empty;
 
             if (SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE || 
                 SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE)
             {
-                VersionLink = baseAddress + "racehub/currentswversion.txt";
+                versionLink = baseAddress + "racehub/currentswversion.txt";
             }
             else
             {
-                VersionLink = baseAddress + "racehubdev/currentswversionfortest.txt";
+                versionLink = baseAddress + "racehubdev/currentswversionfortest.txt";
             }
 
             try
             {
                 WebClient client = new WebClient();
 
-                client.DownloadFile(VersionLink, _verionFile);
+                client.DownloadFile(versionLink, versionFile);
             }
             catch
             {
@@ -400,14 +400,14 @@ namespace QuavaVex.Services.SoftwareUpdate
                 return;
             }
 
-            if (!File.Exists(_verionFile))
+            if (!File.Exists(versionFile))
             {
                 ErrorInformer.AddMessageWithTrace("An Error Occured", Environment.StackTrace);
 
                 return;
             }
 
-            string versionText = File.ReadAllText(_verionFile);
+            string versionText = File.ReadAllText(versionFile);
 
             try
             {
@@ -452,13 +452,13 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         private static void UpdateSoftware()
         {
-            string _installer = DownloadFolder + "RaceHub Setup.msi";
+            string installerPath = DownloadFolder + "RaceHub Setup.msi";
 
             try
             {
-                if (File.Exists(_installer))
+                if (File.Exists(installerPath))
                 {
-                    File.Delete(_installer);
+                    File.Delete(installerPath);
                 }
             }
             catch
@@ -479,7 +479,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 Console.WriteLine("Software Download Complete");
             });
 
-            client.DownloadFileAsync(new Uri("http://upd.legacy-devices.example/lcd/IXNENORSetup.msi"), _installer);
+            client.DownloadFileAsync(new Uri("http://upd.legacy-devices.example/lcd/IXNENORSetup.msi"), installerPath);
         }
 
         public static void CheckFirmwareVersionVsOnline(SimDeviceType deviceType, VersionBasedFirmwareVersion firmwareVersion)
@@ -821,11 +821,11 @@ namespace QuavaVex.Services.SoftwareUpdate
                     Thread.Sleep(5000);
                 }
                 
-                string str = "Completed update of " + deviceName;
+                string completedMessage = "Completed update of " + deviceName;
                 
-                ErrorInformer.AddMessage(str);
+                ErrorInformer.AddMessage(completedMessage);
 
-                DialogBoxHandler.AddToNotificationQueueSuccess(str, 6f, false);
+                DialogBoxHandler.AddToNotificationQueueSuccess(completedMessage, 6f, false);
             }
             else
             {
