@@ -14,9 +14,9 @@ public class LEDService
     private readonly SafeFileHandleDAOExtended DAO;
     private RenroTorDevice device;
 
-    public LEDService(SafeFileHandleDAOExtended dAO, RenroTorDevice device)
+    public LEDService(SafeFileHandleDAOExtended dao, RenroTorDevice device)
     {
-        DAO = dAO;
+        DAO = dao;
         this.device = device;
     }
 

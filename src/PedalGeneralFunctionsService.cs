@@ -68,16 +68,16 @@ public partial class PedalGeneralFunctionsService
         DAO.queue.Enqueue(() =>
         {
             // should be 10 characters
-            var b = Encoding.ASCII.GetBytes(serial);
-            if (b.Length != 10)
+            var serialBytes = Encoding.ASCII.GetBytes(serial);
+            if (serialBytes.Length != 10)
             {
                 ErrorInformer.AddMessageWithTrace(
-                    $"Incorrect serial number lenght: {b.Length} - should be 10",
+                    $"Incorrect serial number lenght: {serialBytes.Length} - should be 10",
                     Environment.StackTrace);
                 return;
             }
 
-            var result = DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(b));
+            var result = DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(serialBytes));
             // A reply code other than 2 is logged and the pedal keeps its old serial.
             if (result[0] != (byte)HIDCommunicationResult.OK)
             {

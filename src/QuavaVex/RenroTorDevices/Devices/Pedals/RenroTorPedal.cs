@@ -484,9 +484,9 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
             var uiEntries = mapDataXML.GetLineEntries();
             axis.responseCurveUiData = uiEntries;
 
-            var byteLenth = axis.ResponseCurve.Length;
+            var curveLength = axis.ResponseCurve.Length;
 
-            return MediatorPedalsMaster.GetPedalMapDataFromUiData(uiEntries, byteLenth);
+            return MediatorPedalsMaster.GetPedalMapDataFromUiData(uiEntries, curveLength);
         }
 
         /// <summary>
