@@ -22,7 +22,7 @@ public class LEDService
 
     public void SetRGB(Color color, bool compensateColor = true)
     {
-        Action aTask = () =>
+        DAO.queue.Enqueue(() =>
         {
             // Colours are corrected to match LED output before sending, and the corrected colour
             // is what gets stored on the device.
@@ -42,9 +42,7 @@ public class LEDService
             {
                 device.RGB = color;
             }
-        };
-
-        DAO.queue.Enqueue(aTask);
+        });
     }
 
     public void GetRGB()
