@@ -933,20 +933,20 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // change refresh rate if this is the last packet
             if (_packet.ledLightSequence.refreshLeds == 1)
             {
-                var success = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming);
-                if (success == null)
+                var reply = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming);
+                if (reply == null)
                 {
                     ErrorInformer.AddErrorWithTrace($"Wheelbase - Didn't get response after sending last LED packet. Return buffer was null", null);
                     return false;
                 }
 
-                var result = (CommunicationResult)success[0];
-                var command = (WheelbaseUsbCommand) success[2];
+                var result = (CommunicationResult)reply[0];
+                var command = (WheelbaseUsbCommand) reply[2];
                 // The last 16-bit packet is answered with a status reply. Parsing it here updates
                 // the wheelbase status without a separate request.
                 if (result == CommunicationResult.Success && command == WheelbaseUsbCommand.reply_status)
                 {
-                    var packet = (StructUtil.Deserialize<WheelbaseStatusReplyPacket>(success, 1), System.DateTime.Now);
+                    var packet = (StructUtil.Deserialize<WheelbaseStatusReplyPacket>(reply, 1), System.DateTime.Now);
                     _wheelbase.ParseStatusReplyPacket(packet);
                     return true;
                 }
