@@ -114,17 +114,17 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as CalibrationMin.</param>
-        public void SetCalibrationMin(int pinNum, ushort Value)
+        /// <param name="value">Value to set as CalibrationMin.</param>
+        public void SetCalibrationMin(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, Value), 0);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, value), 0);
                 // This enqueues a second action that reads the value back after the set, so the
                 // cache reflects the device only after the readback.
-                GetCalibrationMin(pinNum, true, Value);
+                GetCalibrationMin(pinNum, true, value);
             }
             DAO.queue.Enqueue(Action);
         }
@@ -133,15 +133,15 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as CalibrationMax.</param>
-        public void SetCalibrationMax(int pinNum, ushort Value)
+        /// <param name="value">Value to set as CalibrationMax.</param>
+        public void SetCalibrationMax(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
 
             void Action()
             {
-                if (DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, Value), 0))
-                    GetCalibrationMax(pinNum, true, Value);
+                if (DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, value), 0))
+                    GetCalibrationMax(pinNum, true, value);
             }
             DAO.queue.Enqueue(Action);
         }
@@ -225,14 +225,14 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as DeadzoneMin.</param>
-        public void SetDeadzoneMin(int pinNum, ushort Value)
+        /// <param name="value">Value to set as DeadzoneMin.</param>
+        public void SetDeadzoneMin(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
             // Anything above 45 is rejected with a notification and never sent to the device.
-            if (Value > RenroTorPedal.DeadzoneMaxValue)
+            if (value > RenroTorPedal.DeadzoneMaxValue)
             {
-                DialogBoxHandler.AddToNotificationQueueError($"Deadzone min for {(PedalPin)pinNum} too high: {Value}");
+                DialogBoxHandler.AddToNotificationQueueError($"Deadzone min for {(PedalPin)pinNum} too high: {value}");
                 return;
             }
 
@@ -240,8 +240,8 @@ namespace QuavaVex.Services.Analog
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMinDataPackage(pinNum, Value), 0);
-                GetDeadzoneMin(pinNum, true, Value);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMinDataPackage(pinNum, value), 0);
+                GetDeadzoneMin(pinNum, true, value);
             }
         }
 
@@ -249,13 +249,13 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as DeadzoneMax.</param>
-        public void SetDeadzoneMax(int pinNum, ushort Value)
+        /// <param name="value">Value to set as DeadzoneMax.</param>
+        public void SetDeadzoneMax(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
-            if (Value > RenroTorPedal.DeadzoneMaxValue)
+            if (value > RenroTorPedal.DeadzoneMaxValue)
             {
-                DialogBoxHandler.AddToNotificationQueueError($"Deadzone max for {(PedalPin)pinNum} too high: {Value}");
+                DialogBoxHandler.AddToNotificationQueueError($"Deadzone max for {(PedalPin)pinNum} too high: {value}");
                 return;
             }
 
@@ -264,7 +264,7 @@ namespace QuavaVex.Services.Analog
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMaxDataPackage(pinNum, Value), 0);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMaxDataPackage(pinNum, value), 0);
                 // No expected value is passed, so whatever the device reports is cached.
                 GetDeadzoneMax(pinNum, true);
             }

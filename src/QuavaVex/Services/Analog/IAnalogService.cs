@@ -8,10 +8,10 @@ namespace QuavaVex.Services.Analog
     public interface IAnalogService
     {
         ReadOnlyAnalogPin GetCalibrationsAndDeadzones(int pinNum, bool forceCallToDevice = false);
-        void SetCalibrationMin(int pinNum, ushort Value);
-        void SetCalibrationMax(int pinNum, ushort Value);
-        void SetDeadzoneMin(int pinNum, ushort Value);
-        void SetDeadzoneMax(int pinNum, ushort Value);
+        void SetCalibrationMin(int pinNum, ushort value);
+        void SetCalibrationMax(int pinNum, ushort value);
+        void SetDeadzoneMin(int pinNum, ushort value);
+        void SetDeadzoneMax(int pinNum, ushort value);
         ushort[] GetResponseCurve(int pinNum, bool forceCallToDevice = false);
         void SetFullResponseCurveWithAction(int pinNum, ushort[] responseCurve, bool useReplacementQueue = true);
         void SetResponseCurveActiveState(int pinNum, bool active);
