@@ -244,7 +244,7 @@ namespace QuavaVex.Services.SteeringWheel
                     RpmActiveLimit = increment * (i + 1),
                     ActiveColor = led.ActiveColor,
                     BlinkActiveColor = led.BlinkActiveColor,
-                    RpmBlinkLimit = blinkEnabled ? 110 : 255,
+                    RpmBlinkLimit = blinkEnabled ? 110 : SteeringWheelRpmLed.BlinkOff,
                     Pitlimiter1 = led.Pitlimiter1,
                     Pitlimiter2 = led.Pitlimiter2
 
@@ -304,7 +304,7 @@ namespace QuavaVex.Services.SteeringWheel
                     RpmActiveLimit = inputArray[i],
                     ActiveColor = ledRef.ActiveColor,
                     BlinkActiveColor = ledRef.BlinkActiveColor,
-                    RpmBlinkLimit = blinkEnabled ? preset.BlinkValue : 255,
+                    RpmBlinkLimit = blinkEnabled ? preset.BlinkValue : SteeringWheelRpmLed.BlinkOff,
                     Pitlimiter1 = ledRef.Pitlimiter1,
                     Pitlimiter2 = ledRef.Pitlimiter2
                 };

@@ -52,7 +52,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         public bool logFps = false;
         private DateTime timeLastSecondStart;
 
-        private readonly List<Color> _colorsCompensated = new(26 * 6);
+        private readonly List<Color> _colorsCompensated = new(maxStripLength * 6);
         private int _countThisSec = 0;
 
 
