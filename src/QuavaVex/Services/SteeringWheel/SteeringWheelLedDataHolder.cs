@@ -159,12 +159,12 @@ namespace QuavaVex.Services.SteeringWheel
 
 
            
-            var dictionaryAvailable = GlobalData.GetDataDictionary(simID);
+            var simData = GlobalData.GetDataDictionary(simID);
 
             // A null dictionary is only an error when a sim is running. With Sim_ID.None the check
             // falls through and the mode becomes Preset; the None test on the next condition is
             // what keeps the null dictionary from being dereferenced.
-            if (dictionaryAvailable == null &&
+            if (simData == null &&
                 simID != Sim_ID.None)
             {
                 ErrorInformer.AddMessageWithTrace($"No available data dictionary for sim ID: {simID}",
@@ -175,7 +175,7 @@ namespace QuavaVex.Services.SteeringWheel
             // SimControl is chosen only when the running sim publishes OrigRevPercent. Every other
             // sim uses the per-game preset.
             if (simID != Sim_ID.None &&
-                dictionaryAvailable.ContainsKey(KeyShort.OrigRevPercent))
+                simData.ContainsKey(KeyShort.OrigRevPercent))
             {
                 SetRpmLedControlMode(RpmLedControlMode.SimControl);
             }

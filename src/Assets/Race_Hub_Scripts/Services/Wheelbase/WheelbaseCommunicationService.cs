@@ -782,12 +782,12 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
             // Determine how many packages we need to send
 
-            var numberOfLedsToSend = use16BitColors ? ledCountPerPacket16Bit : ledCountPerPacket;
+            var ledsPerPacket = use16BitColors ? ledCountPerPacket16Bit : ledCountPerPacket;
             // Rounds up, so a partly filled last packet is still sent. For example, 156 slots need
             // ceil(156/18) = 9 packets in 8-bit mode and ceil(156/27) = 6 packets in 16-bit mode.
             // The per-packet timing arrays hold 10 entries, so the packet count must not exceed
             // 10.
-            int packagesToBeSent = (int)Math.Ceiling((float)totalLedCount / numberOfLedsToSend);
+            int packagesToBeSent = (int)Math.Ceiling((float)totalLedCount / ledsPerPacket);
             
             if (!use16BitColors)
             {
@@ -1144,8 +1144,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         /// </summary>
         private unsafe bool ValidateReturnedSmpRegisters(List<int> registersToReadList, ushort* receivedRegisters)
         {
-            var result =  registersToReadList.Where((t, i) => t != receivedRegisters[i]).Any();
-            return !result;
+            var anyMismatch =  registersToReadList.Where((t, i) => t != receivedRegisters[i]).Any();
+            return !anyMismatch;
         }
     }
 }
