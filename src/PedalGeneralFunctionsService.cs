@@ -113,7 +113,7 @@ public partial class PedalGeneralFunctionsService
             var getFirmwareVersionCommand = StructUtil.Serialize(
                 new USB_COMMAND_HEADER_TYPE
                 {
-                    UsbCollection = (int) RenroTorDeviceCollection.Advanced,
+                    UsbCollection = (byte) RenroTorDeviceCollection.Advanced,
                     UsbGroupCommand = (byte) RenroTorDeviceSubCommand.USB_GROUP_FIRMWARE
                 },
                 64);
