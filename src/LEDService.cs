@@ -14,15 +14,15 @@ public class LEDService
     private readonly SafeFileHandleDAOExtended DAO;
     private RenroTorDevice device;
 
-    public LEDService(SafeFileHandleDAOExtended dAO, RenroTorDevice device)
+    public LEDService(SafeFileHandleDAOExtended dao, RenroTorDevice device)
     {
-        DAO = dAO;
+        DAO = dao;
         this.device = device;
     }
 
     public void SetRGB(Color color, bool compensateColor = true)
     {
-        Action aTask = () =>
+        DAO.queue.Enqueue(() =>
         {
             // Colours are corrected to match LED output before sending, and the corrected colour
             // is what gets stored on the device.
@@ -42,9 +42,7 @@ public class LEDService
             {
                 device.RGB = color;
             }
-        };
-
-        DAO.queue.Enqueue(aTask);
+        });
     }
 
     public void GetRGB()
@@ -75,7 +73,7 @@ public class LEDService
         var ledCount = device.Leds.Count;
         var offset = 0;
         var data = new byte[64];
-        data[0] = 2;
+        data[0] = (byte) DeviceCollection.General;
         data[1] = (byte) RenroTorDeviceCommand.USB_COMMAND_WHEEL;
 
         // The buffer's entries are copied onto device.Leds by index, so the buffer must not hold
@@ -99,9 +97,9 @@ public class LEDService
 
             // Header layout: byte 2 is the count, bytes 3 and 4 are the start offset, high byte
             // first.
-            data[2] = (byte) ((byte) count & byte.MaxValue);
+            data[2] = (byte) (count & byte.MaxValue);
             data[3] = (byte) (offset >> 8);
-            data[4] = (byte) ((byte) offset & (uint) byte.MaxValue);
+            data[4] = (byte) (offset & byte.MaxValue);
 
             for (var i = 0; i < count; i++)
             {

@@ -1,5 +1,6 @@
 using QuavaVex.Services.DAO;
 using QuavaVex.RenroTorDevices.DataObjects;
+using QuavaVex.RenroTorDevices.Devices.Pedals;
 using QuavaVex.Utils;
 using Assets.Race_Hub_Scripts.RenroTorDevices.DataObjects;
 using MenuHandling.DialogBoxes;
@@ -113,17 +114,17 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as CalibrationMin.</param>
-        public void SetCalibrationMin(int pinNum, ushort Value)
+        /// <param name="value">Value to set as CalibrationMin.</param>
+        public void SetCalibrationMin(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, Value), 0);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, value), 0);
                 // This enqueues a second action that reads the value back after the set, so the
                 // cache reflects the device only after the readback.
-                GetCalibrationMin(pinNum, true, Value);
+                GetCalibrationMin(pinNum, true, value);
             }
             DAO.queue.Enqueue(Action);
         }
@@ -132,15 +133,15 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as CalibrationMax.</param>
-        public void SetCalibrationMax(int pinNum, ushort Value)
+        /// <param name="value">Value to set as CalibrationMax.</param>
+        public void SetCalibrationMax(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
 
             void Action()
             {
-                if (DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, Value), 0))
-                    GetCalibrationMax(pinNum, true, Value);
+                if (DAO.SendDataNoRead(AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, value), 0))
+                    GetCalibrationMax(pinNum, true, value);
             }
             DAO.queue.Enqueue(Action);
         }
@@ -224,14 +225,14 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as DeadzoneMin.</param>
-        public void SetDeadzoneMin(int pinNum, ushort Value)
+        /// <param name="value">Value to set as DeadzoneMin.</param>
+        public void SetDeadzoneMin(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
             // Anything above 45 is rejected with a notification and never sent to the device.
-            if (Value > 45)
+            if (value > RenroTorPedal.DeadzoneMaxValue)
             {
-                DialogBoxHandler.AddToNotificationQueueError($"Deadzone min for {(PedalPin)pinNum} too high: {Value}");
+                DialogBoxHandler.AddToNotificationQueueError($"Deadzone min for {(PedalPin)pinNum} too high: {value}");
                 return;
             }
 
@@ -239,8 +240,8 @@ namespace QuavaVex.Services.Analog
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMinDataPackage(pinNum, Value), 0);
-                GetDeadzoneMin(pinNum, true, Value);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMinDataPackage(pinNum, value), 0);
+                GetDeadzoneMin(pinNum, true, value);
             }
         }
 
@@ -248,13 +249,13 @@ namespace QuavaVex.Services.Analog
         /// Will query the value from device too, and will update it in the internal Analog Pin values. (Can be called to just update the internal values.)
         /// </summary>
         /// <param name="pinNum">PedalPin enum value.</param>
-        /// <param name="Value">Value to set as DeadzoneMax.</param>
-        public void SetDeadzoneMax(int pinNum, ushort Value)
+        /// <param name="value">Value to set as DeadzoneMax.</param>
+        public void SetDeadzoneMax(int pinNum, ushort value)
         {
             GetAnalogPin(pinNum);
-            if (Value > 45)
+            if (value > RenroTorPedal.DeadzoneMaxValue)
             {
-                DialogBoxHandler.AddToNotificationQueueError($"Deadzone max for {(PedalPin)pinNum} too high: {Value}");
+                DialogBoxHandler.AddToNotificationQueueError($"Deadzone max for {(PedalPin)pinNum} too high: {value}");
                 return;
             }
 
@@ -263,7 +264,7 @@ namespace QuavaVex.Services.Analog
 
             void Action()
             {
-                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMaxDataPackage(pinNum, Value), 0);
+                DAO.SendDataNoRead(AnalogUtilPIC.CreateSetDeadzoneMaxDataPackage(pinNum, value), 0);
                 // No expected value is passed, so whatever the device reports is cached.
                 GetDeadzoneMax(pinNum, true);
             }
@@ -442,7 +443,7 @@ namespace QuavaVex.Services.Analog
                 var responseCurveActive = System.Convert.ToBoolean(responseCurveActiveState[2]);
 
                 // Cached only when byte 0 equals 2 and the value equals the expected state.
-                if (responseCurveActiveState[0] == 2 && responseCurveActive == expected)
+                if (responseCurveActiveState[0] == (byte)HIDCommunicationResult.OK && responseCurveActive == expected)
                 {
                     pin.ResponseCurveActive = responseCurveActive;
                 }
@@ -485,8 +486,8 @@ namespace QuavaVex.Services.Analog
         public bool SetBootLoaderMode() {
             bool sendSuccess = false;
             byte[] outBuffer = new byte[64];
-            outBuffer[0] = 2;
-            outBuffer[1] = 4;
+            outBuffer[0] = (byte)DeviceCollection.General;
+            outBuffer[1] = (byte)SubFunctions.Enter_Bootloader;
             if (DAO.SendDataNoRead(outBuffer, 5)) {
                 sendSuccess = true;
             }

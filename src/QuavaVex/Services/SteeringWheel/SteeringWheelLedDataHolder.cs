@@ -105,7 +105,7 @@ namespace QuavaVex.Services.SteeringWheel
         /// </summary>
         public void SetRpmLedValues(int index, float activeValue, float blinkLimit)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -125,7 +125,7 @@ namespace QuavaVex.Services.SteeringWheel
         {
             // A blink limit of 100 or below counts as blinking on. Higher values, such as 255,
             // mean the LED never blinks.
-            return ((SteeringWheelRpmLed[])_ledGroupRpm.Leds).Any(led => led.RpmBlinkLimit <= 100);
+            return _ledGroupRpm.Leds.Any(led => led.RpmBlinkLimit <= 100);
         }
         
         public void SetRpmBlinkLimits(float blinkLimit)
@@ -159,12 +159,12 @@ namespace QuavaVex.Services.SteeringWheel
 
 
            
-            var dictionaryAvailable = GlobalData.GetDataDictionary(simID);
+            var simData = GlobalData.GetDataDictionary(simID);
 
             // A null dictionary is only an error when a sim is running. With Sim_ID.None the check
             // falls through and the mode becomes Preset; the None test on the next condition is
             // what keeps the null dictionary from being dereferenced.
-            if (dictionaryAvailable == null &&
+            if (simData == null &&
                 simID != Sim_ID.None)
             {
                 ErrorInformer.AddMessageWithTrace($"No available data dictionary for sim ID: {simID}",
@@ -175,7 +175,7 @@ namespace QuavaVex.Services.SteeringWheel
             // SimControl is chosen only when the running sim publishes OrigRevPercent. Every other
             // sim uses the per-game preset.
             if (simID != Sim_ID.None &&
-                dictionaryAvailable.ContainsKey(KeyShort.OrigRevPercent))
+                simData.ContainsKey(KeyShort.OrigRevPercent))
             {
                 SetRpmLedControlMode(RpmLedControlMode.SimControl);
             }
@@ -217,7 +217,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         private void SetRpmLedValuesForSimControlMode()
         {
-            var autoControlArray = (SteeringWheelRpmLed[])_ledGroupRpmAutoControl.Leds;
+            var autoControlArray = _ledGroupRpmAutoControl.Leds;
 
             // Thresholds are spread evenly across 0–100 percent. For example, with 10 LEDs the
             // increment is 10, giving limits of 10, 20, …, 100, so the last LED lights at full
@@ -233,7 +233,7 @@ namespace QuavaVex.Services.SteeringWheel
             {
                 // The user LED group is indexed with the auto-control length, so both groups must
                 // hold at least as many LEDs as the auto-control group, or this throws.
-                var led = (SteeringWheelRpmLed)_ledGroupRpm.Leds[i];
+                var led = _ledGroupRpm.Leds[i];
 
                 // A new LED object replaces each slot, so references to the old auto-control LEDs
                 // held elsewhere keep their previous values. Colours and pit-limiter settings are
@@ -244,7 +244,7 @@ namespace QuavaVex.Services.SteeringWheel
                     RpmActiveLimit = increment * (i + 1),
                     ActiveColor = led.ActiveColor,
                     BlinkActiveColor = led.BlinkActiveColor,
-                    RpmBlinkLimit = blinkEnabled ? 110 : 255,
+                    RpmBlinkLimit = blinkEnabled ? 110 : SteeringWheelRpmLed.BlinkOff,
                     Pitlimiter1 = led.Pitlimiter1,
                     Pitlimiter2 = led.Pitlimiter2
 
@@ -253,14 +253,14 @@ namespace QuavaVex.Services.SteeringWheel
 
             
             var rule = SliderGroupRuleset.GetRulesetFromShiftLightSetting(ShiftLightDropdownSetting);
-            var microLeds = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
+            var activeLimits = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
             // The linear thresholds are reordered or reshaped by the ruleset for the current
             // shift-light dropdown setting. The result is expected to contain one value per LED.
-            microLeds = rule.ConvertValuesFromLeftToRightToRuleset(microLeds);
+            activeLimits = rule.ConvertValuesFromLeftToRightToRuleset(activeLimits);
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                autoControlArray[i].RpmActiveLimit = microLeds[i];
+                autoControlArray[i].RpmActiveLimit = activeLimits[i];
             }
         }
 
@@ -273,21 +273,21 @@ namespace QuavaVex.Services.SteeringWheel
             var profileXml = SteeringWheelProfileManager.GetProfile(guid);
             for (int i = 0; i < _ledGroupRpm.Leds.Length; i++)
             {
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).RpmActiveLimit = profileXml.rpmLeds[i].activeLimit;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).RpmBlinkLimit = profileXml.rpmLeds[i].blinkLimit;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).ActiveColor = profileXml.rpmLeds[i].activeColor;
-                    ((SteeringWheelRpmLed)_ledGroupRpm.Leds[i]).BlinkActiveColor = profileXml.rpmLeds[i].blinkColor;
+                    _ledGroupRpm.Leds[i].RpmActiveLimit = profileXml.rpmLeds[i].activeLimit;
+                    _ledGroupRpm.Leds[i].RpmBlinkLimit = profileXml.rpmLeds[i].blinkLimit;
+                    _ledGroupRpm.Leds[i].ActiveColor = profileXml.rpmLeds[i].activeColor;
+                    _ledGroupRpm.Leds[i].BlinkActiveColor = profileXml.rpmLeds[i].blinkColor;
             }
         }
 
         private void SetRpmLedValuesFromPreset()
         {
-            var autoControlArray = (SteeringWheelRpmLed[])_ledGroupRpmAutoControl.Leds;
+            var autoControlArray = _ledGroupRpmAutoControl.Leds;
             var blinkEnabled = IsRpmBlinkEnabled();
 
             // The variable holds the running sim ID, which selects that game's linear preset.
-            var led = GlobalData.SimRunning;
-            var preset = ShiftLightPresetService.GetLinearPreset(led);
+            var simId = GlobalData.SimRunning;
+            var preset = ShiftLightPresetService.GetLinearPreset(simId);
 
             // The preset is sampled once per auto-control LED. When blinking is enabled, all LEDs
             // share the preset's blink value.
@@ -296,7 +296,7 @@ namespace QuavaVex.Services.SteeringWheel
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                var ledRef = (SteeringWheelRpmLed)_ledGroupRpm.Leds[i];
+                var ledRef = _ledGroupRpm.Leds[i];
 
                 autoControlArray[i] = new SteeringWheelRpmLed
                 {
@@ -304,19 +304,19 @@ namespace QuavaVex.Services.SteeringWheel
                     RpmActiveLimit = inputArray[i],
                     ActiveColor = ledRef.ActiveColor,
                     BlinkActiveColor = ledRef.BlinkActiveColor,
-                    RpmBlinkLimit = blinkEnabled ? preset.BlinkValue : 255,
+                    RpmBlinkLimit = blinkEnabled ? preset.BlinkValue : SteeringWheelRpmLed.BlinkOff,
                     Pitlimiter1 = ledRef.Pitlimiter1,
                     Pitlimiter2 = ledRef.Pitlimiter2
                 };
             }
             
             var rule = SliderGroupRuleset.GetRulesetFromShiftLightSetting(ShiftLightDropdownSetting);
-            var microLeds = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
-            microLeds = rule.ConvertValuesFromLeftToRightToRuleset(microLeds);
+            var activeLimits = autoControlArray.Select(x => x.RpmActiveLimit).ToList();
+            activeLimits = rule.ConvertValuesFromLeftToRightToRuleset(activeLimits);
 
             for (var i = 0; i < autoControlArray.Length; i++)
             {
-                autoControlArray[i].RpmActiveLimit = microLeds[i];
+                autoControlArray[i].RpmActiveLimit = activeLimits[i];
             }
 
 
@@ -333,7 +333,7 @@ namespace QuavaVex.Services.SteeringWheel
         {
             foreach (var led in _ledGroupRpm.Leds)
             {
-            ((SteeringWheelRpmLed)led).RpmBlinkLimit = blinkLimit;
+            led.RpmBlinkLimit = blinkLimit;
             }
 
             SetRpmLedValuesForControlMode();
@@ -341,7 +341,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetRpmLedColor(int index, Color activeColor)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -361,7 +361,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetRpmLedBlinkColor(int index, Color blinkColor)
         {
-            var leds = (SteeringWheelRpmLed[])_ledGroupRpm.Leds;
+            var leds = _ledGroupRpm.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;
@@ -374,7 +374,7 @@ namespace QuavaVex.Services.SteeringWheel
 
         public void SetPushButtonLedColor(int index, Color activeColor, Color inactiveColor)
         {
-            var leds = (SteeringWheelButtonLed[])_ledGroupPush.Leds;
+            var leds = _ledGroupPush.Leds;
 
             if (index >= leds.Length) return;
             if (index < 0) return;

@@ -28,7 +28,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         private readonly ConcurrentDictionary<WheelbaseHardwareSettings, uint> _hardwareSettingsDict;
         private System.Drawing.Color[] colors;
         
-        private readonly uint bufferSize = 61;
+        private readonly uint bufferSize = RenroTorWheelbase.BufferSize;
         private ushort[] colors555 = new ushort[168];
         private int totalWaitTime;
         private long totalElapsedTransmissionTime;
@@ -52,7 +52,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         public bool logFps = false;
         private DateTime timeLastSecondStart;
 
-        private readonly List<Color> _colorsCompensated = new(26 * 6);
+        private readonly List<Color> _colorsCompensated = new(maxStripLength * 6);
         private int _countThisSec = 0;
 
 
@@ -291,7 +291,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             if (_wheelbase.systemStatus != WheelbaseSystemStatus.operational)
             {
                 // Update hid input report to starting positions since sometimes telemetry values are left running in the white world.
-                if (_wheelbase.latestInputReport.Item1.X == report.X)
+                if (_wheelbase.latestInputReport.report.X == report.X)
                 {
                     return;
                 }
@@ -350,14 +350,14 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 {
                     // The count is too low if it is below either the requested count or the number
                     // of read-only default profiles.
-                    return _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.numberofprofiles ||
-                           _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.defaultProfilesCount;
+                    return _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.numberofprofiles ||
+                           _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.defaultProfilesCount;
                 }
                 return _wheelbase.Profiles.Count < profileCountOverride ||
-                       _wheelbase.Profiles.Count < _wheelbase.latestPacket.Item1.defaultProfilesCount;
+                       _wheelbase.Profiles.Count < _wheelbase.latestPacket.packet.defaultProfilesCount;
             }
         
-            var maxProfiles = profileCountOverride < 0 ? _wheelbase.latestPacket.Item1.numberofprofiles : (ushort) profileCountOverride;
+            var maxProfiles = profileCountOverride < 0 ? _wheelbase.latestPacket.packet.numberofprofiles : (ushort) profileCountOverride;
             int retries = 0;
             ErrorInformer.AddMessage("Getting all wheelbase profiles");
             _wheelbase.Profiles.Clear();
@@ -385,7 +385,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
                 if (ProfilesCountTooLow())
                 {
-                    ErrorInformer.AddErrorWithTrace($"Getting wheelbase profiles returned the incorrect amount of profiles | count: {_wheelbase.Profiles.Count}, should be {_wheelbase.latestPacket.Item1.numberofprofiles}", null);
+                    ErrorInformer.AddErrorWithTrace($"Getting wheelbase profiles returned the incorrect amount of profiles | count: {_wheelbase.Profiles.Count}, should be {_wheelbase.latestPacket.packet.numberofprofiles}", null);
                     retries++;
                 }
             }
@@ -531,9 +531,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             }
 
             // Profiles below the default-profile count are read-only and cannot be deleted.
-            if (profileIndex < _wheelbase.latestPacket.Item1.defaultProfilesCount)
+            if (profileIndex < _wheelbase.latestPacket.packet.defaultProfilesCount)
             {
-                ErrorInformer.AddMessageWithTrace($"Index points to read-only profile. Received index = {profileIndex} | Read-only profiles are located below index {_wheelbase.latestPacket.Item1.defaultProfilesCount}", Environment.StackTrace);
+                ErrorInformer.AddMessageWithTrace($"Index points to read-only profile. Received index = {profileIndex} | Read-only profiles are located below index {_wheelbase.latestPacket.packet.defaultProfilesCount}", Environment.StackTrace);
                 return false;
             }
             // -1 in the desired profile index because profile count is not indexed. e.g. count = 3 -> only index [0,1,2] are valid
@@ -548,10 +548,10 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                     //need to move up all profiles higher than "profileToDelete" variable down to fill that profile spot
                     int profileToSend = i + 1;
                     SendProfile(profileToSend, i);
-                    if (_wheelbase.latestPacket.Item1.defaultProfileIndex == profileToSend)
+                    if (_wheelbase.latestPacket.packet.defaultProfileIndex == profileToSend)
                     {
-                        bool SWResult = SetDefaultProfile(i);//Keep track of default profiles
-                        if (!SWResult)
+                        bool defaultProfileSet = SetDefaultProfile(i);//Keep track of default profiles
+                        if (!defaultProfileSet)
                         {
                             ErrorInformer.AddErrorMessage("WheelbaseCommunicationService.DeleteProfile - Failed to set default profile. Disposing device");
                             _wheelbase.Dispose();
@@ -692,9 +692,9 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             return C;
         }
 
-        public void SetLedColorWithAction(Color color, bool UseReplacementQueue = false)
+        public void SetLedColorWithAction(Color color, bool useReplacementQueue = false)
         {
-            if (UseReplacementQueue)
+            if (useReplacementQueue)
             {
                 DAO.AddToUniqueReplacementQueue(UniqueReplacementQueueCommand.SetAllLeds, () => { SetAllLeds(color); });
             }
@@ -782,12 +782,12 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
             // Determine how many packages we need to send
 
-            var numberOfLedsToSend = use16BitColors ? ledCountPerPacket16Bit : ledCountPerPacket;
+            var ledsPerPacket = use16BitColors ? ledCountPerPacket16Bit : ledCountPerPacket;
             // Rounds up, so a partly filled last packet is still sent. For example, 156 slots need
             // ceil(156/18) = 9 packets in 8-bit mode and ceil(156/27) = 6 packets in 16-bit mode.
             // The per-packet timing arrays hold 10 entries, so the packet count must not exceed
             // 10.
-            int packagesToBeSent = (int)Math.Ceiling((float)totalLedCount / numberOfLedsToSend);
+            int packagesToBeSent = (int)Math.Ceiling((float)totalLedCount / ledsPerPacket);
             
             if (!use16BitColors)
             {
@@ -881,7 +881,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         }
 
         private bool BuildAndSendLedSequencePacket(IReadOnlyList<System.Drawing.Color> colors, int ledCountTotal, int i, WheelbaseLed firstWheelbaseLed, int deviceStripLength,
-            int packagesToBeSent, ref int deviceLedIndex, ref int currentStripIndex)
+            int packagesToBeSent, ref int currentStripIndex, ref int deviceLedIndex)
         {
             var packet = new WheelbaseSetLedSequencePacket()
             {
@@ -918,7 +918,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             
         }
         private bool BuildAndSendLedSequencePacket16Bit(ushort[] colorsShifted, int ledCountTotal, int i, WheelbaseLed firstWheelbaseLed, int deviceStripLength,
-            int packagesToBeSent, ref int deviceLedIndex, ref int currentStripIndex)
+            int packagesToBeSent, ref int currentStripIndex, ref int deviceLedIndex)
         {
             // Reuses a single packet field across frames, so every field set here overwrites the
             // previous frame's values.
@@ -933,20 +933,20 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
             // change refresh rate if this is the last packet
             if (_packet.ledLightSequence.refreshLeds == 1)
             {
-                var success = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming);
-                if (success == null)
+                var reply = DAO.SendDataWithReturn(buffer, WheelbaseReportIDs.incoming);
+                if (reply == null)
                 {
                     ErrorInformer.AddErrorWithTrace($"Wheelbase - Didn't get response after sending last LED packet. Return buffer was null", null);
                     return false;
                 }
 
-                var result = (CommunicationResult)success[0];
-                var command = (WheelbaseUsbCommand) success[2];
+                var result = (CommunicationResult)reply[0];
+                var command = (WheelbaseUsbCommand) reply[2];
                 // The last 16-bit packet is answered with a status reply. Parsing it here updates
                 // the wheelbase status without a separate request.
                 if (result == CommunicationResult.Success && command == WheelbaseUsbCommand.reply_status)
                 {
-                    var packet = (StructUtil.Deserialize<WheelbaseStatusReplyPacket>(success, 1), System.DateTime.Now);
+                    var packet = (StructUtil.Deserialize<WheelbaseStatusReplyPacket>(reply, 1), System.DateTime.Now);
                     _wheelbase.ParseStatusReplyPacket(packet);
                     return true;
                 }
@@ -1144,8 +1144,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         /// </summary>
         private unsafe bool ValidateReturnedSmpRegisters(List<int> registersToReadList, ushort* receivedRegisters)
         {
-            var result =  registersToReadList.Where((t, i) => t != receivedRegisters[i]).Any();
-            return !result;
+            var anyMismatch =  registersToReadList.Where((t, i) => t != receivedRegisters[i]).Any();
+            return !anyMismatch;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             // One holder per pin is created up front. SetAnalogInputs(byte[]) writes into these
             // holders in place and does not allocate them.
-            latestInput = new PedalInputHolder[3];
+            latestInput = new PedalInputHolder[NUMBER_OF_ANALOG_PINS];
             for (var x = 0; x < latestInput.Length; x++)
             {
                 latestInput[x] = new PedalInputHolder();
@@ -185,7 +185,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
                 if (clutchConnected != value)
                 {
                     clutchConnected = value;
-                    OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.ClutchConnection, 2, clutchConnected));
+                    OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.ClutchConnection, PedalPin.Clutch.EnumToInt(), clutchConnected));
                 }
             }
         }
@@ -448,10 +448,10 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             if (GetDeviceIdentifier().DeviceClass == profileXML.DeviceClass)
             {
-                analogService.SetCalibrationMax(1, profileXML.brakeCalibrationMax);
+                analogService.SetCalibrationMax(PedalPin.Brake.EnumToInt(), profileXML.brakeCalibrationMax);
             }
 
-            var toggleState = (bool)profileXML.pedalMapToggleState;
+            var toggleState = profileXML.pedalMapToggleState;
             foreach (PedalPin value in Enum.GetValues(typeof(PedalPin)))
             {
                 analogService.SetResponseCurveActiveState(value.EnumToInt(), toggleState);
@@ -484,9 +484,9 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
             var uiEntries = mapDataXML.GetLineEntries();
             axis.responseCurveUiData = uiEntries;
 
-            var byteLenth = axis.ResponseCurve.Length;
+            var curveLength = axis.ResponseCurve.Length;
 
-            return MediatorPedalsMaster.GetPedalMapDataFromUiData(uiEntries, byteLenth);
+            return MediatorPedalsMaster.GetPedalMapDataFromUiData(uiEntries, curveLength);
         }
 
         /// <summary>
@@ -532,7 +532,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
             byte[] returnedData = safeFileHandleDAO.ReadDataWithLoopAndRetries(DeviceCollection.GamepadPrimary, GamepadCollectionHandles[_gamepadCollectionNumbers[0]], 0);
 
-            if (returnedData[0] != 2)
+            if (returnedData[0] != (byte)HIDCommunicationResult.OK)
             {
                 return; //should not
             }

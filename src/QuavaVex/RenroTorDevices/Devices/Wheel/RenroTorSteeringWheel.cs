@@ -278,11 +278,11 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
         {
             // 10 sleeps of 100 ms give about one status request per second. Checking connected
             // every 100 ms lets Dispose's 500 ms Join normally finish without an abort.
-            var seconds = 10;
+            var sleepsPerRequest = 10;
             while (connected)
             {
                 CommunicationService.GetStatusPacketWithAction();
-                for (var i = 0; i < seconds; i++)
+                for (var i = 0; i < sleepsPerRequest; i++)
                 {
                     if (!connected)
                     {
@@ -370,7 +370,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // or indexing throws partway through applying.
             for (var index = 0; index < rpmLedGroup.LedCount; index++)
             {
-                var steeringWheelRpmLed = (SteeringWheelRpmLed) rpmLedGroup.Leds[index];
+                var steeringWheelRpmLed = rpmLedGroup.Leds[index];
                 steeringWheelRpmLed.RpmActiveLimit = profileXML.rpmLeds[index].activeLimit;
                 steeringWheelRpmLed.RpmBlinkLimit = profileXML.rpmLeds[0].blinkLimit;
                 
@@ -396,7 +396,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // pushButtonLeds must be at least as long as the push button LED group.
             for (var index = 0; index < pushButtonLedGroup.LedCount; index++)
             {
-                var pushButton = (SteeringWheelButtonLed) pushButtonLedGroup.Leds[index];
+                var pushButton = pushButtonLedGroup.Leds[index];
                 pushButton.activeColor = profileXML.pushButtonLeds[index].activeColor;
                 pushButton.inactiveColor = profileXML.pushButtonLeds[index].inactiveColor;
             }
@@ -405,7 +405,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (GetDeviceIdentifier().DeviceClass != SimDeviceClass.LaPrima)
             {
                 //LaPrima does not have these commands
-                for (var i = 0; i < 12; i++)
+                for (var i = 0; i < SteeringWheelButtonLedGroup.PushButtonCount; i++)
                 {
                     CommunicationService.SetPushButtonModeWithAction(i, profileXML.pushButtonInfos[i].mode);
                 }
@@ -418,12 +418,12 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             for (var index = 0; index < switchLedGroups[0].LedCount; index++)
             {
                 //Left
-                var switchLed0 = (SteeringWheelSwitchLed) switchLedGroups[0].Leds[index];
+                var switchLed0 = switchLedGroups[0].Leds[index];
                 switchLed0.activeColor = profileXML.switchLedsLeft[index].activeColor;
                 switchLed0.inactiveColor = profileXML.switchLedsLeft[index].inactiveColor;
 
                 //Right
-                var switchLed1 = (SteeringWheelSwitchLed) switchLedGroups[1].Leds[index];
+                var switchLed1 = switchLedGroups[1].Leds[index];
                 switchLed1.activeColor = profileXML.switchLedsRight[index].activeColor;
                 switchLed1.inactiveColor = profileXML.switchLedsRight[index].inactiveColor;
             }
@@ -445,29 +445,29 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol1, GamepadCollectionHandles[_gamepadCollectionNumbers[0]]);
             // A first byte other than 2 means the report is not ready; the frame is dropped
             // without touching input state.
-            if (data[0] != 2) return;
+            if (data[0] != (byte)HIDCommunicationResult.OK) return;
 
             // The single report is split into the three collection structs. Each parser then sees
             // a non-zero id and skips its own read.
-            var data1 = StructUtil.Deserialize<SteeringWheelGamepadHidSingle>(data, 1);
+            var singleReport = StructUtil.Deserialize<SteeringWheelGamepadHidSingle>(data, 1);
 
             ReadAndParseGamepadCollection1(new SteeringWheelGamepadHid1()
             {
-                id = data1.id,
-                buttons = data1.buttons,
-                analogX = data1.analogX,
-                analogY = data1.analogY
+                id = singleReport.id,
+                buttons = singleReport.buttons,
+                analogX = singleReport.analogX,
+                analogY = singleReport.analogY
             });
             ReadAndParseGamepadCollection2(new SteeringWheelGamepadHid2()
             {
-                id = data1.id,
-                buttons = data1.buttons3
+                id = singleReport.id,
+                buttons = singleReport.buttons3
             });
             ReadAndParseGamepadCollection3(new SteeringWheelGamepadHid3()
             {
-                id = data1.id,
-                buttons = data1.buttons4,
-                hats = data1.hats
+                id = singleReport.id,
+                buttons = singleReport.buttons4,
+                hats = singleReport.hats
             });
         }
 
@@ -480,7 +480,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol1, GamepadCollectionHandles[_gamepadCollectionNumbers[0]]); //read as array and convert to struct
-                if (data[0] != 2) return; //This byte indicates data not ready
+                if (data[0] != (byte)HIDCommunicationResult.OK) return; //This byte indicates data not ready
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid1>(data, 1);
                 // Stores the raw report from offset 2, one byte longer than the struct, leaving
                 // out the leading ready byte.
@@ -500,53 +500,53 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             var analogX = rawHidData.analogX;
             var analogY = rawHidData.analogY;
 
-            var bools1 = bools.SubArray(0, 6);
-            var bools2 = bools.SubArray(8, 6);
+            var buttons0To5 = bools.SubArray(0, 6);
+            var buttons6To11 = bools.SubArray(8, 6);
             // The non-short-circuit | makes sure both button ranges are written even when the
             // first one changed.
-            var inputHolderChanged = _inputHolder.SetRangeOfButtons(bools1, 0) |
-                                     _inputHolder.SetRangeOfButtons(bools2, 6);
+            var buttonsChanged = _inputHolder.SetRangeOfButtons(buttons0To5, 0) |
+                                 _inputHolder.SetRangeOfButtons(buttons6To11, 6);
 
-            var inputHolderChanged1 =
+            var rocker1Changed =
                 _inputHolder.SetRockerSwitchInput(1, bools.SubArray(6, 2));
 
-            var inputHolderChanged2 =
+            var rocker0Changed =
                _inputHolder.SetRockerSwitchInput(0, bools.SubArray(14, 2));
             
-            var inputHolderChanged3 = _inputHolder.SetClutchValue(0, analogX);
-            var inputHolderChanged4 = _inputHolder.SetClutchValue(1, analogY);
+            var clutch0Changed = _inputHolder.SetClutchValue(0, analogX);
+            var clutch1Changed = _inputHolder.SetClutchValue(1, analogY);
            
-            var inputHolderChanged5 = _inputHolder.SetIncrementalEncoderValues(0, bools.SubArray(16, 2));
-            var inputHolderChanged6 = _inputHolder.SetIncrementalEncoderValues(1, bools.SubArray(18, 2));
-            var inputHolderChanged7 = _inputHolder.SetIncrementalEncoderValues(2, bools.SubArray(20, 2));
-            var inputHolderChanged8 = _inputHolder.SetIncrementalEncoderValues(3, bools.SubArray(22, 2));
-            var inputHolderChanged9 = _inputHolder.SetIncrementalEncoderValues(4, bools.SubArray(24, 2));
-            var inputHolderChanged10 = _inputHolder.SetIncrementalEncoderValues(5, bools.SubArray(26, 2));
+            var encoder0Changed = _inputHolder.SetIncrementalEncoderValues(0, bools.SubArray(16, 2));
+            var encoder1Changed = _inputHolder.SetIncrementalEncoderValues(1, bools.SubArray(18, 2));
+            var encoder2Changed = _inputHolder.SetIncrementalEncoderValues(2, bools.SubArray(20, 2));
+            var encoder3Changed = _inputHolder.SetIncrementalEncoderValues(3, bools.SubArray(22, 2));
+            var encoder4Changed = _inputHolder.SetIncrementalEncoderValues(4, bools.SubArray(24, 2));
+            var encoder5Changed = _inputHolder.SetIncrementalEncoderValues(5, bools.SubArray(26, 2));
 
-            var bools3 = bools.SubArray(28, 2); //is called switches in the gamepad
-            var bools4 = bools.SubArray(30, 2);
+            var buttons12To13 = bools.SubArray(28, 2); //is called switches in the gamepad
+            var buttons14To15 = bools.SubArray(30, 2);
             
-            var inputHolderChanged11 =
-                _inputHolder.SetRangeOfButtons(bools3, 12);
-            var inputHolderChanged12 =
-                _inputHolder.SetRangeOfButtons(bools4, 14);
+            var buttons12To13Changed =
+                _inputHolder.SetRangeOfButtons(buttons12To13, 12);
+            var buttons14To15Changed =
+                _inputHolder.SetRangeOfButtons(buttons14To15, 14);
 
             // At most one change event per report, however many inputs changed.
             if (BoolUtil.IsAnyTrue(new[]
                 {
-                    inputHolderChanged,
-                    inputHolderChanged3,
-                    inputHolderChanged4,
-                    inputHolderChanged5,
-                    inputHolderChanged6,
-                    inputHolderChanged7,
-                    inputHolderChanged8,
-                    inputHolderChanged9,
-                    inputHolderChanged10,
-                    inputHolderChanged11,
-                    inputHolderChanged12,
-                    inputHolderChanged1,
-                    inputHolderChanged2
+                    buttonsChanged,
+                    clutch0Changed,
+                    clutch1Changed,
+                    encoder0Changed,
+                    encoder1Changed,
+                    encoder2Changed,
+                    encoder3Changed,
+                    encoder4Changed,
+                    encoder5Changed,
+                    buttons12To13Changed,
+                    buttons14To15Changed,
+                    rocker1Changed,
+                    rocker0Changed
                 }))
             {
                 OnInputHolderChangedEvent(_inputHolder);
@@ -559,7 +559,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol2, GamepadCollectionHandles[_gamepadCollectionNumbers[1]]);
-                if (data[0] != 2) return;
+                if (data[0] != (byte)HIDCommunicationResult.OK) return;
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid2>(data, 1);
 
                 _inputHolder.latestPackets[1] = data.SubArray(2, sizeof(SteeringWheelGamepadHid2) + 1);
@@ -574,32 +574,32 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // flags. Bits 14-25 and 26-27 do the same for encoder 1. Bits 28 and 29 are the left
             // and right clutch paddle buttons.
             var source = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = source.SubArray(0, 12);
-            var range2 = source.SubArray(14, 12);
+            var encoder0Positions = source.SubArray(0, 12);
+            var encoder1Positions = source.SubArray(14, 12);
 
-            var bool12 = source[12];
-            var bool13 = source[13];
-            var bool26 = source[26];
-            var bool27 = source[27];
+            var encoder0PulseMinus = source[12];
+            var encoder0PulsePlus = source[13];
+            var encoder1PulseMinus = source[26];
+            var encoder1PulsePlus = source[27];
 
             // Tells whether any position bit is set for the encoder; all false means no position
             // reported.
-            var range1Result = range1.Any(x => x);
-            var range2Result = range2.Any(x => x);
+            var encoder0HasPosition = encoder0Positions.Any(x => x);
+            var encoder1HasPosition = encoder1Positions.Any(x => x);
 
-            var inputHolderChanged1 = _inputHolder.SetAbsoluteEncoderValues(0, range1, bool12, bool13, range1Result);
-            var inputHolderChanged2 = _inputHolder.SetAbsoluteEncoderValues(1, range2, bool26, bool27, range2Result);
+            var encoder0Changed = _inputHolder.SetAbsoluteEncoderValues(0, encoder0Positions, encoder0PulseMinus, encoder0PulsePlus, encoder0HasPosition);
+            var encoder1Changed = _inputHolder.SetAbsoluteEncoderValues(1, encoder1Positions, encoder1PulseMinus, encoder1PulsePlus, encoder1HasPosition);
 
             //Clutch buttons on 4
             var clutchPaddles = _inputHolder.GetClutchPaddles();
-            var inputHolderChanged3 = clutchPaddles[0].SetButtonPressed(source[28]);
-            var inputHolderChanged4 = clutchPaddles[1].SetButtonPressed(source[29]);
+            var clutch0Changed = clutchPaddles[0].SetButtonPressed(source[28]);
+            var clutch1Changed = clutchPaddles[1].SetButtonPressed(source[29]);
 
             if (
-                inputHolderChanged1 ||
-                inputHolderChanged2 ||
-                inputHolderChanged3 ||
-                inputHolderChanged4
+                encoder0Changed ||
+                encoder1Changed ||
+                clutch0Changed ||
+                clutch1Changed
             )
             {
                 OnInputHolderChangedEvent(_inputHolder);
@@ -612,7 +612,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol3, GamepadCollectionHandles[_gamepadCollectionNumbers[2]]);
-                if (data[0] != 2) return;
+                if (data[0] != (byte)HIDCommunicationResult.OK) return;
                 rawHidData = StructUtil.Deserialize<SteeringWheelGamepadHid3>(data, 1);
                 _inputHolder.latestPackets[2] = data.SubArray(2, sizeof(SteeringWheelGamepadHid3) + 1);
             }
@@ -625,34 +625,34 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
             // Bits 0-13 are absolute encoder 2 in the collection 2 layout. Bits 14-20 are kinky
             // switch 0 and 21-27 are kinky switch 1.
             var bools = (rawHidData.buttons).BitfieldToBooleans();
-            var range1 = bools.SubArray(0, 12);
-            var range2 = bools.SubArray(14, 7);
-            var range3 = bools.SubArray(21, 7);
+            var encoder2Positions = bools.SubArray(0, 12);
+            var kinkySwitch0Bits = bools.SubArray(14, 7);
+            var kinkySwitch1Bits = bools.SubArray(21, 7);
 
-            var bool12 = bools[12];
-            var bool13 = bools[13];
+            var encoder2PulseMinus = bools[12];
+            var encoder2PulsePlus = bools[13];
 
-            var range1Result = range1.Any(x => x);
+            var encoder2HasPosition = encoder2Positions.Any(x => x);
 
-            var inputHolderChanged7  = _inputHolder.SetAbsoluteEncoderValues(2, range1, bool12, bool13, range1Result);
+            var encoder2Changed  = _inputHolder.SetAbsoluteEncoderValues(2, encoder2Positions, encoder2PulseMinus, encoder2PulsePlus, encoder2HasPosition);
 
-            var kinkyBtn1Bools = range2.ToList();
+            var kinkyBtn1Bools = kinkySwitch0Bits.ToList();
 
-            var inputHolderChanged5 = _inputHolder.SetKinkySwitchValues(0, kinkyBtn1Bools);
+            var kinkySwitch0Changed = _inputHolder.SetKinkySwitchValues(0, kinkyBtn1Bools);
 
             var kinkyBtn2Bools = new List<bool>();
-            kinkyBtn2Bools.AddRange(range3);
+            kinkyBtn2Bools.AddRange(kinkySwitch1Bits);
             // Only the low nibble carries the hat direction. For example, 0x23 & 15 gives 3.
             var hatSwitchInput = (HatSwitchInput) (rawHidData.hats & 15);
 
-            var inputHolderChanged6 = _inputHolder.SetKinkySwitchValues(1, kinkyBtn2Bools);
-            var inputHolderChanged8 = _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchInput);
+            var kinkySwitch1Changed = _inputHolder.SetKinkySwitchValues(1, kinkyBtn2Bools);
+            var hatChanged = _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchInput);
 
             if (
-                inputHolderChanged5 ||
-                inputHolderChanged6 ||
-                inputHolderChanged7 ||
-                inputHolderChanged8
+                kinkySwitch0Changed ||
+                kinkySwitch1Changed ||
+                encoder2Changed ||
+                hatChanged
             )
             {
                 OnInputHolderChangedEvent(_inputHolder);
