@@ -111,7 +111,7 @@ public class ApplicationQuitManager : ServicesAndManagers.SingletonMonoBehaviour
         connectedDevices.AddRange(GlobalDeviceManager.InitializingRenroTorDevices.Values);
 
         // set back to default colors, wait until that's done
-        while (SingletonMonoBehaviour<LedMediatorMaster>.Instance.hasSetColorOnQuit == false && connectedDevices.Any())
+        while (LedMediatorMaster.Instance.hasSetColorOnQuit == false && connectedDevices.Any())
         {
             yield return new WaitForEndOfFrame();
         }
@@ -138,7 +138,7 @@ public class ApplicationQuitManager : ServicesAndManagers.SingletonMonoBehaviour
                 // to 0 so the pending save runs now instead of after its delay.
                 if (device.GetDeviceIdentifier().DeviceType == SimDeviceType.Pedal && IsPedalBeingSavedTo((RenroTorPedal)device)) {
                     // reset the save delay
-                    SingletonMonoBehaviour<MediatorPedalsMaster>.Instance.saveDelay = 0;
+                    MediatorPedalsMaster.Instance.saveDelay = 0;
                 } else {
                     // Try to dispose all devices
                     if (device.ReadyToDispose && !device.disposeRunning) {
@@ -158,7 +158,7 @@ public class ApplicationQuitManager : ServicesAndManagers.SingletonMonoBehaviour
 
         // write logs to file
         if (!Application.isEditor) {
-            SingletonMonoBehaviour<LogFileManager>.Instance.WriteLogFile();
+            LogFileManager.Instance.WriteLogFile();
         }
 
         // wait for input locker if it closes too fast
@@ -261,11 +261,11 @@ public class ApplicationQuitManager : ServicesAndManagers.SingletonMonoBehaviour
     private static bool IsPedalBeingSavedTo(RenroTorPedal pedal) {
         // Returns false when there is no mediator or no pedal found, so the pedal is disposed like
         // any other device.
-        if (SingletonMonoBehaviour<MediatorPedalsMaster>.Instance == null || !MediatorPedalsMaster.pedalFound) {
+        if (MediatorPedalsMaster.Instance == null || !MediatorPedalsMaster.pedalFound) {
             return false;
         }
 
-        return pedal == MediatorPedalsMaster.CurrentPedal && SingletonMonoBehaviour<MediatorPedalsMaster>.Instance.IsSaving;
+        return pedal == MediatorPedalsMaster.CurrentPedal && MediatorPedalsMaster.Instance.IsSaving;
     }
 
     /// <summary>
@@ -273,6 +273,6 @@ public class ApplicationQuitManager : ServicesAndManagers.SingletonMonoBehaviour
     /// caller's own code.
     /// </summary>
     public static void Quit() {
-        SingletonMonoBehaviour<ApplicationQuitManager>.Instance.quitOnUpdate = true;
+        Instance.quitOnUpdate = true;
     }
 }

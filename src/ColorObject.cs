@@ -15,7 +15,7 @@ public class ColorObject
     {
         foreach (SerializableKeyValuePair<Graphic, ColorStyleNames> graphicColor in graphicColors)
         {
-            graphicColor.Key.color = ServicesAndManagers.SingletonMonoBehaviour<ColorStyleUtil>.Instance.GetColorFromStyle(graphicColor.Val);
+            graphicColor.Key.color = ColorStyleUtil.Instance.GetColorFromStyle(graphicColor.Val);
         }
     }
 }

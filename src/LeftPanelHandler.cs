@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using QuavaVex.RenroTorDevices;
 using QuavaVex.RenroTorDevices.Manager;
 using UnityEngine;
@@ -72,7 +73,7 @@ public class LeftPanelHandler : MonoBehaviour
     {
         // Check each currently activated button first, see if that type of button has a device that is active/connected, if not, deactivate
         // Let's first make a list of all the types that have a currently active device.
-        IEnumerable<SimDeviceType> activeTypesEnumerable = System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(GlobalDeviceManager.ConnectedRenroTorDevices.Values, (x => x.GetDeviceIdentifier().DeviceType)));
+        IEnumerable<SimDeviceType> activeTypesEnumerable = GlobalDeviceManager.ConnectedRenroTorDevices.Values.Select(x => x.GetDeviceIdentifier().DeviceType).Distinct();
 
         foreach (var btn in leftPanelButtons)
         {

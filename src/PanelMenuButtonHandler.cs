@@ -22,7 +22,7 @@ public class PanelMenuButtonHandler : MonoBehaviour, IPointerEnterHandler
         // A selected button keeps its look, so hovering does not recolour its hover line.
         if (!selected)
         {
-            lineHover.color = ServicesAndManagers.SingletonMonoBehaviour<ColorStyleUtil>.Instance.GetColorFromStyle(lineHoverColor);
+            lineHover.color = ColorStyleUtil.Instance.GetColorFromStyle(lineHoverColor);
         }
     }
 }

@@ -36,6 +36,6 @@ public class PedalMapsPresetButton
 
     public void ApplyColor(ColorStyleNames colorStyleName)
     {
-        buttonImage.color = ServicesAndManagers.SingletonMonoBehaviour<ColorStyleUtil>.Instance.GetColorFromStyle(colorStyleName);
+        buttonImage.color = ColorStyleUtil.Instance.GetColorFromStyle(colorStyleName);
     }
 }

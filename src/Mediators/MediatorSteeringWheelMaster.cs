@@ -91,7 +91,7 @@ namespace Mediators
         public static bool WheelUiActive
         {
             // This reads the singleton instance, so it needs the instance to exist.
-            get { return SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.wheelUiActive; }
+            get { return Instance.wheelUiActive; }
         }
 
         #region Unity methods
@@ -414,7 +414,7 @@ namespace Mediators
         // steering Wheel status getters
         public static RenroTorSteeringWheel GetCurrentRenroTorSteeringWheel()
         {
-            return SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.renroTorSteeringWheel;
+            return Instance.renroTorSteeringWheel;
         }
 
         public SteeringWheelInputHolder GetInputHolder()
@@ -494,16 +494,16 @@ namespace Mediators
             // Importing starts only after the user accepts the warning. The imported profile
             // arrives through the profile-added event, which applies it to the wheel.
             DialogBoxHandler.SpawnUserAskDialog(
-                SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.fileBrowserImportTitleText
+                Instance.fileBrowserImportTitleText
                     .GetLocalizedString(),
-                SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.userDialogAskWarningText
+                Instance.userDialogAskWarningText
                     .GetLocalizedString(), () =>
                 {
                     XMLImportExportService.ImportXML(SimDeviceType.SteeringWheel,
                         XmlImportExportType.Profile);
                 },
-                SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.userDialogAskAcceptText,
-                SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.userDialogAskCancelText);
+                Instance.userDialogAskAcceptText,
+                Instance.userDialogAskCancelText);
         }
 
         public void ExportCurrentSettings()
@@ -683,7 +683,7 @@ namespace Mediators
 
         public static MediatorSteeringWheelShiftLights GetShiftLightsMediator()
         {
-            return SingletonMonoBehaviour<MediatorSteeringWheelMaster>.Instance.mediatorShiftLights;
+            return Instance.mediatorShiftLights;
         }
     }
 }

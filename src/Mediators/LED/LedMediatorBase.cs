@@ -64,7 +64,7 @@ namespace Mediators.LED
         void ShowNone(bool state)
         {
             // The menu panel is hidden only when neither device has LEDs.
-            SingletonMonoBehaviour<LedMediatorMaster>.Instance.UpdateMenuPanel(!state);
+            LedMediatorMaster.Instance.UpdateMenuPanel(!state);
         }
 
         void ShowOne(bool state)

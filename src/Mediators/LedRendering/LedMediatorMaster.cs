@@ -383,7 +383,7 @@ namespace Mediators.LedRendering
         /// </summary>
         public static void ChangeDesiredMediatorState(LedMediatorState newState)
         {
-            if (SingletonMonoBehaviour<LedMediatorMaster>.Instance.mediatorStateDesired ==
+            if (Instance.mediatorStateDesired ==
                 LedMediatorState.Quitting)
             {
                 return;

@@ -159,8 +159,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             TimeSpan checkInterval;
             
-            if (SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE ||
-                SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE || 
+            if (GetSWVersion.Instance.versionType == SWVersionType.RELEASE ||
+                GetSWVersion.Instance.versionType == SWVersionType.RELEASECANDIDATE || 
                 DebugManager.IsDebugging || DebugManager.IsEditor)
             {
                 checkInterval = TimeSpan.FromHours(1);
@@ -223,8 +223,8 @@ namespace QuavaVex.Services.SoftwareUpdate
                 
                 string installerFilename;
                 
-                if (SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE || 
-                    SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE)
+                if (GetSWVersion.Instance.versionType == SWVersionType.RELEASE || 
+                    GetSWVersion.Instance.versionType == SWVersionType.RELEASECANDIDATE)
                 {
                     installerFilename = "racehubdownloadaddress.txt";
                 }
@@ -263,8 +263,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 string changelogFilename;
                 
-                if(SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE  ||
-                   SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE)
+                if(GetSWVersion.Instance.versionType == SWVersionType.RELEASE  ||
+                   GetSWVersion.Instance.versionType == SWVersionType.RELEASECANDIDATE)
                 {
                     changelogFilename = "currentchangelog.txt";
                 }
@@ -377,8 +377,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             string versionLink = string.Empty;
 
-            if (SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE || 
-                SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE)
+            if (GetSWVersion.Instance.versionType == SWVersionType.RELEASE || 
+                GetSWVersion.Instance.versionType == SWVersionType.RELEASECANDIDATE)
             {
                 versionLink = baseAddress + "racehub/currentswversion.txt";
             }
@@ -1256,8 +1256,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             try
             {
-                if (SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASE || 
-                    SingletonMonoBehaviour<GetSWVersion>.Instance.versionType == SWVersionType.RELEASECANDIDATE ||
+                if (GetSWVersion.Instance.versionType == SWVersionType.RELEASE || 
+                    GetSWVersion.Instance.versionType == SWVersionType.RELEASECANDIDATE ||
                     DebugManager.IsDebugging || DebugManager.IsEditor)
                 {
                     remotePath = DOWNLOAD_URL_BASE + RACEHUB_URL_BASE + fileName;

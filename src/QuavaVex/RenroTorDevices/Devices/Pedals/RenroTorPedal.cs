@@ -277,7 +277,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Pedals
 
                     // The default pedal profile is only looked up after the profile auto import
                     // has finished.
-                    while (!ServicesAndManagers.SingletonMonoBehaviour<SteeringWheelProfileManager>.Instance.AutoImportComplete)
+                    while (!SteeringWheelProfileManager.Instance.AutoImportComplete)
                     {
                         // Wait for steering wheel profile manager to be initialized
                         Thread.Sleep(5);

@@ -158,9 +158,9 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
 
                     // With auto import on, the wait lasts until the import is done, so the default
                     // profile chosen below can come from the imported set.
-                    if (ServicesAndManagers.SingletonMonoBehaviour<SteeringWheelProfileManager>.Instance.AutoImport)
+                    if (SteeringWheelProfileManager.Instance.AutoImport)
                     {
-                        while (!ServicesAndManagers.SingletonMonoBehaviour<SteeringWheelProfileManager>.Instance
+                        while (!SteeringWheelProfileManager.Instance
                             .AutoImportComplete)
                         {
                             Thread.Sleep(5);
@@ -172,8 +172,7 @@ namespace QuavaVex.RenroTorDevices.Devices.Wheel
                     safeFileHandleDAO.WaitForQueueToEmptyAndTasksToFinish();
 
                     //Default Profile
-                    var defaultProfileForSteeringWheel = ServicesAndManagers
-                        .SingletonMonoBehaviour<SteeringWheelProfileManager>.Instance
+                    var defaultProfileForSteeringWheel = SteeringWheelProfileManager.Instance
                         .GetDefaultProfileForSteeringWheel(this);
                     // With no default profile, the wheel keeps whatever settings it already holds.
                     if (defaultProfileForSteeringWheel != null)
