@@ -158,8 +158,8 @@ public partial class PedalGeneralFunctionsService
 
 
             var result = DAO.SendDataWithReturn(getHardwareIDCommand, 5);
-            // A hardware id is taken only when both status bytes are 2; it is the fourth byte of
-            // the factory-defaults reply.
+            // A hardware id is taken only from an OK reply with report id 2; it is the fourth byte
+            // of the factory-defaults reply.
             if (result[0] == (byte)HIDCommunicationResult.OK && result[1] == (byte)DeviceCollection.General)
                 pedal.MechOverridesContainer.HwIdActual = (RenroTorPedalHardwareId) result[3];
         });

@@ -394,7 +394,6 @@ namespace QuavaVex.Services.DAO
                                                       "Read error from " + usbPath +
                                                       " with error Code: " +
                                                       lastWin32ErrorRead + " " + message);
-                        stopwatch.Stop();
                         break;
                     }
                 }
@@ -487,7 +486,6 @@ namespace QuavaVex.Services.DAO
                     ErrorInformer.AddException(e);
                     inBuffer[0] = (byte) EnumUtil.EnumToInt(HIDCommunicationResult.EXCEPTION);
                 }
-                stopwatch.Stop();
             });
             var timeSpan = TimeSpan.FromMilliseconds(timeout);
             if (!sendAndReceiveTask.Wait(timeSpan)) {
