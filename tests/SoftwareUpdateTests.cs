@@ -135,15 +135,18 @@ namespace Tests
             var dfuTest = new GameObject("DFU test").AddComponent<LibUsbDfuTest>();
 
             // Cancelling the file dialog leaves the wheelbase waiting in its bootloader; a file that cannot be read fails, reported.
+            // Each flash runs on its own task: the next starts once this one has taken its answer and let the device go.
+            SimulatedDfuDevice dfu = SimulatedDevices.DfuDevices.Single();
+            StandaloneFileBrowser.Answers.Enqueue("");
             dfuTest.doTest = true;
             RunFrames(1);
             Assert.False(dfuTest.doTest);
-            Thread.Sleep(300);
+            WaitFor(() => StandaloneFileBrowser.Answers.IsEmpty && !dfu.Claimed);
             Assert.Single(SimulatedDevices.DfuDevices);
             StandaloneFileBrowser.Answers.Enqueue(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"));
             dfuTest.doTest = true;
             RunFrames(1);
-            WaitFor(() => ErrorInformer.GetLog().Any(line => line.Contains("Flashing the wheelbase failed")));
+            WaitFor(() => ErrorInformer.GetLog().Any(line => line.Contains("Flashing the wheelbase failed")) && !dfu.Claimed);
 
             string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             File.WriteAllBytes(image, new byte[] { 1, 17, 2 }.Concat(new byte[5000]).ToArray());

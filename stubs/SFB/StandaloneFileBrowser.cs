@@ -1,6 +1,6 @@
 // Stand-in for the native file dialogs library (SFB): no dialog opens. The choices a user makes
-// are queued by the caller in Answers; each dialog takes the next one, and an empty queue means
-// the user cancelled.
+// are queued by the caller in Answers; each dialog takes the next one, and an empty answer or an
+// empty queue means the user cancelled.
 using System.Collections.Concurrent;
 
 namespace SFB
@@ -24,7 +24,7 @@ namespace SFB
 
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
-            return Answers.TryDequeue(out string path) ? new[] { path } : new string[0];
+            return Answers.TryDequeue(out string path) && path != "" ? new[] { path } : new string[0];
         }
 
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
